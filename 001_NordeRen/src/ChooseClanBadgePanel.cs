@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using TypeDefs;
+using TypeDefs.Utils;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace NordeRen
+{
+	/// <summary>
+	/// Panel that allow user to choose a clan badge (front and back).
+	/// </summary>
+	// Token: 0x0200076F RID: 1903
+	public class ChooseClanBadgePanel : MonoBehaviour
+	{
+		public ClanBadgeView clanBadgeViewPrefab;
+
+		public Transform backContainer;
+
+		public Transform frontContainer;
+
+		public ScrollRect scrollRectBack;
+
+		public ScrollRect scrollRectFront;
+
+		public ClanIcon finalIcon;
+
+		private ModalPanel _panel;
+
+		private UnityAction<StringPair> _choosedCallback;
+
+		private string _choosedBack;
+
+		private string _choosedFront;
+
+		/// <summary>
+		/// Init current state with a <see cref="T:TypeDefs.Utils.StringPair" /> values; invoke the choosed callback when the Ok button is clicked.
+		/// </summary>
+		/// <param name="currentBadge"></param>
+		/// <param name="choosedCallback"></param>
+		// Token: 0x06003563 RID: 13667 RVA: 0x0015E7A8 File Offset: 0x0015CBA8
+		public void Init(StringPair currentBadge, UnityAction<StringPair> choosedCallback, ModalPanel panel)
+		{
+			// The preview starts from the current badge, with the first value as the back and the
+			// second as the front.
+			this.finalIcon.SetBack(AMonoSingleton<VAssets>.Instance.GetClanBadgeIcon(currentBadge.first, true));
+			this.finalIcon.SetFront(AMonoSingleton<VAssets>.Instance.GetClanBadgeIcon(currentBadge.second, false));
+			this._panel = panel;
+			this._choosedCallback = choosedCallback;
+			// Scrolling stays off until the panel's show animation finishes; OnShowComplete turns
+			// it back on.
+			this.scrollRectFront.enabled = false;
+			this.scrollRectBack.enabled = false;
+			this._panel.showCompleteEvent += this.OnShowComplete;
+			panel.SetupButton(AMonoSingleton<VLocale>.Instance.Text("SID_OK"), new UnityAction(this.OnOkClick), false);
+			// Fronts come from the config list, while backs are the fixed colour names below.
+			List<string> list = AMonoSingleton<VConfigs>.Instance.AvailableClanIcons();
+			foreach (string name in list)
+			{
+				ClanBadgeView clanBadgeView = UnityEngine.Object.Instantiate<ClanBadgeView>(this.clanBadgeViewPrefab, this.frontContainer, false);
+				clanBadgeView.Init(name, false, new UnityAction<ClanBadgeView>(this.OnBadgeClick));
+			}
+			List<string> list2 = new List<string>
+			{
+				"black",
+				"blue",
+				"green",
+				"purple",
+				"red"
+			};
+			foreach (string name2 in list2)
+			{
+				ClanBadgeView clanBadgeView2 = UnityEngine.Object.Instantiate<ClanBadgeView>(this.clanBadgeViewPrefab, this.backContainer, false);
+				clanBadgeView2.Init(name2, true, new UnityAction<ClanBadgeView>(this.OnBadgeClick));
+			}
+		}
+
+		// Token: 0x06003564 RID: 13668 RVA: 0x0015E953 File Offset: 0x0015CD53
+		private void OnDestroy()
+		{
+			// The handler is detached here as well, in case the panel is destroyed before its show
+			// ever completes.
+			if (this._panel != null)
+			{
+				this._panel.showCompleteEvent -= this.OnShowComplete;
+			}
+		}
+
+		/// <summary>
+		/// Ok button clicked; invokes the choosed callback with the chosen back and front.
+		/// </summary>
+		// Token: 0x06003565 RID: 13669 RVA: 0x0015E979 File Offset: 0x0015CD79
+		private void OnOkClick()
+		{
+			if (this._choosedCallback != null)
+			{
+				// A side the user never clicks is passed as null, not as the current badge value,
+				// so pressing Ok without choosing both sides yields null entries.
+				this._choosedCallback(new StringPair(this._choosedBack, this._choosedFront));
+			}
+		}
+
+		/// <summary>
+		/// A badge pressed; determinate badge type and set as current choosed.
+		/// </summary>
+		/// <param name="clanBadgeView"></param>
+		// Token: 0x06003566 RID: 13670 RVA: 0x0015E99D File Offset: 0x0015CD9D
+		private void OnBadgeClick(ClanBadgeView clanBadgeView)
+		{
+			if (clanBadgeView.IsBack)
+			{
+				this._choosedBack = clanBadgeView.Name;
+				this.finalIcon.SetBack(clanBadgeView.iconImage.sprite);
+			}
+			else
+			{
+				this._choosedFront = clanBadgeView.Name;
+				this.finalIcon.SetFront(clanBadgeView.iconImage.sprite);
+			}
+		}
+
+		// Token: 0x06003567 RID: 13671 RVA: 0x0015E9DC File Offset: 0x0015CDDC
+		private void OnShowComplete()
+		{
+			// This runs only once: the handler detaches itself before enabling the scroll views.
+			this._panel.showCompleteEvent -= this.OnShowComplete;
+			this.scrollRectFront.enabled = true;
+			this.scrollRectBack.enabled = true;
+		}
+
+		/// <summary>
+		/// Get this panel prefab.
+		/// </summary>
+		/// <returns></returns>
+		// Token: 0x06003569 RID: 13673 RVA: 0x0015EA14 File Offset: 0x0015CE14
+		public static GameObject GetPrefab()
+		{
+			return AMonoSingleton<VAssets>.Instance.GetMainScenePrefab("ChooseClanBadgePanel");
+		}
+	}
+}

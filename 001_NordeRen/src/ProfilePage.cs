@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+using TypeDefs.Character;
+using TypeDefs.Leagues;
+
+namespace NordeRen
+{
+    /// <summary>
+    /// Empty component.
+    /// </summary>
+    public class ProfilePage : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace NordeRen
+{
+  public enum SocNetworkType
+  {
+    /// <summary>
+    /// NONE marks that no social network is in use.
+    /// </summary>
+    OK, FB, NONE
+  }
+}
