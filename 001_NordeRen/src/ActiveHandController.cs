@@ -1,4 +1,3 @@
-using TypeDefs.Texts;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

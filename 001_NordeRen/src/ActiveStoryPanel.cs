@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Ext;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -120,7 +120,7 @@ namespace NordeRen
             if (error)
                 return;
 
-            byte success = (byte) PhotonOperations.ParameterCode.success;
+            byte success = (byte) TypeDefs.Codes.ParameterCode.SUCCESS;
             if (response.Parameters.ContainsKey(success))
             {
                 bool isSucceed = (bool) response.Parameters[success];
@@ -136,7 +136,7 @@ namespace NordeRen
                 // Records whether the chest contents were shown with an animation. Slot processing
                 // and the chest controller use it to avoid presenting the reward twice.
                 bool isAnimationPlayed = false;
-                byte chestParameter = (byte) PhotonOperations.ParameterCode.chest;
+                byte chestParameter = (byte) TypeDefs.Codes.ParameterCode.CHEST_CONTENT;
                 if (response.Parameters.ContainsKey(chestParameter))
                 {
                     var content =
@@ -157,7 +157,7 @@ namespace NordeRen
                     }
                 }
 
-                byte paramChestSlot = (byte) PhotonOperations.ParameterCode.chestSlot;
+                byte paramChestSlot = (byte) TypeDefs.Codes.ParameterCode.ChestSlot;
                 if (response.Parameters.ContainsKey(paramChestSlot))
                 {
                     var cs =

@@ -302,7 +302,7 @@ namespace NordeRen
             AMonoSingleton<VAnalytics>.Instance.ProcessCurrencySpent(resBonusList, "battle_reward", true, false);
 
             if (NordeRen.Instance.MM.ArenaProps.combatSubType == ArenaProperties.CombatSubType.riftArena
-                && NordeRen.Instance.User.GetBoost(BoostID.Crystal1Chance) != null
+                && NordeRen.Instance.User.GetBoost(BoostID.ARENA_WIN_REWARD) != null
                 && _combatResult.result == CombatResult.Result.win)
             {
                 boostTextGO.transform.GetChild(0).localScale = Vector3.zero;
@@ -310,7 +310,7 @@ namespace NordeRen
                 boostTextGO.transform.GetChild(0).DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).SetDelay(0.3f);
             }
 
-            ChestInfo.ChestType chestType = ChestInfo.ChestType.STANDARD;
+            ChestInfo.ChestType chestType = ChestInfo.ChestType.COMMON;
             if (_combatResult.reward.chests != null && _combatResult.reward.chests.Count > 0)
             {
                 chestContainer.gameObject.SetActive(true);

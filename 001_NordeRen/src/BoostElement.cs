@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using PRIDENIXTools.Logger;
-using PRIDENIXTools.Veil;
-using PRIDENIXTools.Veil.Extension.LocaleExtension;
 using TypeDefs.Boosts;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Security;
 using TypeDefs.Activities;
 using TypeDefs.Activities.Achievs;
 using TypeDefs.Clans.Chat;
 using TypeDefs.Clans.ClanData;
-using TypeDefs.Clans.Members;
 using TypeDefs.General;
-using TypeDefs.Messages.Ok;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -56,7 +53,7 @@ namespace NordeRen
         {
             if (AMonoSingleton<VServer>.Exist)
             {
-                AMonoSingleton<VServer>.Instance.RemoveOpCallback(TypeDefs.Codes.OperationCode.LIST_ACHIEVES, OnUpdateAchievementsResponse);
+                AMonoSingleton<VServer>.Instance.RemoveOpCallback(TypeDefs.Codes.OperationCode.UpdateAchievements, OnUpdateAchievementsResponse);
             }
         }
 

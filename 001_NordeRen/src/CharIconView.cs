@@ -39,11 +39,11 @@ namespace NordeRen
       {
         // A received slot counts as empty because no player has joined it yet, only an invite or a
         // final load is pending.
-        return CurrentState == PartyPlayerInfo.Status.none || CurrentState == PartyPlayerInfo.Status.received;
+        return CurrentState == PartyPlayerInfo.Status.NONE || CurrentState == PartyPlayerInfo.Status.INVITED;
       }
     }
 
-    public TypeDefs.General.Matchmaking.PartyPlayerInfo.Status CurrentState { get; private set; } = PartyPlayerInfo.Status.none;
+    public TypeDefs.General.Matchmaking.PartyPlayerInfo.Status CurrentState { get; private set; } = PartyPlayerInfo.Status.NONE;
 
     public Color allyColor;
     public Color allyNickPanelColor;
@@ -108,7 +108,7 @@ namespace NordeRen
     {
       // Received updates are ignored, so an invited or loading slot keeps its loader until the
       // player actually joins.
-      if (people.status == PartyPlayerInfo.Status.received)
+      if (people.status == PartyPlayerInfo.Status.INVITED)
       {
         return;
       }
@@ -118,8 +118,8 @@ namespace NordeRen
 
       // Only a move into the party from received or none rebuilds the slot and slides the avatar
       // in. A later inParty update for an occupied slot changes nothing.
-      bool changeToInParty = prevState == PartyPlayerInfo.Status.received && (CurrentState == PartyPlayerInfo.Status.inParty || CurrentState == PartyPlayerInfo.Status.ready);
-      bool changeFromEmptyToInParty = prevState == PartyPlayerInfo.Status.none && CurrentState == PartyPlayerInfo.Status.inParty;
+      bool changeToInParty = prevState == PartyPlayerInfo.Status.INVITED && (CurrentState == PartyPlayerInfo.Status.IN_PARTY || CurrentState == PartyPlayerInfo.Status.READY);
+      bool changeFromEmptyToInParty = prevState == PartyPlayerInfo.Status.NONE && CurrentState == PartyPlayerInfo.Status.IN_PARTY;
 
       if (changeToInParty || changeFromEmptyToInParty)
       {
@@ -129,8 +129,8 @@ namespace NordeRen
       else
       {
         // Going to ready only refreshes labels and buttons, because the avatar is already shown.
-        bool changeToReady = prevState == PartyPlayerInfo.Status.inParty && CurrentState == PartyPlayerInfo.Status.ready;
-        bool changeEmptyToReady = prevState == PartyPlayerInfo.Status.none && CurrentState == PartyPlayerInfo.Status.ready;
+        bool changeToReady = prevState == PartyPlayerInfo.Status.IN_PARTY && CurrentState == PartyPlayerInfo.Status.READY;
+        bool changeEmptyToReady = prevState == PartyPlayerInfo.Status.NONE && CurrentState == PartyPlayerInfo.Status.READY;
 
         if (changeToReady || changeEmptyToReady)
         {

@@ -150,7 +150,7 @@ namespace NordeRen
                 // Unlike the available branch, lockedGear and resNeedLocked are used without a
                 // null check, so any icon that can be locked needs both assigned.
                 lockedGear.SetActive(true);
-                resNeedLocked.Init(new Resources.Resource(Resources.ResType.Trophies, trophiesToUnlock, -1));
+                resNeedLocked.Init(new Resources.Resource(Resources.ResType.RATING, trophiesToUnlock, -1));
             }
 
             if (button != null && callback != null)

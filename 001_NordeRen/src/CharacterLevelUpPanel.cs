@@ -53,8 +53,8 @@ namespace NordeRen
 
             SetModifierLabels(dmgLabel, Modifier.ModifierType.DMG, mfsOld, mfsNew);
             SetModifierLabels(hpLabel, Modifier.ModifierType.HP, mfsOld, mfsNew);
-            SetModifierLabels(critLabel, Modifier.ModifierType.CRT, mfsOld, mfsNew);
-            SetModifierLabels(dodgeLabel, Modifier.ModifierType.DGE, mfsOld, mfsNew);
+            SetModifierLabels(critLabel, Modifier.ModifierType.CRIT, mfsOld, mfsNew);
+            SetModifierLabels(dodgeLabel, Modifier.ModifierType.DODGE, mfsOld, mfsNew);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace NordeRen
         {
             int valueBefore = modifiersBefore.GetMF(modifierType).amount;
             label.text = valueBefore.ToString();
-            if (modifierType == Modifier.ModifierType.CRT || modifierType == Modifier.ModifierType.DGE)
+            if (modifierType == Modifier.ModifierType.CRIT || modifierType == Modifier.ModifierType.DODGE)
             {
                 label.text += "%";
             }
@@ -77,7 +77,7 @@ namespace NordeRen
                 label.text += "<color=" + ColorUtils.ColorToHex(newStatsColor) + ">";
 
                 label.text += " + " + difference;
-                if (modifierType == Modifier.ModifierType.CRT || modifierType == Modifier.ModifierType.DGE)
+                if (modifierType == Modifier.ModifierType.CRIT || modifierType == Modifier.ModifierType.DODGE)
                 {
                     label.text += "%";
                 }

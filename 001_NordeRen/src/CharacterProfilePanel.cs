@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using TypeDefs.Character;
-using UIWidgets;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using TypeDefs.Craft;
 using TypeDefs.Resources;
 using TypeDefs.Shop;
-using UGUI;
 using UnityEngine.Events;
 
 namespace NordeRen

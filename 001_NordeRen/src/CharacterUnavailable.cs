@@ -20,7 +20,7 @@ namespace NordeRen
             leagueLabel.text = VLocale.Instance.Text("SID_LEAGUE") + ": " + VLocale.Instance.Text("SID_LEAGUE_" + leagueReq + "_NAME");
             ratingLabel.text = VLocale.Instance.Text("SID_RATING") + ": " ;
             if(resNeed != null)
-            resNeed.Init(new Resource(ResType.Rating, ratingReq), false, true);
+            resNeed.Init(new Resource(ResType.RATING, ratingReq), false, true);
 
             leagueImage.sprite = VAssets.Instance.GetLeagueIconsSmall(leagueReq);
         }

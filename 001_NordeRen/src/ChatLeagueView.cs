@@ -1,5 +1,4 @@
 using DG.Tweening;
-using TypeDefs.Boosters;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -38,7 +37,7 @@ namespace NordeRen
             SetConnected(isConnected);
 
             // The trophy resource is set up with amount 0 and -1 as the third value.
-            ratingContainer.Init(new TypeDefs.Resources.Resource(TypeDefs.Resources.ResType.Trophy, 0, -1), false, true, false);
+            ratingContainer.Init(new TypeDefs.Resources.Resource(TypeDefs.Resources.ResType.RATING, 0, -1), false, true, false);
             if (leagueUID > AMonoSingleton<NordeRen>.Instance.User.Profile.LeagueUID)
             {
                 leagueImage.material = grayscaleMaterial;

@@ -64,8 +64,8 @@ namespace NordeRen
             chatButton.onClick.AddListener(OnChatButtonClick);
             backButton.onClick.AddListener(OnBackButtonClick);
 
-            AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.ClanMessagesGet, OnGameEvent);
-            AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.ClanMesageSent, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.ConnectedToChatRoom, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.NewChatMessage, OnGameEvent);
         }
 
         private void OnEnable()
@@ -89,8 +89,8 @@ namespace NordeRen
             }
             if (AMonoSingleton<VServer>.Exist)
             {
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ClanMessagesGet, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ClanMesageSent, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ConnectedToChatRoom, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.NewChatMessage, OnGameEvent);
             }          
         }
 
@@ -132,7 +132,7 @@ namespace NordeRen
         {
             switch (eCode)
             {
-                case EventCode.ClanMessagesGet:
+                case EventCode.ConnectedToChatRoom:
                     // Both events read their payload from parameter key 47.
                     byte CLAN_MESSAGES_COLLECTION_KEY = 47;
                     if (parameters.ContainsKey(CLAN_MESSAGES_COLLECTION_KEY))
@@ -148,7 +148,7 @@ namespace NordeRen
                     // list event arrives.
                     OnConnectedToChatLeague();
                     break;
-                case EventCode.ClanMesageSent:
+                case EventCode.NewChatMessage:
                     byte MESSAGE_KEY = 47;
                     if (parameters.ContainsKey(MESSAGE_KEY))
                     {

@@ -34,8 +34,8 @@ namespace NordeRen
 
             if (AMonoSingleton<VServer>.Exist)
             {
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.CHEST_OPENED, OnTimerEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.CHEST_SLOT_CHANGED, OnTimerEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.ChestTimerStart, OnTimerEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.ChestTimerElapsed, OnTimerEvent);
             }
 
             // Must run before the icons are built, because each element gets openingPaidChestNum
@@ -66,8 +66,8 @@ namespace NordeRen
             if (AMonoSingleton<VServer>.Exist)
             {
                 // Same handler as added in Start, so both server registrations are removed.
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.CHEST_OPENED, OnTimerEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.CHEST_SLOT_CHANGED, OnTimerEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ChestTimerStart, OnTimerEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ChestTimerElapsed, OnTimerEvent);
             }
         }
 
@@ -111,8 +111,8 @@ namespace NordeRen
             {
                 bool isAddedFromCombat = false;
                 //check if we won this chest in combat
-                if (_oldInventoryChests != null && _oldInventoryChests[i] == Consumables.ChestInfo.ChestType.None
-                    && chestSlots[i].cType != Consumables.ChestInfo.ChestType.None)
+                if (_oldInventoryChests != null && _oldInventoryChests[i] == Consumables.ChestInfo.ChestType.NONE
+                    && chestSlots[i].cType != Consumables.ChestInfo.ChestType.NONE)
                 {
                     isAddedFromCombat = true;
                 }
@@ -143,7 +143,7 @@ namespace NordeRen
             {
                 for (int i = 0; i < chestSlots.Count; i++)
                 {
-                    if (chestSlots[i].cType != Consumables.ChestInfo.ChestType.Free && chestSlots[i].remainedTime > 0)
+                    if (chestSlots[i].cType != Consumables.ChestInfo.ChestType.FREE && chestSlots[i].remainedTime > 0)
                     {
                         openingPaidChestNum = i;
                         break;
@@ -160,7 +160,7 @@ namespace NordeRen
         {
             switch (eCode)
             {
-                case EventCode.CHEST_SLOT_CHANGED:
+                case EventCode.ChestTimerElapsed:
                     {
                         if (parameters.ContainsKey((byte)ParameterCode.ChestSlot))
                         {
@@ -175,20 +175,20 @@ namespace NordeRen
                             UpdateChestTimer(chestSlotTemp);
 
                             //add notification
-                            AMonoSingleton<NordeRen>.Instance.Notifications.AddChestNotification(chestSlotTemp.remainedTime, chestSlotTemp.cType == Consumables.ChestInfo.ChestType.Free);
+                            AMonoSingleton<NordeRen>.Instance.Notifications.AddChestNotification(chestSlotTemp.remainedTime, chestSlotTemp.cType == Consumables.ChestInfo.ChestType.FREE);
                         }
                     }
                     break;
 
                 //an user is opening a new chest, should restart a timer
-                case EventCode.CHEST_OPENED:
+                case EventCode.ChestTimerStart:
                     {
                         if (parameters.ContainsKey((byte)ParameterCode.ChestSlot))
                         {
                             Consumables.ChestSlot chestSlotTemp = Utils.Serializable<Consumables.ChestSlot>.FromByteArray((byte[])parameters[(byte)ParameterCode.ChestSlot]);
                             AMonoSingleton<NordeRen>.Instance.User.Inventory.ChestSlots[chestSlotTemp.num] = chestSlotTemp;
 
-                            if (chestSlotTemp.cType != Consumables.ChestInfo.ChestType.Free)
+                            if (chestSlotTemp.cType != Consumables.ChestInfo.ChestType.FREE)
                             {
                                 // A free chest opening leaves the tracked paid chest unchanged.
                                 openingPaidChestNum = chestSlotTemp.num;
@@ -204,7 +204,7 @@ namespace NordeRen
                             }
 
                             //add notification
-                            AMonoSingleton<NordeRen>.Instance.Notifications.AddChestNotification(chestSlotTemp.remainedTime, chestSlotTemp.cType == Consumables.ChestInfo.ChestType.Free);
+                            AMonoSingleton<NordeRen>.Instance.Notifications.AddChestNotification(chestSlotTemp.remainedTime, chestSlotTemp.cType == Consumables.ChestInfo.ChestType.FREE);
                         }
                     }
                     break;
@@ -255,7 +255,7 @@ namespace NordeRen
         {
             // slotNum must be a valid index into the inventory chest slots.
             Consumables.ChestSlot chestSlot = AMonoSingleton<NordeRen>.Instance.User.Inventory.ChestSlots[slotNum];
-            AMonoSingleton<NordeRen>.Instance.Notifications.AddChestNotification(chestSlot.remainedTime, chestSlot.cType == Consumables.ChestInfo.ChestType.Free);
+            AMonoSingleton<NordeRen>.Instance.Notifications.AddChestNotification(chestSlot.remainedTime, chestSlot.cType == Consumables.ChestInfo.ChestType.FREE);
 
             if (hasNewChest)
             {

@@ -125,7 +125,7 @@ namespace NordeRen
 
             InitRewardsPart(chestInfo);
 
-            var boostInfo = NordeRen.Instance.User.GetBoost(BoostID.CHEST_SPEEDUP_20);
+            var boostInfo = NordeRen.Instance.User.GetBoost(BoostID.CHEST_TIME);
             chestBoostContainer.SetActive(boostInfo != null);
 
             if (TutorialManager.Exist && TutorialManager.Instance.TutorialIsInProgress)

@@ -128,7 +128,7 @@ namespace NordeRen
 			timerLabel.enabled = false;
 			button.interactable = false;
 			emptyLabel.enabled = true;
-			chestImage.sprite = VAssets.Instance.GetIconForChest(ChestInfo.ChestType.EMPTY);
+			chestImage.sprite = VAssets.Instance.GetIconForChest(ChestInfo.ChestType.NONE);
 
 			DisableAnimator();
 		}
@@ -221,10 +221,10 @@ namespace NordeRen
 								
 			if (_seconds > 0)
 			{
-				return new Resource {type = ResType.CHEST_KEY, count = Mathf.CeilToInt((float) _seconds / rate)};
+				return new Resource {type = ResType.GEMS, count = Mathf.CeilToInt((float) _seconds / rate)};
 			}
 
-			return new Resource {type = ResType.CHEST_KEY, count = Mathf.CeilToInt(GetUnlockTime() / rate)};
+			return new Resource {type = ResType.GEMS, count = Mathf.CeilToInt(GetUnlockTime() / rate)};
 		}
 
 		private void OnChestElementClick()
@@ -272,7 +272,7 @@ namespace NordeRen
 					{
 						VUI.Instance.ShowChestInfoPanel(chestInfo,CalculateSpeedUpCost(), NordeRen.Instance.User.Profile.LeagueUID, OnSpeedUpBtnClick, () =>
 						{
-							NordeRen.Instance.VAds.OnAdClick(new WatchedAdInfo(AdRewardType.CHEST, _chestSlot.num));
+							NordeRen.Instance.VAds.OnAdClick(new WatchedAdInfo(AdRewardType.CHEST_SPEED_UP, _chestSlot.num));
 						}, null, _seconds, false);
 					}
 

@@ -1,7 +1,4 @@
-using Battle;
-using DarkTonic.MasterAudio;
 using Tutorial;
-using TypeDefs.Arena;
 using TypeDefs.Challenge;
 using UnityEngine;
 using UnityEngine.Events;

@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using ExitGames.Client.Photon;
 using TypeDefs.Character;
-using TypeDefs.GameMode;
 using TypeDefs.Utils;
 
 namespace NordeRen{

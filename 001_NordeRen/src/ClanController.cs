@@ -373,55 +373,55 @@ namespace NordeRen
 
             switch (eCode)
             {
-                case EventCode.CLAN_CREATED:
+                case EventCode.ClanCreated:
                     {
                         ProcessClanCreatedServerEvent(parameters);
                         break;
                     }
 
-                case EventCode.CLAN_UPDATE:
+                case EventCode.ClanUpdate:
                     {
                         ProcessClanUpdateServerEvent(parameters);
                         break;
                     }
 
-                case EventCode.CLAN_NEW_MESSAGE:
+                case EventCode.NewClanMessage:
                     {
                         ProcessNewClanMessageServerEvent(parameters);
                         break;
                     }
 
-                case EventCode.CLAN_MESSAGE_UPDATE:
+                case EventCode.ClanMessageUpdate:
                     {
                         ProcessClanMessageUpdateServerEvent(parameters);
                         break;
                     }
 
-                case EventCode.CLAN_MEMBER_RELATED:
+                case EventCode.MemberRelatedEvent:
                     {
                         ProcessMemberRelatedServerEvent(parameters);
                         break;
                     }
 
-                case EventCode.CLAN_EVENT_UPDATE:
+                case EventCode.ClanEventUpdate:
                     {
                         ProcessClanEventUpdateServerEvent(parameters);
                         break;
                     }
 
-                case EventCode.CLAN_REWARD:
+                case EventCode.ClanRewardEvent:
                     {
                         ProcessClanRewardServerEvent(parameters);
                         break;
                     }
 
-                case EventCode.CLAN_TOWER_UPDATE:
+                case EventCode.ClanTowerUpdate:
                     {
                         ProcessClanTowerUpdate(parameters);
                         break;
                     }
 
-                case EventCode.CLANWAR_UPDATE:
+                case EventCode.ClanWarUpdate:
                     {
                         ProcessWarUpdateEvent(parameters);
                         break;
@@ -429,7 +429,7 @@ namespace NordeRen
 
                 // The user info update event is treated as a refresh of the user's collected
                 // items.
-                case EventCode.CLAN_USER_INFO_UPDATE:
+                case EventCode.NewSmDonate:
                     {
                         ProcessNewSmDonateServerEvent(parameters);
                         break;
@@ -446,28 +446,28 @@ namespace NordeRen
                         break;
                     }
 
-                case EventCode.CLANS_TOP:
+                case EventCode.ClansTop:
                     {
                         ProcessClansTopServerEvent(parameters);
 
                         break;
                     }
 
-                case EventCode.CLAN_LIST_BY_NAME:
+                case EventCode.ClanListByName:
                     {
                         ProcessClanListByNameServerEvent(parameters);
 
                         break;
                     }
 
-                case EventCode.RECOMMENDED_CLANS:
+                case EventCode.RecommendedClans:
                     {
                         ProcessRecommendedClansServerEvent(parameters);
 
                         break;
                     }
 
-                case EventCode.CLAN_TRAP:
+                case EventCode.DonatedToTrap:
                     {
                         ProcessTrapUpgradeEvent(parameters);
 
@@ -484,22 +484,22 @@ namespace NordeRen
         {
             if (VServer.Exist)
             {
-                VServer.Instance.AddEventCallback(EventCode.CLAN_CREATED, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_EVENT_UPDATE, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_REWARD, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_NEW_MESSAGE, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_UPDATE, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_USER_INFO_UPDATE, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_MESSAGE_UPDATE, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_MEMBER_RELATED, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_TOWER_UPDATE, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLANWAR_UPDATE, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClanCreated, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClanEventUpdate, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClanRewardEvent, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.NewClanMessage, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClanUpdate, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.NewSmDonate, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClanMessageUpdate, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.MemberRelatedEvent, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClanTowerUpdate, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClanWarUpdate, OnClanEvent);
                 VServer.Instance.AddEventCallback(EventCode.CLANWAR_ATTACK, OnClanEvent);
                 VServer.Instance.AddEventCallback(EventCode.CLANWAR_SMUPDATE, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLANS_TOP, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_LIST_BY_NAME, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.RECOMMENDED_CLANS, OnClanEvent);
-                VServer.Instance.AddEventCallback(EventCode.CLAN_TRAP, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClansTop, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.ClanListByName, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.RecommendedClans, OnClanEvent);
+                VServer.Instance.AddEventCallback(EventCode.DonatedToTrap, OnClanEvent);
             }
         }
 
@@ -507,22 +507,22 @@ namespace NordeRen
         {
             if (VServer.Exist)
             {
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_CREATED, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_EVENT_UPDATE, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_REWARD, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_NEW_MESSAGE, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_UPDATE, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_USER_INFO_UPDATE, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_MESSAGE_UPDATE, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_MEMBER_RELATED, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_TOWER_UPDATE, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLANWAR_UPDATE, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClanCreated, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClanEventUpdate, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClanRewardEvent, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.NewClanMessage, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClanUpdate, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.NewSmDonate, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClanMessageUpdate, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.MemberRelatedEvent, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClanTowerUpdate, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClanWarUpdate, OnClanEvent);
                 VServer.Instance.RemoveEventCallback(EventCode.CLANWAR_ATTACK, OnClanEvent);
                 VServer.Instance.RemoveEventCallback(EventCode.CLANWAR_SMUPDATE, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLANS_TOP, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_LIST_BY_NAME, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.RECOMMENDED_CLANS, OnClanEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CLAN_TRAP, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClansTop, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.ClanListByName, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.RecommendedClans, OnClanEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.DonatedToTrap, OnClanEvent);
             }
         }
 

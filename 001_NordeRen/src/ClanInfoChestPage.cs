@@ -177,7 +177,7 @@ namespace NordeRen
 					// The index comes from dictionary order, so the ranks shown follow enumeration
 					// order, not chest points.
 					ratingEntryView.Init(num, value, true);
-					ratingEntryView.SetRatingText(ResType.CHEST_POINT, value.clanMemberInfo.lastChestResult, false);
+					ratingEntryView.SetRatingText(ResType.CLAN_POINTS, value.clanMemberInfo.lastChestResult, false);
 					ratingEntryView.SetEnableScrollRect(this.scrollRect.enabled);
 					this._viewsList.Add(ratingEntryView);
 					num++;

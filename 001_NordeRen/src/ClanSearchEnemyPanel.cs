@@ -34,7 +34,7 @@ namespace NordeRen
 		{
 			if (VServer.Exist)
 			{
-				VServer.Instance.RemoveEventCallback(EventCode.TOWER_START_FIGHT_SEARCH, OnGameEvent);
+				VServer.Instance.RemoveEventCallback(EventCode.MatchFound, OnGameEvent);
 			}
 		}
 		
@@ -129,7 +129,7 @@ namespace NordeRen
 		{
 			switch (eCode)
 			{
-				case EventCode.TOWER_START_FIGHT_SEARCH:
+				case EventCode.MatchFound:
 				{
 					// On a failed match the user is sent back and the callback stays registered
 					// until OnDestroy.
@@ -146,7 +146,7 @@ namespace NordeRen
 					{
 						// Unregistered after the first successful match event so a repeated event
 						// cannot run the match start twice.
-						VServer.Instance.RemoveEventCallback(EventCode.TOWER_START_FIGHT_SEARCH, OnGameEvent);
+						VServer.Instance.RemoveEventCallback(EventCode.MatchFound, OnGameEvent);
 					}
 				}
 				break;
@@ -159,7 +159,7 @@ namespace NordeRen
 			battleButton.gameObject.SetActive(false);
 			waitButton.gameObject.SetActive(true);
 			// The callback is registered before the request so a fast server reply is not missed.
-			VServer.Instance.AddEventCallback(EventCode.TOWER_START_FIGHT_SEARCH, OnGameEvent);
+			VServer.Instance.AddEventCallback(EventCode.MatchFound, OnGameEvent);
 			NordeRen.Instance.Clan.AttackTowerPoint(myCharacterUID, chosenTowerLevel, chosenSlotID);
 		}
 

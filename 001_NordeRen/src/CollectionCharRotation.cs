@@ -1,5 +1,3 @@
-using PRIDENIXTools.Singles;
-using TypeDefs.Resources.Chests;
 using UnityEngine;
 using NordeRen.StaticData;
 using CharacterType = TypeDefs.Collections.CharacterType;

@@ -3,7 +3,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Rewards;
 using TypeDefs.Character;
 using UnityEngine;
 using UnityEngine.Events;

@@ -3,13 +3,7 @@ using System.Ext;
 
 using NordeRen.Common.Defines;
 
-using MNetwork2;
-using TypeDefs.MultyPlayer;
-using TypeDefs.Global;
-using Photon;
-using Photon.Pun;
 
-using TypeDefs.GameLogic;
 
 using ExitGames.Client.Photon;
 using TypeDefs.Consumables;
@@ -51,7 +45,7 @@ namespace NordeRen {
 			// UseErrorCode key is checked.
 			if (error) return;
 			
-			byte useErrorCode = (byte)CCodes.TargetCodes.UseErrorCode;
+			byte useErrorCode = (byte)TypeDefs.Codes.ResponseParameterCode.BoolData;
 
 			if (response.Parameters.ContainsKey(useErrorCode))
 			{
@@ -74,7 +68,7 @@ namespace NordeRen {
 
 			GameLogger.Log("Use consumable response!", GameLogger.LogLevel.VERBOSE);
 
-			byte useErrorCode = (byte)CCodes.TargetCodes.UseErrorCode;
+			byte useErrorCode = (byte)TypeDefs.Codes.ResponseParameterCode.BoolData;
 
 			// A reply without this key logs nothing beyond the line above.
 			if (response.Parameters.ContainsKey(useErrorCode))

@@ -1,4 +1,3 @@
-using Game.Common;
 using TypeDefs.Combat;
 using UnityEngine;
 using UnityEngine.UI;

@@ -62,20 +62,20 @@ namespace NordeRen
         {
             if (AMonoSingleton<VServer>.Exist)
             {
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.START_BATTLE, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.TURN_RESULT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.SELECT_OPP, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.NEXT_TURN, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.COMBAT_END, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.USE_MOVE, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.USE_CONSUMABLE, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.EFFECT_AFFECT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.ADD_EFFECT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.REMOVE_EFFECT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.SPECIAL_ADD, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.SPECIAL_REMOVE, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.ADD_MANA, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.CHAT_MESSAGE, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.StartCombat, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnTurnResult, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnSelectOpponent, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnNextTurn, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnCombatEnd, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnUseSpecialMove, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnUseConsumable, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnEffectAffect, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnAddEffect, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnRemoveEffect, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnAddSpecials, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnRemoveSpecials, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.OnAddMana, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.SendSticker, OnGameEvent);
             }
 
             _consequense = new Queue<CombatEvent>();
@@ -99,9 +99,9 @@ namespace NordeRen
         {
             RefreshCombatState(newEvent);
 
-            if (newEvent.parameters.ContainsKey((byte) EventParameterCode.SENDER_ID))
+            if (newEvent.parameters.ContainsKey((byte) EventParameterCode.CombatCharID))
             {
-                _playerID = (int) newEvent.parameters[(byte) EventParameterCode.SENDER_ID];
+                _playerID = (int) newEvent.parameters[(byte) EventParameterCode.CombatCharID];
             }
 
             CombatCharacter myCharacter = _currentState.GetCharacterByID(_playerID);
@@ -122,7 +122,7 @@ namespace NordeRen
         /// </summary>
         private void RefreshCombatState(CombatEvent newEvent)
         {
-            var parameterCode = (byte) EventParameterCode.STATE;
+            var parameterCode = (byte) EventParameterCode.CombatState;
 
             if (newEvent.parameters.ContainsKey(parameterCode))
             {
@@ -145,7 +145,7 @@ namespace NordeRen
 
         private void RefreshTurnResult(CombatEvent newEvent)
         {
-            var parameterCode = (byte) EventParameterCode.TURN_CONSEQUENCES;
+            var parameterCode = (byte) EventParameterCode.TurnResult;
 
             if (newEvent.parameters.ContainsKey(parameterCode))
             {
@@ -202,7 +202,7 @@ namespace NordeRen
 
             CombatVisuals.UpdateTurnIndication(_currentState, _turnResultTime);
             CombatCharacter myCharacter = _currentState.GetCharacterByID(_playerID);
-            AMonoSingleton<CombatUI>.Instance.ShowUI(myCharacter, _currentPhase == CombatCharacter.Phase.MY_TURN,
+            AMonoSingleton<CombatUI>.Instance.ShowUI(myCharacter, _currentPhase == CombatCharacter.Phase.OFFENSE,
                 _currentState.GetOffender());
             SetAnimationState(AnimationState.WAITING);
             ProcessEnqueuedEvents();
@@ -342,20 +342,20 @@ namespace NordeRen
         {
             if (AMonoSingleton<VServer>.Exist)
             {
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.START_BATTLE, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.SELECT_OPP, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.TURN_RESULT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.NEXT_TURN, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.COMBAT_END, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.USE_MOVE, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.USE_CONSUMABLE, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.EFFECT_AFFECT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ADD_EFFECT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.REMOVE_EFFECT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.SPECIAL_ADD, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.SPECIAL_REMOVE, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ADD_MANA, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.CHAT_MESSAGE, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.StartCombat, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnSelectOpponent, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnTurnResult, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnNextTurn, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnCombatEnd, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnUseSpecialMove, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnUseConsumable, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnEffectAffect, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnAddEffect, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnRemoveEffect, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnAddSpecials, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnRemoveSpecials, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.OnAddMana, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.SendSticker, OnGameEvent);
             }
         }
 
@@ -430,7 +430,7 @@ namespace NordeRen
                                 // Only the first GEM entry of each reward list is counted, because
                                 // of the break. The base reward and the bonus reward add one each
                                 // at most.
-                                if (res.type == ResType.GEM)
+                                if (res.type == ResType.GEMS)
                                 {
                                     gemResult += res.count;
                                     break;
@@ -443,7 +443,7 @@ namespace NordeRen
                                 {
                                     Resource res = combatResult.bonusReward.ress[k];
 
-                                    if (res.type == ResType.GEM)
+                                    if (res.type == ResType.GEMS)
                                     {
                                         gemResult += res.count;
                                         break;
@@ -574,7 +574,7 @@ namespace NordeRen
             // one is already running; any other event starts one only if none is running and the
             // battle models are ready.
             if (!_processCombatEventCoroutineIsRunning && CombatVisuals != null && CombatVisuals.ModelsInitialized ||
-                eCode == EventCode.START_BATTLE)
+                eCode == EventCode.StartCombat)
             {
                 StartCoroutine(ProcessCombatEventCoroutine());
             }
@@ -642,16 +642,16 @@ namespace NordeRen
         {
             // The turn timestamp is taken on arrival, before the IN_TURN check, so a deferred
             // TURN_RESULT still carries the time it came in rather than the time it is replayed.
-            if (newEvent.eventCode == EventCode.TURN_RESULT)
+            if (newEvent.eventCode == EventCode.OnTurnResult)
             {
                 _turnResultTime = DateTime.Now;
             }
-            else if(newEvent.eventCode == EventCode.CHAT_MESSAGE)
+            else if(newEvent.eventCode == EventCode.SendSticker)
             {
                 ProcessSendStickerEvent(newEvent.parameters);
                 return;
             }
-            else if (newEvent.eventCode == EventCode.ADD_EFFECT)
+            else if (newEvent.eventCode == EventCode.OnAddEffect)
             {
                 // When SaveResurrectionEffect returns true, the visuals keep this effect and the
                 // usual add-effect handling is skipped for it.
@@ -671,43 +671,43 @@ namespace NordeRen
             {
                 switch (newEvent.eventCode)
                 {
-                    case EventCode.START_BATTLE:
+                    case EventCode.StartCombat:
                         ProcessStartCombatEvent(newEvent);
                         break;
-                    case EventCode.SELECT_OPP:
+                    case EventCode.OnSelectOpponent:
                         ProcessSelectOpponentEvent(newEvent);
                         break;
-                    case EventCode.NEXT_TURN:
+                    case EventCode.OnNextTurn:
                         ProcessNextTurnEvent(newEvent);
                         break;
-                    case EventCode.TURN_RESULT:
+                    case EventCode.OnTurnResult:
                         QueueTurnResults(newEvent);
                         break;
-                    case EventCode.COMBAT_END:
+                    case EventCode.OnCombatEnd:
                         ProcessCombatEndEvent(newEvent);
                         break;
-                    case EventCode.USE_MOVE:
+                    case EventCode.OnUseSpecialMove:
                         ProcessUseSpecialEvent(newEvent);
                         break;
-                    case EventCode.USE_CONSUMABLE:
+                    case EventCode.OnUseConsumable:
                         ProcessUseConsumableEvent(newEvent);
                         break;
-                    case EventCode.EFFECT_AFFECT:
+                    case EventCode.OnEffectAffect:
                         ProcessEffectAffectEvent(newEvent);
                         break;
-                    case EventCode.ADD_EFFECT:
+                    case EventCode.OnAddEffect:
                         ProcessAddRemoveEffect(newEvent, true);
                         break;
-                    case EventCode.REMOVE_EFFECT:
+                    case EventCode.OnRemoveEffect:
                         ProcessAddRemoveEffect(newEvent, false);
                         break;
-                    case EventCode.SPECIAL_ADD:
+                    case EventCode.OnAddSpecials:
                         ProcessAddSpecials(newEvent);
                         break;
-                    case EventCode.SPECIAL_REMOVE:
+                    case EventCode.OnRemoveSpecials:
                         ProcessRemoveSpecials(newEvent);
                         break;
-                    case EventCode.ADD_MANA:
+                    case EventCode.OnAddMana:
                         ProcessAddManaEvent(newEvent);
                         break;
                 }
@@ -720,15 +720,15 @@ namespace NordeRen
 
         private CombatEvent ProcessEventObject(CombatEvent newEvent)
         {
-            newEvent.FillInTheField(EventParameterCode.STATE, ref newEvent.cState);
-            newEvent.FillInTheField(EventParameterCode.CC, ref newEvent.cc);
-            newEvent.FillInTheField(EventParameterCode.TURN_CONSEQUENCES, ref newEvent.turnResult);
-            newEvent.FillInTheField(EventParameterCode.USE_SPECIAL, ref newEvent.useMove);
-            newEvent.FillInTheField(EventParameterCode.EFFECT_AFFECT, ref newEvent.effectAffect);
-            newEvent.FillInTheField(EventParameterCode.EFFECT, ref newEvent.effect);
-            newEvent.FillInTheField(EventParameterCode.SMBASE, ref newEvent.smBase);
-            newEvent.FillInTheField(EventParameterCode.COMBAT_END, ref newEvent.combatResult);
-            newEvent.FillInTheField(EventParameterCode.SELECT_OPPONENT, ref newEvent.selectInfo);
+            newEvent.FillInTheField(EventParameterCode.CombatState, ref newEvent.cState);
+            newEvent.FillInTheField(EventParameterCode.CombatCharObject, ref newEvent.cc);
+            newEvent.FillInTheField(EventParameterCode.TurnResult, ref newEvent.turnResult);
+            newEvent.FillInTheField(EventParameterCode.UseMove, ref newEvent.useMove);
+            newEvent.FillInTheField(EventParameterCode.EffectAffect, ref newEvent.effectAffect);
+            newEvent.FillInTheField(EventParameterCode.EffectObj, ref newEvent.effect);
+            newEvent.FillInTheField(EventParameterCode.SMBaseObj, ref newEvent.smBase);
+            newEvent.FillInTheField(EventParameterCode.CombatResult, ref newEvent.combatResult);
+            newEvent.FillInTheField(EventParameterCode.SelectOpponentInfo, ref newEvent.selectInfo);
 
             return newEvent;
         }
@@ -749,7 +749,7 @@ namespace NordeRen
             
             CombatCharacter myCharacter = _currentState.GetCharacterByID(_playerID);
             AMonoSingleton<CombatUI>.Instance.InitUI(_currentPhase, myCharacter, OnEndTurnClick, OnConsumableClick, OnSpecialMoveClick,
-                _currentState.teams, _currentState.GetCharacterByID(_currentEnemyID), _currentPhase == CombatCharacter.Phase.MY_TURN);
+                _currentState.teams, _currentState.GetCharacterByID(_currentEnemyID), _currentPhase == CombatCharacter.Phase.OFFENSE);
             CombatVisuals.UpdateTurnIndication(_currentState, _turnResultTime);
             
             if (AMonoSingleton<TutorialManager>.Exist &&
@@ -966,7 +966,7 @@ namespace NordeRen
                     if (cc.id == _playerID)
                     {
                         AMonoSingleton<CombatUI>.Instance.UpdateBottomPanel(cc,
-                            cc.phase == CombatCharacter.Phase.MY_TURN);
+                            cc.phase == CombatCharacter.Phase.OFFENSE);
                     }
                 }
             }
@@ -1021,14 +1021,14 @@ namespace NordeRen
             CombatVisuals.KIllOnNextTurn(_currentState);
             
             CombatCharacter myCharacter = _currentState.GetCharacterByID(_playerID);
-            AMonoSingleton<CombatUI>.Instance.ShowUI(myCharacter, _currentPhase == CombatCharacter.Phase.MY_TURN, _currentState.GetOffender());
+            AMonoSingleton<CombatUI>.Instance.ShowUI(myCharacter, _currentPhase == CombatCharacter.Phase.OFFENSE, _currentState.GetOffender());
             CombatVisuals.UpdateTurnIndication(_currentState, _turnResultTime);
             CombatVisuals.UpdateDmgArmorOnNewTurn(_currentState);
             SetAnimationState(AnimationState.THINKING);
 
             if (AMonoSingleton<TutorialManager>.Exist &&
                 AMonoSingleton<TutorialManager>.Instance.TutorialIsInProgress &&
-                newEvent.cState.GetCharacterByID(_playerID).phase == CombatCharacter.Phase.MY_TURN)
+                newEvent.cState.GetCharacterByID(_playerID).phase == CombatCharacter.Phase.OFFENSE)
             {
                 AMonoSingleton<TutorialManager>.Instance.ChangeTutorLocalStep();
             }
@@ -1048,8 +1048,8 @@ namespace NordeRen
 
         private void ProcessSendStickerEvent(Dictionary<byte, object> parameters)
         {
-            byte senderIDParam = (byte)EventParameterCode.SENDER_ID;
-            byte stickerIDParam = (byte)EventParameterCode.STICKER_ID;
+            byte senderIDParam = (byte)EventParameterCode.CombatCharID;
+            byte stickerIDParam = (byte)EventParameterCode.StickerType;
             
             if (parameters.ContainsKey(senderIDParam) && parameters.ContainsKey(stickerIDParam))
             {
@@ -1063,7 +1063,7 @@ namespace NordeRen
                 bool fromUsing = stickerID == StickerType.SUPPLY &&
                                  ((_animationState == AnimationState.THINKING || _animationState == AnimationState.WAITING ||
                                    (_animationState == AnimationState.USING &&
-                                    !(_currentPhase == CombatCharacter.Phase.MY_TURN))));
+                                    !(_currentPhase == CombatCharacter.Phase.OFFENSE))));
                 CombatVisuals.ShowSticker(senderID, stickerID, fromUsing);
             }
             

@@ -40,8 +40,8 @@ namespace NordeRen
             }
             // Only the PlayerTurn phase counts as the player's turn here. The bottom panel and end
             // button follow the same flag.
-            UpdateBottomPanel(player, currentPhase == CombatCharacter.Phase.PlayerTurn);
-            UpdateEndTurnButton(currentPhase == CombatCharacter.Phase.PlayerTurn, player.phase, player.waitTurns);
+            UpdateBottomPanel(player, currentPhase == CombatCharacter.Phase.OFFENSE);
+            UpdateEndTurnButton(currentPhase == CombatCharacter.Phase.OFFENSE, player.phase, player.waitTurns);
         }
 
         public void ShowUI(CombatCharacter cc, bool isTurnOn, CombatCharacter offenderCC)

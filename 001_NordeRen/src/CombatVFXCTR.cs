@@ -146,7 +146,7 @@ namespace NordeRen
         /// </summary>
         /// <param name="sm"></param>
         /// <param name="parent"></param>
-        public void UseSM(Specials.UseMove sm, Transform parent, Transform parent_2 = null)
+        public void UseSM(TypeDefs.Character.Specials.UseMove sm, Transform parent, Transform parent_2 = null)
         {
             // Prefabs without a CombatVFXObject are never spawned, since the spawn location is
             // read from that component.
@@ -177,7 +177,7 @@ namespace NordeRen
         /// </summary>
         /// <param name="sm"></param>
         /// <param name="parent"></param>
-        public void UseConsum(Specials.UseMove sm, Transform parent, Transform parent_2 = null)
+        public void UseConsum(TypeDefs.Character.Specials.UseMove sm, Transform parent, Transform parent_2 = null)
         {
             if (sm == null || string.IsNullOrEmpty(sm.moveID))
                 return;
@@ -249,7 +249,7 @@ namespace NordeRen
         /// <param name="eAffect"> Recieved effect affection to visualize. </param>
         /// <param name="parent"> Should be CC avatar. </param>
         /// <param name="cc"></param>
-        public void EffectAffect(Effects.EffectAffect eAffect, Transform parent, CombatCharacter cc = null)
+        public void EffectAffect(TypeDefs.Combat.Effects.EffectAffect eAffect, Transform parent, CombatCharacter cc = null)
         {
             if (eAffect == null || eAffect.deltaHP == 0)
                 return;
@@ -504,7 +504,7 @@ namespace NordeRen
         /// <summary>
         /// A UID match wins over a type match; returns null when neither exists.
         /// </summary>
-        GameObject GetSMPrefab(Specials.UseMove sm)
+        GameObject GetSMPrefab(TypeDefs.Character.Specials.UseMove sm)
         {
             GameObject prefab = null;
 

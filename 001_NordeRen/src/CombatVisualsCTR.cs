@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using TypeDefs.Combat;
 using UnityEngine.Events;
 using TypeDefs.Character;
-using Security.DDJson;
 using TypeDefs.Combat.Effects;
 using TypeDefs.Character.Specials;
 using TypeDefs.General.Matchmaking;
@@ -93,7 +92,7 @@ namespace NordeRen
 
             if (_combatType != TypeDefs.Combat.ArenaProperties.CombatType.DUEL && currentState.selectInfo != null)
             {
-                ShowSelectOpponentButtons(currentState.selectInfo.possibleOpponents, playerCharacter.phase == CombatCharacter.Phase.SELECT_OPPONENT);
+                ShowSelectOpponentButtons(currentState.selectInfo.possibleOpponents, playerCharacter.phase == CombatCharacter.Phase.SELECT_OPP);
             }
 
             _modelsInitialized = true;
@@ -740,7 +739,7 @@ namespace NordeRen
                     }
 
                     character.GetComponent<PlayerTimer>().SetIndication(newState.phase);
-                    if (newState.phase == CombatCharacter.Phase.OFFENSE || newState.phase == CombatCharacter.Phase.SELECT_OPPONENT)
+                    if (newState.phase == CombatCharacter.Phase.OFFENSE || newState.phase == CombatCharacter.Phase.SELECT_OPP)
                     {
                         character.GetComponent<PlayerTimer>().TurnIndicationOn(newState.remainedTurnTime, timerTime);
                         if (newState.ID == _playerID)
@@ -755,7 +754,7 @@ namespace NordeRen
                 }
                 else
                 {
-                    character.GetComponent<PlayerTimer>().SetIndication(CombatCharacter.Phase.NO_STATUS);
+                    character.GetComponent<PlayerTimer>().SetIndication(CombatCharacter.Phase.NONE);
                 }
             }
         }
@@ -777,7 +776,7 @@ namespace NordeRen
                     {
                         // These phases are written into the passed state objects, so the caller
                         // sees the changed phases afterwards.
-                        newState.phase = CombatCharacter.Phase.SELECT_OPPONENT;
+                        newState.phase = CombatCharacter.Phase.SELECT_OPP;
                         character.GetComponent<PlayerTimer>().TurnIndicationOn(newState.remainedTurnTime, timerTime);
 
                         if (newState.ID == _playerID)
@@ -791,13 +790,13 @@ namespace NordeRen
                     }
                     else
                     {
-                        newState.phase = CombatCharacter.Phase.NO_STATUS;
+                        newState.phase = CombatCharacter.Phase.NONE;
                     }
                     character.GetComponent<PlayerTimer>().SetIndication(newState.phase);
                 }
                 else
                 {
-                    character.GetComponent<PlayerTimer>().SetIndication(CombatCharacter.Phase.NO_STATUS);
+                    character.GetComponent<PlayerTimer>().SetIndication(CombatCharacter.Phase.NONE);
                 }
             }
         }
@@ -856,7 +855,7 @@ namespace NordeRen
                     model.GetComponent<BoxCollider>().enabled = true;
                 }
 
-                model.GetComponent<PlayerTimer>().SetIndication(CombatCharacter.Phase.NO_STATUS);
+                model.GetComponent<PlayerTimer>().SetIndication(CombatCharacter.Phase.NONE);
                 opponentsPos.Add(model.transform);
             }
 

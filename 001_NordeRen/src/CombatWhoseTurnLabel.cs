@@ -112,7 +112,7 @@ namespace NordeRen
                 Hide(button.transform);
                 if (_isGroupFight)
                 {
-                    if (phase == TypeDefs.Combat.CombatCharacter.Phase.SelectTarget)
+                    if (phase == TypeDefs.Combat.CombatCharacter.Phase.SELECT_OPP)
                     {
                         Show(selectTarget.transform);
                         Hide(waitTurnsContainer.transform);

@@ -52,7 +52,7 @@ namespace NordeRen
                 var lockImage = bcgrImage.transform.GetChild(1);
                 lockImage.gameObject.SetActive(true);
                 bcgrImage.enabled = false;
-                resNeedLock.Init(new Resource(ResType.Rating, targetRating, -1), false, true, false);
+                resNeedLock.Init(new Resource(ResType.RATING, targetRating, -1), false, true, false);
             }
         }
 

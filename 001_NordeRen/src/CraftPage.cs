@@ -2,18 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Codes;
-using Core.Analytics;
-using I2.Loc;
 using TypeDefs.Boosts;
 using TypeDefs.Character;
-using Purchasing;
 using TypeDefs;
 using TypeDefs.Codes;
 using TypeDefs.Craft;
 using TypeDefs.League;
 using TypeDefs.Resources;
-using TypeDefs.SpecialOffer;
 using TypeDefs.Utils;
 using UnityEngine;
 using UnityEngine.Events;
@@ -109,7 +104,7 @@ namespace NordeRen {
 
         private void OnDestroy() {
             if (VServer.Exist) {
-                VServer.Instance.RemoveEventCallback(EventCode.BREAK_GEAR, OnGearBreakEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.GearBreak, OnGearBreakEvent);
             }
 
             if (NordeRen.Exist) {
@@ -122,7 +117,7 @@ namespace NordeRen {
                 backButton.onClick.AddListener(backCallback);
             }
             
-            VServer.Instance.AddEventCallback(EventCode.BREAK_GEAR, OnGearBreakEvent);
+            VServer.Instance.AddEventCallback(EventCode.GearBreak, OnGearBreakEvent);
             NordeRen.Instance.User.onGearSellEvent += OnSellGearResponse;
         }
         
@@ -131,7 +126,7 @@ namespace NordeRen {
         /// gear list is left in place.
         /// </summary>
         private void OnGearBreakEvent(EventCode eCode, Dictionary<byte , object> parameters) {
-            if (eCode != EventCode.BREAK_GEAR) {
+            if (eCode != EventCode.GearBreak) {
                 return;
             }
             const byte code = (byte) ParameterCode.GEAR;

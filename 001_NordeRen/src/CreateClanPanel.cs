@@ -1,5 +1,4 @@
 using System;
-using Codes;
 using TypeDefs.Clans.ClanData;
 using TypeDefs.Clans.InfoSettings;
 using TypeDefs.Resources;

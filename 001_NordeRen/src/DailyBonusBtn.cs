@@ -1,4 +1,3 @@
-using PRIDENIXTools.Singles;
 using UnityEngine;
 using NordeRen;
 

@@ -62,7 +62,7 @@ namespace NordeRen
 						case ShopEntry.ShopEntryType.SM:
 							inst.InitSM(offerEntry.reward.sms[0].uid, offerEntry.reward.sms[0].weight, false);
 							break;
-						case ShopEntry.ShopEntryType.RESOURCE:
+						case ShopEntry.ShopEntryType.RES:
 							inst.InitRes(offerEntry.reward.ress[0], false);
 							break;
 					}

@@ -3,10 +3,8 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TypeDefs.Character;
 using TypeDefs.Craft;
-using VGN.GamePlay;
 using UnityEngine.Events;
 using System;
-using VGN.Common;
 
 namespace NordeRen
 {

@@ -1,7 +1,6 @@
 using TypeDefs;
 using TypeDefs.Craft;
 using TypeDefs.Resources;
-using TypeDefs.Special_Features;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
@@ -113,7 +112,7 @@ namespace NordeRen
             IsMySlot      = isMySlot;
             _isAvailable  = isAvailable;
             _elementType  = elementType;
-            if (elementType == EditSpecConsumSubpanel.ElementType.SPECIAL_MOVE)
+            if (elementType == EditSpecConsumSubpanel.ElementType.SMOVE)
             {
                 if (smContainer != null)
                 {
@@ -176,7 +175,7 @@ namespace NordeRen
                 {
                     emptyGearContainer.SetActive(false);
                 }
-                else if (_elementType == EditSpecConsumSubpanel.ElementType.SPECIAL_MOVE && Item != null)
+                else if (_elementType == EditSpecConsumSubpanel.ElementType.SMOVE && Item != null)
                 {
                     smBorder.SetActive(false);
                 }
@@ -286,7 +285,7 @@ namespace NordeRen
                 {
                     emptyGearContainer.SetActive(false);
                 }
-                else if (_elementType == EditSpecConsumSubpanel.ElementType.SPECIAL_MOVE)
+                else if (_elementType == EditSpecConsumSubpanel.ElementType.SMOVE)
                 {
                     smBorder.SetActive(false);
                 }
@@ -301,7 +300,7 @@ namespace NordeRen
                 {
                     emptyGearContainer.SetActive(true);
                 }
-                else if (_elementType == EditSpecConsumSubpanel.ElementType.SPECIAL_MOVE)
+                else if (_elementType == EditSpecConsumSubpanel.ElementType.SMOVE)
                 {
                     smBorder.SetActive(true);
                 }
@@ -326,7 +325,7 @@ namespace NordeRen
             {
                 emptyGearContainer.SetActive(false);
             }
-            else if (_elementType == EditSpecConsumSubpanel.ElementType.SPECIAL_MOVE)
+            else if (_elementType == EditSpecConsumSubpanel.ElementType.SMOVE)
             {
                 smBorder.SetActive(false);
             }

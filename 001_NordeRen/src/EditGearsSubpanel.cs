@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TypeDefs;
 using TypeDefs.Character;
 using TypeDefs.Craft;
-using TypeDefs.Leaderboards;
 using TypeDefs.League;
 using TypeDefs.Resources;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using TypeDefs;
 using TypeDefs.Character;
-using TypeDefs.Special_Features;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using DG.Tweening.Core.Enums;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using TypeDefs.Arena;
 using TypeDefs.Challenge;
 using TypeDefs.General;
 using TypeDefs.Resources;
@@ -184,7 +183,7 @@ namespace NordeRen
 				lockedChallengeContainer.SetActive(true);
 				// The lock shows the rating required by the unlock league, taken from the league
 				// config.
-				lockedNeedRes.Init(new Resource(ResType.LEAGUE_POINTS, VConfigs.Instance.GetLeagueInfo(teamPvPLeagueUnlock).ratingReq));
+				lockedNeedRes.Init(new Resource(ResType.RATING, VConfigs.Instance.GetLeagueInfo(teamPvPLeagueUnlock).ratingReq));
 				SetButton(button, false);
 				return false;
 			}

@@ -190,7 +190,7 @@ namespace NordeRen
 				timerContainer.SetActive(false);
 				storyTitleLabel.gameObject.SetActive(false);
 				lockPart.SetActive (true);
-				lockedNeedRes.Init (new Resources.Resource (Resources.ResType.Trophies, lockLeagueInfo.ratingReq, -1), false, true, false);
+				lockedNeedRes.Init (new Resources.Resource (Resources.ResType.RATING, lockLeagueInfo.ratingReq, -1), false, true, false);
 			}
 		}
 

@@ -62,7 +62,7 @@ namespace NordeRen
 		void OnDestroy()
 		{
 			if (AMonoSingleton<VServer>.Exist)
-				AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.Player, OnGameEvent);
+				AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.ConfirmFriendInvite, OnGameEvent);
 
 			if (AMonoSingleton<SocialManager>.Exist)
 			{
@@ -85,7 +85,7 @@ namespace NordeRen
 			SetLoading(true);
 
 			if (AMonoSingleton<VServer>.Exist)
-				AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.Player, OnGameEvent);
+				AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.ConfirmFriendInvite, OnGameEvent);
 			if (AMonoSingleton<SocialManager>.Exist)
 			{
 				AMonoSingleton<SocialManager>.Instance.friendAddedEvent += ProcessNewFriendView;
@@ -115,11 +115,11 @@ namespace NordeRen
 		/// </summary>
 		private void OnGameEvent(TypeDefs.Codes.EventCode eCode, Dictionary<byte, object> parameters)
 		{
-			if (eCode == TypeDefs.Codes.EventCode.Player)
+			if (eCode == TypeDefs.Codes.EventCode.ConfirmFriendInvite)
 			{
-				if (parameters.ContainsKey((byte)TypeDefs.Codes.OperationsParameterCode.UserInfo))
+				if (parameters.ContainsKey((byte)TypeDefs.Codes.EventParameterCode.Friend))
 				{
-					TypeDefs.General.UserInfo uInfo = TypeDefs.Utils.Serializable<TypeDefs.General.UserInfo>.FromByteArray((byte[])parameters[(byte)TypeDefs.Codes.OperationsParameterCode.UserInfo]);
+					TypeDefs.General.UserInfo uInfo = TypeDefs.Utils.Serializable<TypeDefs.General.UserInfo>.FromByteArray((byte[])parameters[(byte)TypeDefs.Codes.EventParameterCode.Friend]);
 					ProcessNewFriendView(uInfo);
 				}
 			}

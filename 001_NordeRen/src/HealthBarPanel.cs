@@ -79,7 +79,7 @@ namespace NordeRen
 
 		public void InitHPPanel(CombatCharacter cc, int myTeamID, Transform ancor, float offset, PlayerInfo playerInfo, UnityAction<int> selectOpponentCallback = null)
 		{
-			_baseDamage = cc.GetMFValue(ModifierType.DAMAGE);
+			_baseDamage = cc.GetMFValue(ModifierType.DMG);
 			ancorPoint = ancor;
 
 			if(offset != 0.0f)

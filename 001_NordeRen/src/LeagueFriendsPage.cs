@@ -63,7 +63,7 @@ namespace NordeRen
             {
                 // The callback is removed so a response arriving after this page is destroyed is
                 // not delivered to it.
-                AMonoSingleton<VServer>.Instance.RemoveOpCallback(TypeDefs.Codes.OperationCode.GET_FRIENDS_TOP, OnGetFriendsTopResponse);
+                AMonoSingleton<VServer>.Instance.RemoveOpCallback(TypeDefs.Codes.OperationCode.GetFriendsTop, OnGetFriendsTopResponse);
             }
         }
 

@@ -259,7 +259,7 @@ namespace NordeRen
         // Rating Part //
         private void SetRatingSlider(int ratingReq, int nextLeagueReqRating, bool isNew)
         {
-            int rating = NordeRen.Instance.User.GetResCount(ResType.LEAGUE_RATING);
+            int rating = NordeRen.Instance.User.GetResCount(ResType.RATING);
             // Reset here because this is the first place Init decides whether the card is closed.
             _isClosed = false;
 

@@ -6,7 +6,6 @@ using TypeDefs;
 using TypeDefs.Clans;
 using TypeDefs.Consumables;
 
-using Localization;
 
 using ClanEventType = TypeDefs.Clans.ClanData.ClanEventData.EventType;
 
@@ -49,7 +48,7 @@ public class LocalNotificationController
                 {
                     // Free and paid chests each have one slot, so with several chests the last one
                     // in the list wins.
-                    AddChestNotification(tSlots[i].remainedTime, tSlots[i].cType == ChestInfo.ChestType.Free);
+                    AddChestNotification(tSlots[i].remainedTime, tSlots[i].cType == ChestInfo.ChestType.FREE);
                 }
             }
         }
@@ -110,7 +109,7 @@ public class LocalNotificationController
 
     public void AddChestNotification(int secondsTillOpen, bool isFree)
     {
-        var nType = isFree ? NotificationType.GOOD_CHEST_FREE : NotificationType.GOOD_CHEST_PAID;
+        var nType = isFree ? NotificationType.FREE_CHEST : NotificationType.PAID_CHEST;
         if (impl != null)
         {
             // Only a negative value removes a pending chest reminder; zero schedules one for now.
@@ -155,7 +154,7 @@ public class LocalNotificationController
         {
             // Relies on NONE being the last enum value, with the types numbered from 0 without
             // gaps.
-            for (int i = 0; i < (int)NotificationType.NONE; i++)
+            for (int i = 0; i < (int)NotificationType.notif_types_amount; i++)
             {
                 impl.Cancel(i);
             }

@@ -93,12 +93,12 @@ namespace NordeRen {
 									"Um das Spiel zu starten, muss der Zugriff auf den Gerätespeicher gewährt werden, damit deine Profil- und Shopdaten gespeichert werden können. Die App wird deine persönlichen Daten, Kontakte oder andere Daten NICHT lesen. Ohne Zugriff der App auf den Gerätespeicher wirst du nicht spielen können.",
 									"Weiter", "Zugriffsfehler", "Unter App-Einstellungen -> Berechtigungen können Sie der App den Zugriff auf ihren Gerätespeicher erlauben.", "EINSTELLUNGEN", "ABBRECHEN", "Erneut versuchen"}}, 
 			//ES
-			{ Lang.ES, new string[] {"Cargando", "Espera", "El juego está en mantenimiento. Vuelve más tarde. :)", "Cerrar", "Necesitas una conexión estable a Internet.",
+			{ Lang.ES_EU, new string[] {"Cargando", "Espera", "El juego está en mantenimiento. Vuelve más tarde. :)", "Cerrar", "Necesitas una conexión estable a Internet.",
 									"Permiso requerido",
 									"Para iniciar el juego, debes conceder acceso a la memoria de tu dispositivo para guardar los datos de tu perfil y de la tienda. La aplicación NO verá tus datos personales, contactos ni ningún otro dato. No podrás jugar si la aplicación no tiene acceso a la memoria del dispositivo.",
 									"Continuar", "Error de acceso", "Puedes hacerlo en Ajustes - Permisos.", "AJUSTES", "CANCELAR", "Reintentar"}}, 
 			//ES-419
-			{ Lang.ES419, new string[] {"Cargando", "Por favor, espera.", "El juego está en mantenimiento. Regresa más adelante. :)", "Cerrar", "Necesitas una conexión estable a Internet.",
+			{ Lang.ES_LATAM, new string[] {"Cargando", "Por favor, espera.", "El juego está en mantenimiento. Regresa más adelante. :)", "Cerrar", "Necesitas una conexión estable a Internet.",
 									"Permiso requerido",
 									"Para iniciar el juego, debes permitir acceso a la memoria de tu dispositivo para guardar los datos de tu perfil y de la tienda. La aplicación NO verá tus datos personales, contactos ni ningún otro dato. No podrás jugar si la aplicación no tiene acceso a la memoria del dispositivo.",
 									"Continuar", "Error de acceso", "Puedes hacerlo en Ajustes - Permisos.", "CONFIGURACIÓN", "CANCELAR", "Reintentar"}}, 
@@ -113,12 +113,12 @@ namespace NordeRen {
 									"Aby rozpocząć grę, musisz zezwolić na dostęp do pamięci urządzenia w celu zapisania Twojego profilu i danych sklepu. Aplikacja NIE uzyska dostępu do Twoich danych osobowych, kontaktów ani żadnych innych danych. Bez dostępu do pamięci urządzenia nie ma możliwości grania.",
 									"Kontynuuj", "Błąd dostępu", "Żeby go włączyć, wejdź w Ustawienia aplikacji - uprawnienia.", "USTAWIENIA", "ANULUJ", "Spróbuj ponownie"}}, 
 			//PT
-			{ Lang.PT, new string[] {"A carregar", "Aguarda", "O jogo está em manutenção. Volta mais tarde. :)", "Fechar", "É necessária uma ligação à Internet estável.",
+			{ Lang.PT_EU, new string[] {"A carregar", "Aguarda", "O jogo está em manutenção. Volta mais tarde. :)", "Fechar", "É necessária uma ligação à Internet estável.",
 									"É necessária autorização",
 									"Para iniciar o jogo, deve conceder acesso à memória do dispositivo para guardar os seus dados de perfil e de compra. A aplicação NÃO verá os seus dados pessoais, contactos nem outros dados. Não poderá jogar se a aplicação não tiver acesso à memória do dispositivo.",
 									"Continuar", "Erro de acesso", "Para ativar, vai a Definições de Aplicações - Permissões.", "CONFIGURAÇÕES", "CANCELAR", "Tentar novamente"}}, 
 			//PT-BR
-			{ Lang.PTBR, new string[] {"Carregando", "Aguarde", "O jogo está em manutenção. Verifique de novo mais tarde. :)", "Fechar", "É necessária uma conexão estável à Internet.",
+			{ Lang.PT_BR, new string[] {"Carregando", "Aguarde", "O jogo está em manutenção. Verifique de novo mais tarde. :)", "Fechar", "É necessária uma conexão estável à Internet.",
 									"É necessária permissão",
 									"Para iniciar o jogo, você deve conceder acesso à memória do dispositivo para salvar seus dados de perfil e de compra. O aplicativo NÃO verá seus dados pessoais, contatos nem outros dados. Você não poderá jogar se o aplicativo não tiver acesso à memória do dispositivo.",
 									"Continuar", "Erro de acesso", "Para autorizar, vá até Configurações de Aplicativo - Permissões.", "CONFIGURAÇÕES", "CANCELAR", "Repetir"}}, 
@@ -128,7 +128,7 @@ namespace NordeRen {
 									"Untuk memulakan permainan, anda mesti memberi akses kepada memori peranti anda untuk menyimpan profil dan data kedai anda. Aplikasi TIDAK akan membaca data peribadi, kenalan atau sebarang data anda yang lain. Anda tidak akan dapat bermain jika aplikasi tidak mempunyai akses ke memori peranti.",
 									"Teruskan", "Ralat akses", "Untuk menghidupkannya, pergi ke Tetapan Aplikasi - Kebenaran.", "TETAPAN", "BATAL", "Cuba semula"}}, 
 			//VN
-			{ Lang.VN, new string[] {"Đang tải", "Vui lòng chờ", "Game hiện đang được bảo trì. Vui lòng kiểm tra lại sau :)", "Đóng", "Cần có kết nối internet ổn định",
+			{ Lang.VI, new string[] {"Đang tải", "Vui lòng chờ", "Game hiện đang được bảo trì. Vui lòng kiểm tra lại sau :)", "Đóng", "Cần có kết nối internet ổn định",
 									"Cần có quyền",
 									"Để bắt đầu trò chơi, bạn phải trao quyền truy cập bộ nhớ thiết bị của bạn để lưu hồ sơ và dữ liệu cửa hàng. Ứng dụng sẽ KHÔNG xem dữ liệu cá nhân, danh bạ hoặc bất kỳ dữ liệu nào khác. Bạn sẽ không thể chơi nếu ứng dụng không có quyền truy cập bộ nhớ thiết bị.",
 									"Tiếp tục", "Lỗi truy cập", "Để cho phép sự truy cập này, vào phần Cài đặt - Quyền truy cập.", "TÙY CHỈNH", "HỦY", "Thử lại"}}, 
@@ -138,7 +138,7 @@ namespace NordeRen {
 									"To start the game, you must give access to your device's memory to save your profile and shop data. The app will NOT see your personal data, contacts or any other data. You won't be able to play if the app doesn't have access to device memory.",
 									"Continue", "ข้อผิดพลาดในการเข้าถึง", "To switch it on, go to App Settings - Permissions.", "การตั้งค่า", "ยกเลิก", "ลองอีกครั้ง"}}, 
 			//ZH-Hans
-			{ Lang.ZHHans, new string[] {"正在载入", "请稍候", "游戏正在维护中。请稍后回来：）", "关闭", "需要稳定的网络连接",
+			{ Lang.ZH_S, new string[] {"正在载入", "请稍候", "游戏正在维护中。请稍后回来：）", "关闭", "需要稳定的网络连接",
 									"需要权限",
 									"要开始游戏，你必须允许访问你的设备内存和保存你的个人资料和购物数据。应用不会看到你的个人数据、联系方式或任何其它数据。如果应用不能访问设备内存的话，你不能玩耍。",
 									"继续", "访问出错", "若本应用无权访问设备的内存，您将无法进行游戏。请前往“应用设置”->“权限”界面进行授权。", "背景", "取消", "重试"}}, 
@@ -168,7 +168,7 @@ namespace NordeRen {
 									"Oyunu başlatmak için, profilinin ve alışveriş verilerinin kaydedilebilmesi için cihazının belleğine erişim izni vermelisin. Uygulama kişisel verilerini, kişilerini veya diğer verileri görmez. Uygulama cihazın belleğine erişemezse oyunu oynayamazsın.",
 									"Devam et", "Erişim Hatası", "İzin vermek için bu uygulamanın Ayarlar -- İzinler ekranına git.", "AYARLAR", "İPTAL", "Tekrar dene"}}, 
 			//ZH
-			{ Lang.ZH, new string[] {"載入中", "請稍候", "遊戲正在維護中。請稍後再回來：）", "關閉", "必需擁有穩定的網路連線",
+			{ Lang.ZH_T, new string[] {"載入中", "請稍候", "遊戲正在維護中。請稍後再回來：）", "關閉", "必需擁有穩定的網路連線",
 									"需要授權",
 									"要開始遊戲，你必需先授權使用裝置的記憶體來儲存你的檔案和商店數據。這個應用程式「不會」查看你的個人數據、聯絡人或是其他數據。若應用程式無法存取你的裝置記憶體，你將無法進行遊戲。",
 									"繼續", "存取發生錯誤", "如果應用程式沒有裝置記憶體存取權限，您無法玩遊戲。要啟用，前往應用程式的設定-授權。", "設置", "取消", "重試"}}, 
@@ -207,9 +207,9 @@ namespace NordeRen {
 				case SystemLanguage.German:
 					return Lang.DE;
 				case SystemLanguage.Spanish:
-					return Lang.ES;
+					return Lang.ES_EU;
 				case SystemLanguage.Portuguese:
-					return Lang.PT;
+					return Lang.PT_EU;
 				case SystemLanguage.Polish:
 					return Lang.PL;
 				case SystemLanguage.French:
@@ -219,11 +219,11 @@ namespace NordeRen {
 				case SystemLanguage.Turkish:
 					return Lang.TR;
 				case SystemLanguage.ChineseTraditional:
-					return Lang.ZH;
+					return Lang.ZH_T;
 				case SystemLanguage.ChineseSimplified:
-					return Lang.ZHHans;
+					return Lang.ZH_S;
 				case SystemLanguage.Vietnamese:
-					return Lang.VN;
+					return Lang.VI;
 				case SystemLanguage.Thai:
 					return Lang.TH;
 				case SystemLanguage.Indonesian:

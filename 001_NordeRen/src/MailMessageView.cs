@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using TypeDefs.Utils;
 using UnityEngine.Events;
 using TypeDefs.Social;
-using TypeDefs.KingsRating;
 
 namespace NordeRen
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TypeDefs.Consumables;
 using System;
-using TypeDefs.Chars;
 
 namespace NordeRen
 {

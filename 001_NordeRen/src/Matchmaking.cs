@@ -7,18 +7,9 @@ using TypeDefs.Challenge;
 using TypeDefs.Codes;
 using TypeDefs.Combat;
 using TypeDefs.Combat.Logic;
-using TypeDefs.Combat.Results;
-using TypeDefs.Effects;
 using TypeDefs.General;
 using TypeDefs.General.Matchmaking;
-using TypeDefs.Leaderboard;
-using TypeDefs.OfflineUser;
-using TypeDefs.PvE;
-using TypeDefs.ResourceManagement;
-using TypeDefs.Room;
 using TypeDefs.Utils;
-using TypeDefs.Vegas;
-using TypeDefs.Weapon;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -40,11 +31,11 @@ namespace NordeRen
         /// </summary>
         public Matchmaking()
         {
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.INVITE_TO_PARTY_EVENT, OnGameEvent);
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.INVITE_TO_COMBAT_EVENT, OnGameEvent);
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.INVITE_TO_COMBAT_CANCEL_UPDATE_EVENT, OnGameEvent);
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.FRIEND_ROOM_READY_UPDATE_EVENT, OnGameEvent);
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.CHALLENGE_RATING_EVENT, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.InviteToParty, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.FriendChallenge, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.CancelChallenge, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.FriendRoomReady, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.ChallengeRating, OnGameEvent);
         }
 
         /// <summary>
@@ -55,11 +46,11 @@ namespace NordeRen
         {
             if (AMonoSingleton<VServer>.Exist)
             {
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.INVITE_TO_PARTY_EVENT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.INVITE_TO_COMBAT_EVENT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.INVITE_TO_COMBAT_CANCEL_UPDATE_EVENT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.FRIEND_ROOM_READY_UPDATE_EVENT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.CHALLENGE_RATING_EVENT, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.InviteToParty, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.FriendChallenge, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.CancelChallenge, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.FriendRoomReady, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.ChallengeRating, OnGameEvent);
             }
         }
 
@@ -307,7 +298,7 @@ namespace NordeRen
                 trParam.Add((byte)ParameterCode.KILLS, response.Parameters[mKillsCode]);
                 trParam.Add((byte)ParameterCode.EFFECTS, response.Parameters[mEffectsCode]);
                 // This assumes a CombatStateCTR exists in the loaded scene.
-                UnityEngine.Object.FindObjectOfType<CombatStateCTR>().ProcessStartCombatEvent(new CombatEvent(EventCode.START_BATTLE, trParam));
+                UnityEngine.Object.FindObjectOfType<CombatStateCTR>().ProcessStartCombatEvent(new CombatEvent(EventCode.StartCombat, trParam));
             }
         }
 
@@ -469,48 +460,48 @@ namespace NordeRen
         {
             switch (eCode)
             {
-                case EventCode.PARTY_UPDATE_EVENT:
+                case EventCode.PartyUpdate:
                     {
                         ProcessPartyUpdateEvent(parameters);
                         break;
                     }
 
-                case EventCode.INVITE_TO_PARTY_EVENT:
+                case EventCode.InviteToParty:
                     {
                         ProcessInviteToPartyEvent(parameters);
                         break;
                     }
-                case EventCode.KICK_FROM_PARTY_EVENT:
+                case EventCode.KickedFromParty:
                     {
                         ProcessKickedFromPartyEvent(parameters);
                         break;
                     }
-                case EventCode.MATCH_FOUND_EVENT:
+                case EventCode.MatchFound:
                     {
                         ProcessMatchFoundEvent(parameters);
                         break;
                     }
-                case EventCode.MATCH_UPDATE_EVENT:
+                case EventCode.MatchUpdate:
                     {
                         ProcessMatchUpdateEvent(parameters);
                         break;
                     }
-                case EventCode.INVITE_TO_COMBAT_EVENT:
+                case EventCode.FriendChallenge:
                     {
                         ProcessChallengeInviteEvent(parameters);
                         break;
                     }
-                case EventCode.INVITE_TO_COMBAT_CANCEL_UPDATE_EVENT:
+                case EventCode.CancelChallenge:
                     {
                         ProcessCancelChallengeEvent(parameters);
                         break;
                     }
-                case EventCode.FRIEND_ROOM_READY_UPDATE_EVENT:
+                case EventCode.FriendRoomReady:
                     {
                         ProcessFriendRoomReadyEvent(parameters);
                         break;
                     }
-                case EventCode.CHALLENGE_RATING_EVENT:
+                case EventCode.ChallengeRating:
                     {
                         ProcessChallengeRatingEvent(parameters);
                         break;
@@ -845,7 +836,7 @@ namespace NordeRen
             }
 
             PartyInfo pInfo = new PartyInfo(cType, subType, partySize);
-            pInfo.status = PartyInfo.Status.WAIT;
+            pInfo.status = PartyInfo.Status.CREATED;
             return pInfo;
         }
         #endregion
@@ -878,10 +869,10 @@ namespace NordeRen
 
         public void SubscribeToEvents()
         {
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.PARTY_UPDATE_EVENT, OnGameEvent);
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.KICK_FROM_PARTY_EVENT, OnGameEvent);
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.MATCH_FOUND_EVENT, OnGameEvent);
-            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.MATCH_UPDATE_EVENT, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.PartyUpdate, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.KickedFromParty, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.MatchFound, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(TypeDefs.Codes.EventCode.MatchUpdate, OnGameEvent);
             // The reset runs after the four callbacks are added, so every caller starts with no
             // arena props, no party and no leader flag; callers that set these values must do so
             // after this call, as CreateParty does.
@@ -895,10 +886,10 @@ namespace NordeRen
         {
             if (AMonoSingleton<VServer>.Exist)
             {
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.PARTY_UPDATE_EVENT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.KICK_FROM_PARTY_EVENT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.MATCH_FOUND_EVENT, OnGameEvent);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.MATCH_UPDATE_EVENT, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.PartyUpdate, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.KickedFromParty, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.MatchFound, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.MatchUpdate, OnGameEvent);
             }
         }
 

@@ -232,13 +232,13 @@ namespace NordeRen
 		{
 			switch(challengeInfo.type)
 			{
-				case TypeDefs.Challenge.ChallengeInfo.ChallengeType.GROUP:
+				case TypeDefs.Challenge.ChallengeInfo.ChallengeType.TEAM:
 					StartGroupFight();
 					break;
 				case TypeDefs.Challenge.ChallengeInfo.ChallengeType.BRAWL:
 					StartBrawlFight();
 					break;
-				case TypeDefs.Challenge.ChallengeInfo.ChallengeType.TESTYOURLUCK:
+				case TypeDefs.Challenge.ChallengeInfo.ChallengeType.TEST_TOUR_LUCK:
 					StartTestYourLuckFight();
 					break;
 			}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using I2.Loc;
 using TypeDefs.Consumables;
 using TypeDefs.Activities;
 using TypeDefs.Utils;

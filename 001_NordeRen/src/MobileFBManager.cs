@@ -4,9 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using Facebook.Unity;
-using Messages.Match.Request;
-using ServerData;
-using NordeRen.Models;
 
 namespace NordeRen
 {

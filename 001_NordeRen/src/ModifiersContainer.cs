@@ -41,10 +41,10 @@ namespace NordeRen
 			var modifiers = charInfo.GetMFSForLevel(character == null ? 1 : levelInUse);
 			var modifiersOfGears = GetModifiersOfGears(character == null ? null : character.Gears);
 
-			SetModifierLabel(damageLabel, Modifier.ModifierType.STR, modifiers, modifiersOfGears);
+			SetModifierLabel(damageLabel, Modifier.ModifierType.DMG, modifiers, modifiersOfGears);
 			SetModifierLabel(healthLabel, Modifier.ModifierType.HP, modifiers, modifiersOfGears);
-			SetModifierLabel(critChanceLabel, Modifier.ModifierType.CRITCHANCE, modifiers, modifiersOfGears);
-			SetModifierLabel(dodgeChanceLabel, Modifier.ModifierType.DODGECHANCE, modifiers, modifiersOfGears);
+			SetModifierLabel(critChanceLabel, Modifier.ModifierType.CRIT, modifiers, modifiersOfGears);
+			SetModifierLabel(dodgeChanceLabel, Modifier.ModifierType.DODGE, modifiers, modifiersOfGears);
 		}
 
 		public void SetModifiersColor(Color color)
@@ -71,7 +71,7 @@ namespace NordeRen
 			var amount = modifiers.GetMF(modifierType).amount;
 			label.text = amount.ToString();
 
-			if(modifierType == Modifier.ModifierType.CRITCHANCE || modifierType == Modifier.ModifierType.DODGECHANCE)
+			if(modifierType == Modifier.ModifierType.CRIT || modifierType == Modifier.ModifierType.DODGE)
 			{
 				label.text += "%";
 			}
@@ -85,7 +85,7 @@ namespace NordeRen
 					additionalModifierAmountFormat = " ({0})";
 				}
 
-				if(modifierType == Modifier.ModifierType.CRITCHANCE || modifierType == Modifier.ModifierType.DODGECHANCE)
+				if(modifierType == Modifier.ModifierType.CRIT || modifierType == Modifier.ModifierType.DODGE)
 				{
 					if(modifGearsDict[modifierType] < 0)
 					{
@@ -107,7 +107,7 @@ namespace NordeRen
 				if(diff > 0)
 				{
 					label.text += "<color=green> + " + diff + "</color>";
-					if(modifierType == Modifier.ModifierType.CRITCHANCE || modifierType == Modifier.ModifierType.DODGECHANCE)
+					if(modifierType == Modifier.ModifierType.CRIT || modifierType == Modifier.ModifierType.DODGE)
 					{
 						label.text += "%";
 					}
@@ -132,8 +132,8 @@ namespace NordeRen
 			{
 				foreach(var mf in gear.boost)
 				{
-					if(mf.type == Modifier.ModifierType.STR || mf.type == Modifier.ModifierType.HP ||
-					   mf.type == Modifier.ModifierType.CRITCHANCE || mf.type == Modifier.ModifierType.DODGECHANCE)
+					if(mf.type == Modifier.ModifierType.DMG || mf.type == Modifier.ModifierType.HP ||
+					   mf.type == Modifier.ModifierType.CRIT || mf.type == Modifier.ModifierType.DODGE)
 					{
 						if(modifGearsDict.ContainsKey(mf.type))
 						{

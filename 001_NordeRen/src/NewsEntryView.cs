@@ -139,11 +139,11 @@ namespace NordeRen {
 				if (Int32.TryParse(userGift.message, out messageNumb)) {
 					challengePtsResContainer.gameObject.SetActive(true);
 					challengePtsResContainer.Init(
-						new Resource(ResType.CHAL_POINT, messageNumb), false, true,
+						new Resource(ResType.CHALLENGE_PTS, messageNumb), false, true,
 						false);
 				} else
 					GameLogger.Log("Can't parse message in UserGift. Should be int.", GameLogger.LogLevel.ERROR);
-			} else if (userGift.type == UserGift.Type.SUBSCRIBE) {
+			} else if (userGift.type == UserGift.Type.SUBSCRIPTION) {
 				shortDescrTitleLabel.text = VLocale.Instance.Text("SID_SUB_GIFT_TITLE");
 				shortDescr1Label.gameObject.SetActive(false);
 			} else {

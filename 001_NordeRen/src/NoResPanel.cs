@@ -58,7 +58,7 @@ namespace NordeRen
             resCont.Init(resNeedHave, false, true, false);
 
             //so need a res weere look on panels type, if its a gold its a shop, if a gem thatn looking on another
-            if (resNeedHave.type == ResType.Gold)
+            if (resNeedHave.type == ResType.GOLD)
             {
                 body1BtnGoShopLabel.SetActive(true);
                 // Listeners are added, never removed, so calling Init twice would fire each action

@@ -8,17 +8,11 @@ using TypeDefs.Codes;
 using TypeDefs.Utils.Config;
 using TypeDefs.Utils;
 using TypeDefs.General;
-using TypeDefs.Utils.Server;
-using Photon.LoadBalancing;
-using Photon.LoadBalancing.MasterClient;
-using Photon.LoadBalancing.GameServer;
 using ExitGames.Client.Photon;
 using TypeDefs.Resources;
-using EasyMobile;
 using TypeDefs.Utils.Battle;
 using UnityEngine.Purchasing;
 using Plugins.Android.PermissionPlease;
-using DG.Tweening.Core;
 using TypeDefs.News;
 using System;
 
@@ -214,12 +208,12 @@ namespace NordeRen
             {
                 VServer.Instance.onConnectionStateChanged -= OnConnectionStateChanged;
 
-                VServer.Instance.RemoveEventCallback(EventCode.FinishTrainDemand, OnGameEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.StartBuildingBreakdown, OnGameEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.OnLeagueUpdate, OnGameEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.CharacterLevelUp, OnGameEvent);
                 VServer.Instance.RemoveEventCallback(EventCode.NotEnoughRess, OnGameEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.CallOffBoost, OnGameEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.StartBattleEvent, OnGameEvent);
-                VServer.Instance.RemoveEventCallback(EventCode.PathFoxStatusUpdate, OnGameEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.BoostTimerElapsed, OnGameEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.MissionProgressUpdate, OnGameEvent);
+                VServer.Instance.RemoveEventCallback(EventCode.GearBreak, OnGameEvent);
             }
         }
 
@@ -264,12 +258,12 @@ namespace NordeRen
             VServer.Instance.StartUp();
             VServer.Instance.onConnectionStateChanged += OnConnectionStateChanged;
 
-            VServer.Instance.AddEventCallback(EventCode.FinishTrainDemand, OnGameEvent);
-            VServer.Instance.AddEventCallback(EventCode.StartBuildingBreakdown, OnGameEvent);
+            VServer.Instance.AddEventCallback(EventCode.OnLeagueUpdate, OnGameEvent);
+            VServer.Instance.AddEventCallback(EventCode.CharacterLevelUp, OnGameEvent);
             VServer.Instance.AddEventCallback(EventCode.NotEnoughRess, OnGameEvent);
-            VServer.Instance.AddEventCallback(EventCode.CallOffBoost, OnGameEvent);
-            VServer.Instance.AddEventCallback(EventCode.StartBattleEvent, OnGameEvent);
-            VServer.Instance.AddEventCallback(EventCode.PathFoxStatusUpdate, OnGameEvent);
+            VServer.Instance.AddEventCallback(EventCode.BoostTimerElapsed, OnGameEvent);
+            VServer.Instance.AddEventCallback(EventCode.MissionProgressUpdate, OnGameEvent);
+            VServer.Instance.AddEventCallback(EventCode.GearBreak, OnGameEvent);
         }
 
         private void ConnectToPhoton()
@@ -545,10 +539,10 @@ namespace NordeRen
 
             switch(eCode)
             {
-                case EventCode.PathFoxStatusUpdate:
-                case EventCode.FinishTrainDemand:
-                case EventCode.StartBuildingBreakdown:
-                case EventCode.StartBattleEvent:
+                case EventCode.GearBreak:
+                case EventCode.OnLeagueUpdate:
+                case EventCode.CharacterLevelUp:
+                case EventCode.MissionProgressUpdate:
                     {
                         // Battle-related server events are kept only while the combat scene is
                         // active and are buffered instead of applied. SceneLoaded hands them to
@@ -568,7 +562,7 @@ namespace NordeRen
                         User.OnNotEnoughRess(parameters);
                         break;
                     }
-                case EventCode.CallOffBoost:
+                case EventCode.BoostTimerElapsed:
                     {
                         User.OnBoostTimerElapsed(parameters);
                         break;

@@ -3,22 +3,14 @@ namespace NordeRen
     using System.Collections.Generic;
     using ExitGames.Client.Photon;
     using TypeDefs;
-    using TypeDefs.Achievements;
-    using TypeDefs.Annotations;
-    using TypeDefs.API;
-    using TypeDefs.Boxes;
     using TypeDefs.Character;
-    using TypeDefs.Chat;
     using TypeDefs.Clans;
+    using TypeDefs.Codes;
+    using Codes = TypeDefs.Codes;
     using TypeDefs.Combat;
     using TypeDefs.Combat.Logic;
-    using TypeDefs.Daily;
-    using TypeDefs.Daily.Battle;
     using TypeDefs.General;
-    using TypeDefs.Items;
     using TypeDefs.News;
-    using TypeDefs.Notifications;
-    using TypeDefs.PlayerStats;
     using TypeDefs.Shop;
     using TypeDefs.Stories;
     using UnityEngine;
@@ -92,7 +84,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.CHARACTER_ID, charID);
             parameters.Add((byte)ParameterCode.SKIN_ID, skinID);
 
-            SendOp(Codes.OperationCode.SET_ACTIVE_CHARACTER, parameters, callback);
+            SendOp(Codes.OperationCode.SetActiveCharacter, parameters, callback);
         }
 
         /// <summary>
@@ -104,7 +96,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.CHARACTER_ID, charID);
             parameters.Add((byte)ParameterCode.SKIN_ID, skinID);
 
-            SendOp(Codes.OperationCode.BUY_SKIN, parameters, callback);
+            SendOp(Codes.OperationCode.BuyCharacterSkin, parameters, callback);
         }
 
         /// <summary>
@@ -119,7 +111,7 @@ namespace NordeRen
             // last operation sent.
             parameters.Add((byte)ParameterCode.MOD, false);
 
-            SendOp(Codes.OperationCode.RENAME_CHARACTER, parameters, callback);
+            SendOp(Codes.OperationCode.ChangeCharacterName, parameters, callback);
         }
 
         /// <summary>
@@ -134,14 +126,14 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.MOD, useGems);
             parameters.Add((byte)ParameterCode.SKIN_ID, skin);
 
-            SendOp(Codes.OperationCode.BUY_CHARACTER, parameters, callback);
+            SendOp(Codes.OperationCode.BuyCharacter, parameters, callback);
         }
 
         /// <summary>
         /// Operation 72. Claim clan reward.
         /// </summary>
         public void ClaimClanReward()
-            => SendOp(Codes.OperationCode.CLAIM_CLAN_REWARD, null, null);
+            => SendOp(Codes.OperationCode.ClaimClanReward, null, null);
 
         /// <summary>
         /// Operation 73. Send message to the clan.
@@ -153,7 +145,7 @@ namespace NordeRen
                 { (byte)ParameterCode.SKIN_ID, message }
             };
 
-            SendOp(Codes.OperationCode.SEND_CLAN_MESSAGE, parameters, null);
+            SendOp(Codes.OperationCode.SendMessageToClan, parameters, null);
         }
 
         /// <summary>
@@ -166,7 +158,7 @@ namespace NordeRen
                 { (byte)ParameterCode.SKIN_ID, smUID }
             };
 
-            SendOp(Codes.OperationCode.REQUEST_SM, parameters, null);
+            SendOp(Codes.OperationCode.RequestSm, parameters, null);
         }
 
         /// <summary>
@@ -179,7 +171,7 @@ namespace NordeRen
             // the same format that ToByteArray produces.
             parameters.Add((byte)ParameterCode.USER_INFO, clanBaseData.ToByteArray());
 
-            SendOp(Codes.OperationCode.CREATE_CLAN, parameters, callback);
+            SendOp(Codes.OperationCode.CreateClan, parameters, callback);
         }
 
         /// <summary>
@@ -190,7 +182,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.TARGET_USER_ID, reqUserID);
 
-            SendOp(Codes.OperationCode.DONATE_SM, parameters, callback);
+            SendOp(Codes.OperationCode.DonateSm, parameters, callback);
         }
 
         /// <summary>
@@ -204,7 +196,7 @@ namespace NordeRen
             // true.
             parameters.Add((byte)ParameterCode.MOD, getBack);
 
-            SendOp(Codes.OperationCode.DONATE_CHARACTER, parameters, callback);
+            SendOp(Codes.OperationCode.DonateCharToTower, parameters, callback);
         }
 
         /// <summary>
@@ -220,7 +212,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.LEVEL_INDEX, towerLineId);
             parameters.Add((byte)ParameterCode.SLOT_ID, slotID);
 
-            SendOp(Codes.OperationCode.ASSIGN_CHARACTER_TO_TOWER, parameters, callback);
+            SendOp(Codes.OperationCode.SetCharToTowerPoint, parameters, callback);
         }
 
         /// <summary>
@@ -234,7 +226,7 @@ namespace NordeRen
                 { (byte)ParameterCode.SKIN_ID, trapUID }
             };
 
-            SendOp(Codes.OperationCode.SET_AN_ACTIVE_TRAP_TO_TOWER, parameters, callback);
+            SendOp(Codes.OperationCode.SetTrapToTowerLevel, parameters, callback);
         }
 
         /// <summary>
@@ -249,7 +241,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.LEVEL_INDEX, levelIndex);
             parameters.Add((byte)ParameterCode.SLOT_ID, slotIndex);
 
-            SendOp(Codes.OperationCode.ATTACK_ON_TOWER_POINT, parameters, callback);
+            SendOp(Codes.OperationCode.AttackTowerPoint, parameters, callback);
         }
 
         /// <summary>
@@ -268,7 +260,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.CLAN_ID, clanUID);
             parameters.Add((byte)ParameterCode.MOD, requestCollection);
 
-            SendOp(Codes.OperationCode.REFRESH_CLAN, parameters, callback);
+            SendOp(Codes.OperationCode.RefreshClanData, parameters, callback);
         }
 
         /// <summary>
@@ -280,7 +272,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.MOD, isJoin);
             parameters.Add((byte)ParameterCode.CLAN_ID, clanUID);
 
-            SendOp(Codes.OperationCode.JOIN_LEAVE_CLAN, parameters, null);
+            SendOp(Codes.OperationCode.JoinLeaveClan, parameters, null);
         }
 
         /// <summary>
@@ -292,7 +284,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.MOD, isAccept);
             parameters.Add((byte)ParameterCode.USER_ID, userID);
 
-            SendOp(Codes.OperationCode.PROCESS_JOIN_CLAN_REQ, parameters, null);
+            SendOp(Codes.OperationCode.ProcessJoinClanRequest, parameters, null);
         }
 
         /// <summary>
@@ -304,7 +296,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.MOD, isAccept);
             parameters.Add((byte)ParameterCode.CLAN_ID, clanUID);
 
-            SendOp(Codes.OperationCode.PROCESS_CLAN_INVITE, parameters, null);
+            SendOp(Codes.OperationCode.ProcessClanInvite, parameters, null);
         }
 
         /// <summary>
@@ -316,7 +308,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.TARGET_USER_ID, userId);
             parameters.Add((byte)ParameterCode.SKIN_ID, UID);
 
-            SendOp(Codes.OperationCode.CHARACTER_INFO, parameters, callback);
+            SendOp(Codes.OperationCode.GetCharacterInfo, parameters, callback);
         }
 
         /// <summary>
@@ -327,14 +319,14 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new();
             parameters.Add((byte)ParameterCode.USER_ID, userId);
 
-            SendOp(Codes.OperationCode.INVITE_USR_TO_CLAN, parameters, null);
+            SendOp(Codes.OperationCode.InviteUserToClan, parameters, null);
         }
 
         /// <summary>
         /// Operation 80. Get top clan list.
         /// </summary>
         public void GetTopClans()
-            => SendOp(Codes.OperationCode.GET_TOP_CLAN_LIST, null, null);
+            => SendOp(Codes.OperationCode.GetTopClans, null, null);
 
         /// <summary>
         /// Operation 81. Search clans list with clanName.
@@ -348,7 +340,7 @@ namespace NordeRen
             if (!string.IsNullOrEmpty(clanName))
                 parameters.Add((byte)ParameterCode.SKIN_ID, clanName);
 
-            SendOp(Codes.OperationCode.GET_CLAN_LIST, parameters, null);
+            SendOp(Codes.OperationCode.GetClanList, parameters, null);
         }
 
         /// <summary>
@@ -360,7 +352,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.USER_ID, subjectID);
             parameters.Add((byte)ParameterCode.LEVEL_INDEX, newRole);
 
-            SendOp(Codes.OperationCode.CHANGE_MEMBER_ROLE, parameters, null);
+            SendOp(Codes.OperationCode.ChangeMemberRole, parameters, null);
         }
 
         /// <summary>
@@ -374,7 +366,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.GENDER, smUID);
             parameters.Add((byte)ParameterCode.SKIN_ID, trapUID);
 
-            SendOp(Codes.OperationCode.TRAP_UPGRADE, parameters, callback);
+            SendOp(Codes.OperationCode.DonateSmToTrap, parameters, callback);
         }
 
         /// <summary>
@@ -387,7 +379,7 @@ namespace NordeRen
             // challenge operations below use this same key for the user ID.
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.ADD_FRIEND_TO_PARTY, parameters, callback);
+            SendOp(Codes.OperationCode.AddPlayerToParty, parameters, callback);
         }
 
         /// <summary>
@@ -398,7 +390,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.CONFIRM_PARTY_INVITE, parameters, callback);
+            SendOp(Codes.OperationCode.ConfirmPartyInvite, parameters, callback);
         }
 
         /// <summary>
@@ -412,14 +404,14 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.LEVEL_INDEX, cType);
             parameters.Add((byte)ParameterCode.SLOT_ID, subType);
 
-            SendOp(Codes.OperationCode.CREATE_PARTY, parameters, callback);
+            SendOp(Codes.OperationCode.CreateParty, parameters, callback);
         }
 
         /// <summary>
         /// Operation 98. Find party match for each member.
         /// </summary>
         public void FindPartyMatch(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.FIND_PARTY_MATCH, null, callback);
+            => SendOp(Codes.OperationCode.FindPartyMatch, null, callback);
 
         /// <summary>
         /// Operation 92. Kick friend from party.
@@ -429,20 +421,20 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.KICK_FRIEND_FROM_PARTY, parameters, callback);
+            SendOp(Codes.OperationCode.KickPlayerFromParty, parameters, callback);
         }
 
         /// <summary>
         /// Operation 95. Leave party.
         /// </summary>
         public void LeaveParty(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.LEAVE_PARTY, null, callback);
+            => SendOp(Codes.OperationCode.LeaveParty, null, callback);
 
         /// <summary>
         /// Operation 96. Player ready to battle.
         /// </summary>
         public void PlayerReadyToBattle(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.PLAYER_READY_TO_BATTLE, null, callback);
+            => SendOp(Codes.OperationCode.PlayerReadyToBattle, null, callback);
 
         /// <summary>
         /// Operation 94. Reject party invitation.
@@ -452,58 +444,58 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.REJECT_PARTY_INVITE, parameters, callback);
+            SendOp(Codes.OperationCode.RejectPartyInvite, parameters, callback);
         }
 
         /// <summary>
         /// Operation 99. Stop party match search.
         /// </summary>
         public void StopSearchPartyMatch(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.STOP_SEARCH_PARTY_MATCH, null, callback);
+            => SendOp(Codes.OperationCode.StopSearchPartyMatch, null, callback);
 
         /// <summary>
         /// Operation 61. Get active story.
         /// </summary>
         public void GetActiveStory(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_ACTIVE_STORY, null, callback);
+            => SendOp(Codes.OperationCode.GetActiveStory, null, callback);
 
         /// <summary>
         /// Operation 62. Start story.
         /// </summary>
         public void StartStoryQuest(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.START_STORY, null, callback);
+            => SendOp(Codes.OperationCode.StartStoryQuest, null, callback);
 
         /// <summary>
         /// Operation 64. Get story character.
         /// </summary>
         public void GetStoryCharacter(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_STORY_CHARACTER, null, callback);
+            => SendOp(Codes.OperationCode.GetStoryCharacter, null, callback);
 
         /// <summary>
         /// Operation 63. Claim quest reward.
         /// </summary>
         public void ClaimQuestReward(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.CLAIM_STORY_REWARD, null, callback);
+            => SendOp(Codes.OperationCode.ClaimQuestReward, null, callback);
 
         /// <summary>
         /// Operation 107. Get active challengers.
         /// </summary>
         public void GetActiveChallenge(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_ACTIVE_CHALLENGES, null, callback);
+            => SendOp(Codes.OperationCode.GetActiveChallenge, null, callback);
 
 
         /// <summary>
         /// Operation 83. Inform server about battle loaded.
         /// </summary>
         public void BattleLoadingComplete(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.BATTLE_LOADING_COMPLETE, null, callback);
+            => SendOp(Codes.OperationCode.BattleLoadingComplete, null, callback);
 
         /// <summary>
         /// Sends no parameters. The server replies with the current combat state through the
         /// callback.
         /// </summary>
         public void GetCombatStateInfo(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_COMBAT_STATE_INFO, null, callback);
+            => SendOp(Codes.OperationCode.GetCombatState, null, callback);
 
         /// <summary>
         /// Operation 84. Choose combat opponent.
@@ -517,7 +509,7 @@ namespace NordeRen
             // has to stay in step with the server's decoder.
             parameters.Add((byte)ParameterCode.MATCH_OPPONENT_INFO, selectInfo.ToByteArray());
 
-            SendOp(Codes.OperationCode.SELECT_OPPONENT, parameters, callback);
+            SendOp(Codes.OperationCode.SelectOpponent, parameters, callback);
         }
         /// <summary>
         /// Operation 85. Player made a turn.
@@ -531,7 +523,7 @@ namespace NordeRen
             // the server receives.
             parameters.Add((byte)ParameterCode.MATCH_TURN_INFO, turn.ToByteArray());
 
-            SendOp(Codes.OperationCode.MAKE_TURN, parameters, callback);
+            SendOp(Codes.OperationCode.Turn, parameters, callback);
         }
 
         /// <summary>
@@ -546,7 +538,7 @@ namespace NordeRen
             // the operation code tells them apart.
             parameters.Add((byte)ParameterCode.MATCH_MOVE_INFO, useMove.ToByteArray());
 
-            SendOp(Codes.OperationCode.USE_SPECIAL, parameters, callback);
+            SendOp(Codes.OperationCode.UseSpecialMove, parameters, callback);
         }
 
         /// <summary>
@@ -559,7 +551,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.MATCH_MOVE_INFO, useMove.ToByteArray());
 
-            SendOp(Codes.OperationCode.USE_CONSUMABLE, parameters, callback);
+            SendOp(Codes.OperationCode.UseConsumable, parameters, callback);
         }
 
         /// <summary>
@@ -571,26 +563,26 @@ namespace NordeRen
             // The sticker enum is sent as its enum type with no int cast.
             parameters.Add((byte)ParameterCode.MATCH_STICKER_INFO, stickerType);
 
-            SendOp(Codes.OperationCode.SEND_STICKER, parameters, callback);
+            SendOp(Codes.OperationCode.SendSticker, parameters, callback);
         }
 
         /// <summary>
         /// Operation 102. Reject challenge invite.
         /// </summary>
         public void RejectFriendChallenge(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.REJECT_CHALLENGE, null, callback);
+            => SendOp(Codes.OperationCode.CancelChallenge, null, callback);
 
         /// <summary>
         /// Operation 101. Accept challenge invite.
         /// </summary>
         public void AcceptFriendChallenge(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.ACCEPT_CHALLENGE, null, callback);
+            => SendOp(Codes.OperationCode.AcceptChallenge, null, callback);
 
         /// <summary>
         /// Operation 14. Get config files MD5 info.
         /// </summary>
         public void GetConfigMD5Info(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.MD5_INFO, null, callback);
+            => SendOp(Codes.OperationCode.GetConfigMD5, null, callback);
 
 
         /// <summary>
@@ -601,14 +593,14 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.CONFIG_NAME, name);
 
-            SendOp(Codes.OperationCode.GET_CONFIG, parameters, callback);
+            SendOp(Codes.OperationCode.GetConfig, parameters, callback);
         }
 
         /// <summary>
         /// Sends no parameters. The version comes back through the callback.
         /// </summary>
         public void GetGameVersion(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_GAME_VERSION, null, callback);
+            => SendOp(Codes.OperationCode.GetClientVersionCode, null, callback);
 
         /// <summary>
         /// Operation 16. Get game server info.
@@ -620,7 +612,7 @@ namespace NordeRen
             // called, or whatever value VConfigs holds is sent.
             parameters.Add((byte)ParameterCode.USER_ID, VConfigs.Instance.UserID);
 
-            SendOp(Codes.OperationCode.GET_CLIENT_GAME_SERVER, parameters, callback);
+            SendOp(Codes.OperationCode.GetGameServerInfo, parameters, callback);
         }
 
         /// <summary>
@@ -657,7 +649,7 @@ namespace NordeRen
             if (!string.IsNullOrEmpty(gsID))
                 parameters.Add((byte)ParameterCode.GPGS_ID, gsID);
 
-            SendOp(Codes.OperationCode.LOGIN, parameters, callback);
+            SendOp(Codes.OperationCode.Login, parameters, callback);
         }
 
         /// <summary>
@@ -686,7 +678,7 @@ namespace NordeRen
             if (!string.IsNullOrEmpty(gsID))
                 parameters.Add((byte)ParameterCode.GPGS_ID, gsID);
 
-            SendOp(Codes.OperationCode.MIGRATE_PROFILE, parameters, callback);
+            SendOp(Codes.OperationCode.MigrateProfile, parameters, callback);
         }
 
         /// <summary>
@@ -697,7 +689,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.CHARACTER_ID, uid);
 
-            SendOp(Codes.OperationCode.SEND_CHOOSE_CHARACTER, parameters, callback);
+            SendOp(Codes.OperationCode.ChooseCharacter, parameters, callback);
         }
 
         /// <summary>
@@ -710,7 +702,7 @@ namespace NordeRen
             // reconnect reuse the stored login.
             parameters.Add((byte)ParameterCode.USER_ID, VConfigs.Instance.UserID);
 
-            SendOp(Codes.OperationCode.ESTABLISH_CONNECTION, parameters, callback);
+            SendOp(Codes.OperationCode.ReestablishConnection, parameters, callback);
         }
 
         /// <summary>
@@ -721,7 +713,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.TUTORIAL_STEP_NUM, stepNum);
 
-            SendOp(Codes.OperationCode.GET_TUTORIAL_STEP, parameters, callback);
+            SendOp(Codes.OperationCode.GetTutorialStep, parameters, callback);
         }
 
         /// <summary>
@@ -736,13 +728,13 @@ namespace NordeRen
         /// Operation 23. Get collection.
         /// </summary>
         public void GetCollection(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_COLLECTION, null, callback);
+            => SendOp(Codes.OperationCode.GetCharacterCollection, null, callback);
 
         /// <summary>
         /// Operation 24. Get inventory.
         /// </summary>
         public void GetInventory(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_INVENTORY, null, callback);
+            => SendOp(Codes.OperationCode.GetInventory, null, callback);
 
         /// <summary>
         /// Operation 25. Set active specials.
@@ -756,7 +748,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.GENDER, specialUIDs);
             parameters.Add((byte)ParameterCode.SLOT_ID, smHandID);
 
-            SendOp(Codes.OperationCode.SET_ACTIVE_SPECIALS, parameters, callback);
+            SendOp(Codes.OperationCode.SetSpecials, parameters, callback);
         }
 
         /// <summary>
@@ -768,7 +760,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.CHARACTER_ID, characterID);
             parameters.Add((byte)ParameterCode.SLOT_ID, smHandID);
 
-            SendOp(Codes.OperationCode.SET_ACTIVE_SM_HAND, parameters, callback);
+            SendOp(Codes.OperationCode.SetActiveHandID, parameters, callback);
         }
 
         /// <summary>
@@ -783,7 +775,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.MOD, isSell);
             parameters.Add((byte)ParameterCode.SLOT_ID, count);
 
-            SendOp(Codes.OperationCode.SET_ACTIVE_CONSUMABLES, parameters, callback);
+            SendOp(Codes.OperationCode.SetActiveConsumables, parameters, callback);
         }
 
         /// <summary>
@@ -796,7 +788,7 @@ namespace NordeRen
             // The gear UIDs are sent as a single string under GEAR_ID.
             parameters.Add((byte)ParameterCode.GEAR_ID, uids);
 
-            SendOp(Codes.OperationCode.SET_ACTIVE_GEARS, parameters, callback);
+            SendOp(Codes.OperationCode.SetActiveGears, parameters, callback);
         }
 
         /// <summary>
@@ -810,7 +802,7 @@ namespace NordeRen
             // are. The server reads it by this key.
             parameters.Add((byte)ParameterCode.LEVEL_INDEX, isSell);
 
-            SendOp(Codes.OperationCode.SELL_EQUIPMENT, parameters, callback);
+            SendOp(Codes.OperationCode.SellGear, parameters, callback);
         }
 
         /// <summary>
@@ -823,7 +815,7 @@ namespace NordeRen
             // MOD is always false here. A replay through RepeatLastBuy sends true instead.
             parameters.Add((byte)ParameterCode.MOD, false);
 
-            SendOp(Codes.OperationCode.SPECIAL_UPGRADE, parameters, callback);
+            SendOp(Codes.OperationCode.UpgradeSpecial, parameters, callback);
         }
 
         /// <summary>
@@ -834,14 +826,14 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.SKIN_ID, taskUID);
 
-            SendOp(Codes.OperationCode.CLAIM_TASK_REWARD, parameters, callback);
+            SendOp(Codes.OperationCode.GetMissionReward, parameters, callback);
         }
 
         /// <summary>
         /// Operation 114. Update achievements.
         /// </summary>
         public void UpdateAchievements(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.UPDATE_ACHIEVEMENTS, null, callback);
+            => SendOp(Codes.OperationCode.UpdateAchievements, null, callback);
 
         /// <summary>
         /// Operation 115. Get achievement reward.
@@ -851,7 +843,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.SKIN_ID, achievementUID);
 
-            SendOp(Codes.OperationCode.GET_ACHIEVEMENT_REWARD, parameters, callback);
+            SendOp(Codes.OperationCode.GetAchievementReward, parameters, callback);
         }
 
         /// <summary>
@@ -862,7 +854,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.USER_ID, userID);
 
-            SendOp(Codes.OperationCode.GET_USER_ACHIEVEMENTS, parameters, callback);
+            SendOp(Codes.OperationCode.GetUserAchievements, parameters, callback);
         }
 
         /// <summary>
@@ -876,20 +868,20 @@ namespace NordeRen
             // here.
             parameters.Add((byte)ParameterCode.MOD, useGems);
 
-            SendOp(Codes.OperationCode.CRAFT, parameters, callback);
+            SendOp(Codes.OperationCode.Craft, parameters, callback);
         }
 
         /// <summary>
         /// Operation 39. Get daily bonus.
         /// </summary>
         public void GetDailyBonus(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_DAILY_BONUS, null, callback);
+            => SendOp(Codes.OperationCode.GetDailyBonus, null, callback);
 
         /// <summary>
         /// Operation 40. Claim daily bonus.
         /// </summary>
         public void ClaimDailyBonus(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.CLAIM_DAILY_BONUS, null, callback);
+            => SendOp(Codes.OperationCode.ClaimDailyBonus, null, callback);
 
         /// <summary>
         /// Operation 36. Open chest slot.
@@ -899,7 +891,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.SLOT_ID, slotID);
 
-            SendOp(Codes.OperationCode.OPEN_CHEST_SLOT, parameters, callback);
+            SendOp(Codes.OperationCode.GetChestContent, parameters, callback);
         }
 
         /// <summary>
@@ -910,7 +902,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.SLOT_ID, slotID);
 
-            SendOp(Codes.OperationCode.START_OPEN_CHEST_SLOT, parameters, callback);
+            SendOp(Codes.OperationCode.StartOpenChest, parameters, callback);
         }
 
         /// <summary>
@@ -925,7 +917,7 @@ namespace NordeRen
                 parameters.Add((byte)ParameterCode.MOD, all);
             parameters.Add((byte)ParameterCode.SLOT_ID, slotID);
 
-            SendOp(Codes.OperationCode.SPEED_UP_CHEST_SLOT, parameters, callback);
+            SendOp(Codes.OperationCode.SpeedUpChest, parameters, callback);
         }
         /// <summary>
         /// Operation 46. Ad watched.
@@ -940,7 +932,7 @@ namespace NordeRen
             if (type == AdRewardType.CHEST_SPEED_UP)
                 parameters.Add((byte)ParameterCode.SLOT_ID, slotID);
 
-            SendOp(Codes.OperationCode.AD_WATCHED, parameters, callback);
+            SendOp(Codes.OperationCode.AdView, parameters, callback);
         }
 
         /// <summary>
@@ -969,7 +961,7 @@ namespace NordeRen
             if (subscriptionType != ShopEntry.SubscriptionType.NONE)
                 parameters.Add((byte)ParameterCode.LEVEL_INDEX, (int)subscriptionType);
 
-            SendOp(Codes.OperationCode.BUY_SHOP_ENTRY, parameters, callback);
+            SendOp(Codes.OperationCode.BuyShopEntry, parameters, callback);
         }
 
         /// <summary>
@@ -983,14 +975,14 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.SHOP_ENTRY_UID, shopSKU);
 
-            SendOp(Codes.OperationCode.CHECK_SHOP_ENTRY, parameters, callback);
+            SendOp(Codes.OperationCode.CheckShopEntry, parameters, callback);
         }
 
         /// <summary>
         /// Operation 60. Get available sales.
         /// </summary>
         public void GetAvailableSales(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_SHOP_ON_SALE, null, callback);
+            => SendOp(Codes.OperationCode.GetAvailableSales, null, callback);
 
         /// <summary>
         /// Handle if last operation was not complete.
@@ -1025,7 +1017,7 @@ namespace NordeRen
         /// Operation 52. Get friend list.
         /// </summary>
         public void GetFriendList(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_FRIEND_LIST, null, callback);
+            => SendOp(Codes.OperationCode.GetFriendList, null, callback);
 
 
         /// <summary>
@@ -1036,7 +1028,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.ADD_FRIEND, parameters, callback);
+            SendOp(Codes.OperationCode.AddFriend, parameters, callback);
         }
 
         /// <summary>
@@ -1047,7 +1039,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.REMOVE_FRIEND, parameters, callback);
+            SendOp(Codes.OperationCode.RemoveFriend, parameters, callback);
         }
 
         /// <summary>
@@ -1058,7 +1050,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.CONFIRM_FRIEND_INVITE, parameters, callback);
+            SendOp(Codes.OperationCode.ConfirmFriendInvite, parameters, callback);
         }
 
         /// <summary>
@@ -1069,7 +1061,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.REJECT_FRIEND_INVITE, parameters, callback);
+            SendOp(Codes.OperationCode.RejectFriendInvite, parameters, callback);
         }
 
         /// <summary>
@@ -1080,7 +1072,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.WIN_BONUS_CURRENCY, friendID);
 
-            SendOp(Codes.OperationCode.SEND_CHALLENGE_INVITE, parameters, callback);
+            SendOp(Codes.OperationCode.ChallengeFriend, parameters, callback);
         }
 
         /// <summary>
@@ -1092,33 +1084,33 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.FB_USER_ID, facebookID);
             parameters.Add((byte)ParameterCode.ACCESS_TOKEN, fbAccessToken);
 
-            SendOp(Codes.OperationCode.APPLY_FB_LOGIN, parameters, callback);
+            SendOp(Codes.OperationCode.SetFacebookID, parameters, callback);
         }
 
         /// <summary>
         /// Operation 54. Get top league players.
         /// </summary>
         public void GetLeagueTop(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_LEAGUE_TOP, null, callback);
+            => SendOp(Codes.OperationCode.GetLeagueTop, null, callback);
 
         /// <summary>
         /// Operation 55. Get top friends.
         /// </summary>
         public void GetFriendsTop(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_FRIENDS_TOP, null, callback);
+            => SendOp(Codes.OperationCode.GetFriendsTop, null, callback);
 
         /// <summary>
         /// Operation 111. Get top users by challenge ratings.
         /// </summary>
         public void GetChallengeRatings(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_CHALLENGE_RATING, null, callback);
+            => SendOp(Codes.OperationCode.GetChallengeRatings, null, callback);
 
 
         /// <summary>
         /// Operation 43. Sync user news.
         /// </summary>
         public void GetAllNews(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_ALL_NEWS, null, callback);
+            => SendOp(Codes.OperationCode.GetAllNews, null, callback);
 
         /// <summary>
         /// Operation 42. Claim user news id.
@@ -1128,7 +1120,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.NEWS_ID, newsID);
 
-            SendOp(Codes.OperationCode.CLAIM_NEWS, parameters, callback);
+            SendOp(Codes.OperationCode.ClaimNews, parameters, callback);
         }
 
         /// <summary>
@@ -1139,14 +1131,14 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.NEWS_ID, newsID);
 
-            SendOp(Codes.OperationCode.READ_NEWS, parameters, callback);
+            SendOp(Codes.OperationCode.ReadNews, parameters, callback);
         }
 
         /// <summary>
         /// Operation 44. Get user gifts.
         /// </summary>
         public void GetAllUserGifts(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_ALL_USER_GIFTS, null, callback);
+            => SendOp(Codes.OperationCode.GetAllUserGifts, null, callback);
 
         /// <summary>
         /// Operation 45. Claim user gifts.
@@ -1156,7 +1148,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.USER_GIFT_ID, giftID);
 
-            SendOp(Codes.OperationCode.CLAIM_GIFT, parameters, callback);
+            SendOp(Codes.OperationCode.ClaimUserGift, parameters, callback);
         }
 
         /// <summary>
@@ -1168,7 +1160,7 @@ namespace NordeRen
             // The league ID travels under LEVEL_INDEX.
             parameters.Add((byte)ParameterCode.LEVEL_INDEX, leagueUID);
 
-            SendOp(Codes.OperationCode.CONNECT_TO_CHAT_ROOM, parameters, null);
+            SendOp(Codes.OperationCode.ConnectToChatRoom, parameters, null);
         }
 
         /// <summary>
@@ -1180,7 +1172,7 @@ namespace NordeRen
             // both see a non-null parameter set.
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
 
-            SendOp(Codes.OperationCode.DISCONNECT_FROM_CHAT_ROOM, parameters, null);
+            SendOp(Codes.OperationCode.DisconnectFromChatRoom, parameters, null);
         }
 
         /// <summary>
@@ -1191,7 +1183,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.SKIN_ID, message);
 
-            SendOp(Codes.OperationCode.SEND_MESSAGE_TO_CHAT_ROOM, parameters, null);
+            SendOp(Codes.OperationCode.SendMessageToChatRoom, parameters, null);
         }
 
         /// <summary>
@@ -1204,7 +1196,7 @@ namespace NordeRen
             parameters.Add((byte)ParameterCode.TARGET_USER_ID, receiverUserID);
             parameters.Add((byte)ParameterCode.SKIN_ID, message);
 
-            SendOp(Codes.OperationCode.SEND_PERSONAL_MESSAGE, parameters, null);
+            SendOp(Codes.OperationCode.SendPersonalMessage, parameters, null);
         }
 
         /// <summary>
@@ -1217,7 +1209,7 @@ namespace NordeRen
             // for the receiver.
             parameters.Add((byte)ParameterCode.TARGET_USER_ID, msgID);
 
-            SendOp(Codes.OperationCode.DELETE_PERSONAL_MESSAGE, parameters, null);
+            SendOp(Codes.OperationCode.DeletePersonalMessage, parameters, null);
         }
 
         /// <summary>
@@ -1227,14 +1219,14 @@ namespace NordeRen
         {
             // There are no parameters, and the null dictionary is passed through to the peer
             // unchanged.
-            SendOp(Codes.OperationCode.GET_PRIVATE_MESSAGES, null, callback);
+            SendOp(Codes.OperationCode.GetPersonalMessages, null, callback);
         }
 
         /// <summary>
         /// Operation 21. Get player's profile.
         /// </summary>
         public void GetUserProfile(OnOpResponse callback)
-            => SendOp(Codes.OperationCode.GET_USER_INFO, null, callback);
+            => SendOp(Codes.OperationCode.GetUserProfile, null, callback);
 
         /// <summary>
         /// Operation 56. Get any user info.
@@ -1244,7 +1236,7 @@ namespace NordeRen
             Dictionary<byte, object> parameters = new Dictionary<byte, object>();
             parameters.Add((byte)ParameterCode.USER_ID, userID);
 
-            SendOp(Codes.OperationCode.GET_OTHER_PLR_INFO, parameters, callback);
+            SendOp(Codes.OperationCode.GetPlayerInfo, parameters, callback);
         }
 
         /// <summary>
@@ -1258,7 +1250,7 @@ namespace NordeRen
             // true.
             parameters.Add((byte)ParameterCode.MOD, false);
 
-            SendOp(Codes.OperationCode.CHANGE_USER_NAME, parameters, callback);
+            SendOp(Codes.OperationCode.ChangeName, parameters, callback);
         }
     }
 }

@@ -397,7 +397,7 @@ namespace NordeRen
         private void ChangeRole(int newRole)
         {
             NordeRen.Instance.Clan.ChangeMemberRole(_userID, newRole);
-            VAnalytics.Instance.ClanAction(newRole == 0 ? VAnalytics.ClanActionType.KICK : VAnalytics.ClanActionType.CHANGE_RANK);
+            VAnalytics.Instance.ClanAction(newRole == 0 ? VAnalytics.ClanActionType.KICK : VAnalytics.ClanActionType.PROMOTION);
             _panel.Close();
         }
 

@@ -95,7 +95,7 @@ namespace NordeRen
 
 			switch(phase)
 			{
-				case CombatCharacter.Phase.WAITING:
+				case CombatCharacter.Phase.WAIT:
 				case CombatCharacter.Phase.NOT_YET:
 				circle.enabled = false;
 				break;
@@ -107,7 +107,7 @@ namespace NordeRen
 				circle.fillAmount = 1;
 				break;
 
-				case CombatCharacter.Phase.ATTACK:
+				case CombatCharacter.Phase.OFFENSE:
 				circle.sprite = phaseSprites[1];
 				circle.enabled = true;
 				circle.fillAmount =1.0f;

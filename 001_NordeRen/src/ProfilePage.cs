@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using TypeDefs.Character;
-using TypeDefs.Leagues;
 
 namespace NordeRen
 {

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using NordeRen.Data;
 using TypeDefs.General;
-using TypeDefs.UI;
 using TypeDefs.Consumables.ChestInfo;
 using TypeDefs.Craft;
 using TypeDefs.Resources;

@@ -804,7 +804,7 @@ namespace NordeRen
 				// Empty slots (NONE) have no user to remove; during searching, NOT_READY slots are
 				// also left in place.
 				if (charView.CurrentState == PartyPlayerInfo.Status.NONE || 
-				    (isOnSearching && charView.CurrentState == PartyPlayerInfo.Status.NOT_READY))
+				    (isOnSearching && charView.CurrentState == PartyPlayerInfo.Status.IN_PARTY))
 					continue;
 				
 				bool find = IsUserInTeam(charView.UserID, playersList);
@@ -864,11 +864,11 @@ namespace NordeRen
             // stays in its ready/not-ready layout.
             if (!_isFriendChallenge)
             {
-	            if (partyInfo.status == PartyInfo.Status.BATTLE_CONTROL)
+	            if (partyInfo.status == PartyInfo.Status.SEARCH)
 	            {
 		            UpdateState(State.SEARCH);
 	            }
-	            else if (partyInfo.status == PartyInfo.Status.NONE)
+	            else if (partyInfo.status == PartyInfo.Status.CREATED)
 	            {
 		            UpdateState(State.CREATE);
 	            }

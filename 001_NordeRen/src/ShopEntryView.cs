@@ -86,7 +86,7 @@ namespace NordeRen
 					resIcon.gameObject.SetActive(false);
 				}
 			}
-			else if (shopEntry.type == ShopEntry.ShopEntryType.RESOURCE)
+			else if (shopEntry.type == ShopEntry.ShopEntryType.RES)
 			{
 				if (shopEntry.reward.ress != null && shopEntry.reward.ress.Count > 0)
 				{
@@ -150,7 +150,7 @@ namespace NordeRen
 			oldPriceContainer.gameObject.SetActive(true);
 			oldPriceLabel.text = VLocale.Instance.Text($"{shopEntry.sticker}_OLD_PRICE");
 
-			if (shopEntry.type == ShopEntry.ShopEntryType.RESOURCE)
+			if (shopEntry.type == ShopEntry.ShopEntryType.RES)
 			{
 				newResImage.gameObject.SetActive(false);
 				oldResImage.gameObject.SetActive(false);
@@ -208,7 +208,7 @@ namespace NordeRen
 			// Only these chest types have a special material; the others keep the prefab material.
 			switch (chestType)
 			{
-				case ChestInfo.ChestType.Legendary:
+				case ChestInfo.ChestType.LEGENDARY:
 				case ChestInfo.ChestType.Special_1:
 				case ChestInfo.ChestType.Special_2:
 					string path = $"SHOP_BOX_{chestType}_MAT";

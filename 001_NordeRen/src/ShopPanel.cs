@@ -46,7 +46,7 @@ namespace NordeRen
 			// The VIP club block is shown only to users without a subscription, checked again
 			// every time the panel opens.
 			vipClubGo.gameObject.SetActive(NordeRen.Instance.User.Profile.Subscription ==
-				ShopEntry.SubscriptionType.None);
+				ShopEntry.SubscriptionType.NONE);
 		}
 
 		public void Init(ShopCollection shopCollection, UnityAction backCallback)
@@ -71,7 +71,7 @@ namespace NordeRen
 					continue;
 				}
 				
-				if (it.Current.type == ShopEntry.ShopEntryType.RESOURCE)
+				if (it.Current.type == ShopEntry.ShopEntryType.RES)
 				{
 					var entryInst = Instantiate(shopEntryViewPrefab, gemsContainer, false);
 					var scriptInst = entryInst.GetComponent<ShopEntryView>();

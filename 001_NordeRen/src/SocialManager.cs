@@ -96,7 +96,7 @@ namespace NordeRen
         {
             // The subscription is removed in OnDestroy, which checks that VServer still exists
             // because it may be destroyed first.
-            AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.PLAYER_ADDED_ME_TO_FRIENDS, OnGameEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.AddFriend, OnGameEvent);
         }
 
         private void OnDestroy()
@@ -105,7 +105,7 @@ namespace NordeRen
             // into a destroyed object.
             SceneManager.sceneLoaded -= SceneLoaded;
             if (AMonoSingleton<VServer>.Exist)
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.PLAYER_ADDED_ME_TO_FRIENDS, OnGameEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.AddFriend, OnGameEvent);
         }
 
         private void SceneLoaded(Scene scene, LoadSceneMode mode)
@@ -468,7 +468,7 @@ namespace NordeRen
         {
             switch (eCode)
             {
-                case EventCode.PLAYER_ADDED_ME_TO_FRIENDS:
+                case EventCode.AddFriend:
                     ProcessAddFriendEvent(parameters);
                     break;
             }

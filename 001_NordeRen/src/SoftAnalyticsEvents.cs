@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TypeDefs;
-using TypeDefs.Meta;
 using UnityEngine;
 
 namespace NordeRen

@@ -23,7 +23,7 @@ namespace NordeRen
 			// Clears the server response callback so a disabled button does not handle a late
 			// reply.
 			if (VServer.Exist)
-				VServer.Instance.RemoveOpCallback(TypeDefs.Codes.OperationCode.SPEEEDUP_CHESTS, OnResponse);
+				VServer.Instance.RemoveOpCallback(TypeDefs.Codes.OperationCode.SpeedUpChest, OnResponse);
 		}
 
 		public void OnClick()
@@ -96,11 +96,11 @@ namespace NordeRen
 				var chestsInfo = VConfigs.Instance.GetChestInfoCollection();
 				if (inventory != null && inventory.ChestSlots != null && chestsInfo != null)
 				{
-					int exchangeRate = VBankClerk.Instance.GetExchangeRate(TypeDefs.Resources.ResType.HC);
+					int exchangeRate = VBankClerk.Instance.GetExchangeRate(TypeDefs.Resources.ResType.GEMS);
 					int remainedTime = 0;
 
 					float boostCoef = 1.0f;
-					var boost = NordeRen.Instance.User.GetBoost(TypeDefs.Boosts.BoostID.GET_CHESTS);
+					var boost = NordeRen.Instance.User.GetBoost(TypeDefs.Boosts.BoostID.CHEST_TIME);
 					if (boost != null)
 					{
 						boostCoef = boost.boostCoef;

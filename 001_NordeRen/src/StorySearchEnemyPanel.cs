@@ -29,7 +29,7 @@ namespace NordeRen
 		{
 			if (VServer.Exist)
 			{
-				VServer.Instance.RemoveEventCallback(EventCode.MATCHMAKING, OnGameEvent);
+				VServer.Instance.RemoveEventCallback(EventCode.MatchFound, OnGameEvent);
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace NordeRen
 
 		private void OnGameEvent(EventCode eCode, Dictionary<byte, object> parameters)
 		{
-			if (eCode != EventCode.MATCHMAKING)
+			if (eCode != EventCode.MatchFound)
 			{
 				return;
 			}
@@ -173,7 +173,7 @@ namespace NordeRen
 
 			if (VServer.Exist)
 			{
-				VServer.Instance.RemoveEventCallback(EventCode.MATCHMAKING, OnGameEvent);
+				VServer.Instance.RemoveEventCallback(EventCode.MatchFound, OnGameEvent);
 			}
 		}
 
@@ -214,7 +214,7 @@ namespace NordeRen
 
 			// The event callback is registered before the request is sent, so a match found
 			// quickly is not missed.
-			VServer.Instance.AddEventCallback(EventCode.MATCHMAKING, OnGameEvent);
+			VServer.Instance.AddEventCallback(EventCode.MatchFound, OnGameEvent);
 			VServer.Instance.OPS.StartStoryQuest(OnStartStoryQuestResponse);
 		}
 		

@@ -24,21 +24,21 @@ namespace NordeRen
 
 			switch (phase)
 			{
-				case CombatCharacter.Phase.UserTurn:
+				case CombatCharacter.Phase.OFFENSE:
 					label.text = VLocale.Instance.Text("SID_YOUR_TURN");
 					// colors must hold at least 3 entries: 0 enemy, 1 own or teammate, 2 target
 					// selection.
 					label.color = colors[1];
 					break;
 
-				case CombatCharacter.Phase.EnemyTurn:
+				case CombatCharacter.Phase.DEFENSE:
 				case CombatCharacter.Phase.NPCTurn:
 				case CombatCharacter.Phase.InitiativeDrivenTargetSelection:
 					label.text = isTeammate ? VLocale.Instance.Text("SID_TEAMMATE_TURN") : VLocale.Instance.Text("SID_ENEMY_TURN");
 					label.color = isTeammate ? colors[1] : colors[0];
 					break;
 
-				case CombatCharacter.Phase.TargetSelection:
+				case CombatCharacter.Phase.SELECT_OPP:
 					animator.SetBool("CLOSE", false);
 					label.text = VLocale.Instance.Text("SID_CHOOSE_ENEMY");
 					label.color = colors[2];

@@ -86,7 +86,7 @@ namespace NordeRen
             if (VServer.Exist)
             {
                 VServer.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.MatchFound, OnGameEvent);
-                VServer.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.CombatResult, OnGameEvent);
+                VServer.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.OnCombatEnd, OnGameEvent);
                 VServer.Instance.RemoveEventCallback(TypeDefs.Codes.EventCode.TutorialCompleted, OnGameEvent);
             }
 
@@ -128,7 +128,7 @@ namespace NordeRen
             // These callbacks are removed in OnDestroy. StartTutorial must run only once, or they
             // are registered twice.
             VServer.Instance.AddEventCallback(TypeDefs.Codes.EventCode.MatchFound, OnGameEvent);
-            VServer.Instance.AddEventCallback(TypeDefs.Codes.EventCode.CombatResult, OnGameEvent);
+            VServer.Instance.AddEventCallback(TypeDefs.Codes.EventCode.OnCombatEnd, OnGameEvent);
             VServer.Instance.AddEventCallback(TypeDefs.Codes.EventCode.TutorialCompleted, OnGameEvent);
 
             SceneManager.sceneLoaded += SceneLoaded;
@@ -276,9 +276,9 @@ namespace NordeRen
 
                     if (isSuccess)
                     {
-                        if (response.Parameters.ContainsKey((byte)TypeDefs.Codes.ResponseParameterCode.Characters))
+                        if (response.Parameters.ContainsKey((byte)TypeDefs.Codes.ResponseParameterCode.CharactersCollection))
                         {
-                            var collection = TypeDefs.Utils.Serializable<TypeDefs.Character.CharactersCollection>.FromByteArray((byte[])response.Parameters[(byte)TypeDefs.Codes.ResponseParameterCode.Characters]);
+                            var collection = TypeDefs.Utils.Serializable<TypeDefs.Character.CharactersCollection>.FromByteArray((byte[])response.Parameters[(byte)TypeDefs.Codes.ResponseParameterCode.CharactersCollection]);
                             NordeRen.Instance.User.UpdateMyCollection(collection);
                         }
                         else
@@ -295,11 +295,11 @@ namespace NordeRen
                         }
 
 
-                        if (response.Parameters.ContainsKey((byte)TypeDefs.Codes.ResponseParameterCode.CoinsToAdd))
+                        if (response.Parameters.ContainsKey((byte)TypeDefs.Codes.ResponseParameterCode.Reward))
                         {
                             // _prizeList is shown by EndTutorial; if this key is missing, the
                             // reward panel gets null.
-                            _prizeList = TypeDefs.Utils.Serializable<TypeDefs.General.Reward>.FromByteArray((byte[])response.Parameters[(byte)TypeDefs.Codes.ResponseParameterCode.CoinsToAdd]);
+                            _prizeList = TypeDefs.Utils.Serializable<TypeDefs.General.Reward>.FromByteArray((byte[])response.Parameters[(byte)TypeDefs.Codes.ResponseParameterCode.Reward]);
 
                             NordeRen.Instance.User.UpdateInventory();
                         }
@@ -328,7 +328,7 @@ namespace NordeRen
                     else
                         DestroyTutorial();
                     break;
-                case TypeDefs.Codes.EventCode.CombatResult:
+                case TypeDefs.Codes.EventCode.OnCombatEnd:
                     GameLogger.Log("!!! Combat End", GameLogger.LogLevel.VERBOSE);
                     break;
             }

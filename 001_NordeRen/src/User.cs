@@ -102,9 +102,9 @@ namespace NordeRen
 		{
 			if (VServer.Exist)
 			{
-				VServer.Instance.RemoveOpCallback(OperationCode.CHANGE_USER_NAME, OnChangeUserNameResponse);
-				VServer.Instance.RemoveOpCallback(OperationCode.CHANGE_CHARACTER_NAME, OnChangeCharacterNameResponse);
-				VServer.Instance.RemoveOpCallback(OperationCode.SET_ACTIVE_SPECIALS, OnSetActiveSpecialsResponse);			
+				VServer.Instance.RemoveOpCallback(OperationCode.ChangeName, OnChangeUserNameResponse);
+				VServer.Instance.RemoveOpCallback(OperationCode.ChangeCharacterName, OnChangeCharacterNameResponse);
+				VServer.Instance.RemoveOpCallback(OperationCode.SetSpecials, OnSetActiveSpecialsResponse);			
 			}
 		}
 
@@ -1209,7 +1209,7 @@ namespace NordeRen
 				{
 					for (int i = 0; i < boosts.Count; i++)
 					{
-						if (boosts[i].ID == BoostID.CRAFT)
+						if (boosts[i].ID == BoostID.CRAFT_MACHINE_COST)
 						{
 							return boosts[i].boostCoef;
 						}
@@ -1754,7 +1754,7 @@ namespace NordeRen
 
                 switch (battleEvent.eventCode)
 				{	
-					case EventCode.LEAGUE_SWITCH:
+					case EventCode.OnLeagueUpdate:
 						{							
 							byte leagueParamIndex = (byte)ParameterCode.LEAGUE;
 							
@@ -1804,7 +1804,7 @@ namespace NordeRen
 							break;
 						}
 
-					case EventCode.CHAR_LEVEL_INCREASE:
+					case EventCode.CharacterLevelUp:
 						{
 							// The character arrives under a raw byte key rather than a
 							// ParameterCode value.
@@ -1818,7 +1818,7 @@ namespace NordeRen
 							break;
 						}
 					
-					case EventCode.GEAR_BREAK:
+					case EventCode.GearBreak:
 						{
 							byte gearBreakParamIndex = (byte)ParameterCode.GEAR;
 
@@ -1831,7 +1831,7 @@ namespace NordeRen
 						}
 						break;
 
-					case EventCode.TASK_COMPLETED:
+					case EventCode.MissionProgressUpdate:
 						{
 							// Completed tasks are collected here and shown together in one popup
 							// after the loop.
@@ -1870,7 +1870,7 @@ namespace NordeRen
 			// The gold, ELO, league and chest slots from before the fight are saved here. While
 			// CombatRewards is set, SetInventory raises no change event.
 			this.CombatRewards = new CombatRewardsList();
-			this.CombatRewards.SaveReward(this.Profile.LeagueUID, this.Inventory.GetResCount(ResType.GOLD), this.Inventory.GetResCount(ResType.ELO), this.Inventory.ChestSlots);
+			this.CombatRewards.SaveReward(this.Profile.LeagueUID, this.Inventory.GetResCount(ResType.GOLD), this.Inventory.GetResCount(ResType.RATING), this.Inventory.ChestSlots);
 			VServer.Instance.OPS.GetUserProfile((response, error) =>
 				{
 					OnUpdateUserProfileCallback(response, error, callback);
@@ -1925,7 +1925,7 @@ namespace NordeRen
 		/// <returns><c>true</c> if this instance has subscription; otherwise, <c>false</c>.</returns>
 		public bool HasSubscription()
 		{
-			return Profile.Subscription != ShopEntry.SubscriptionType.NO_SUBSCRIPTION;
+			return Profile.Subscription != ShopEntry.SubscriptionType.NONE;
 
 		}
 

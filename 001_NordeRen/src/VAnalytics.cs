@@ -114,11 +114,11 @@ namespace NordeRen
             for (int i = 0; i < ress.Count; i++)
             {
                 int value = 0;
-                if (ress[i].type == ResType.FREEGOLD)
+                if (ress[i].type == ResType.GOLD)
                 {
                     if (newInvValue)
                     {
-                        value = ress[i].count - NordeRen.Instance.User.GetResCount(ResType.FREEGOLD);
+                        value = ress[i].count - NordeRen.Instance.User.GetResCount(ResType.GOLD);
                     }
                     else
                     {
@@ -594,13 +594,13 @@ namespace NordeRen
                     .WithValue(user.Profile.LeagueUID));
 
                 attributes.Add(new YandexAppMetricaNumberAttribute("trophies")
-                    .WithValue(user.GetResCount(ResType.TROPHIES)));
+                    .WithValue(user.GetResCount(ResType.RATING)));
 
                 attributes.Add(new YandexAppMetricaNumberAttribute("hard_currency_balance")
                     .WithValue(user.GetResCount(ResType.GEMS)));
 
                 attributes.Add(new YandexAppMetricaNumberAttribute("soft_currency_balance")
-                    .WithValue(user.GetResCount(ResType.FREEGOLD)));
+                    .WithValue(user.GetResCount(ResType.GOLD)));
 
                 // The format uses "hh", the 12-hour clock, with no AM/PM marker, so morning and
                 // evening times of the same hour look alike.

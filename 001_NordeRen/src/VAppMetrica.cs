@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using NordeRen.Model;
 
 namespace NordeRen {
     /// <summary>
@@ -84,8 +83,8 @@ namespace NordeRen {
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add(EVENT_PARAM_CLAN_NEW_LVL, newLvl);
             if (NordeRen.Exist && NordeRen.Instance.User != null) {
-                parameters.Add(EVENT_PARAM_CLAN_HARD_CUR, NordeRen.Instance.User.Inventory.GetRes(TypeDefs.Resources.ResType.Hard));
-                parameters.Add(EVENT_PARAM_CLAN_SOFT_CUR, NordeRen.Instance.User.Inventory.GetRes(TypeDefs.Resources.ResType.Soft));
+                parameters.Add(EVENT_PARAM_CLAN_HARD_CUR, NordeRen.Instance.User.Inventory.GetRes(TypeDefs.Resources.ResType.GEMS));
+                parameters.Add(EVENT_PARAM_CLAN_SOFT_CUR, NordeRen.Instance.User.Inventory.GetRes(TypeDefs.Resources.ResType.GOLD));
                 SendCustomEvent(EVENT_CLAN_LVL_UP, parameters);
             }
         }
@@ -407,9 +406,9 @@ namespace NordeRen {
                 parameters.Add(EVENT_PARAM_GLOBAL_BATTLES, games);
                 parameters.Add(EVENT_PARAM_GLOBAL_SOCIAL, !string.IsNullOrEmpty(pdata.FacebookID) && SocialManager.Instance.IsLoggedIn);
                 parameters.Add(EVENT_PARAM_GLOBAL_CLAN_STATUS, pdata.clanUID > 0);
-                parameters.Add(EVENT_PARAM_GLOBAL_PREMIUM, pdata.Subscription != TypeDefs.Shop.ShopEntry.SubscriptionType.None);
+                parameters.Add(EVENT_PARAM_GLOBAL_PREMIUM, pdata.Subscription != TypeDefs.Shop.ShopEntry.SubscriptionType.NONE);
                 parameters.Add(EVENT_PARAM_GLOBAL_LEAGUE, pdata.LeagueUID);
-                parameters.Add(EVENT_PARAM_GLOBAL_TROPHIES, NordeRen.Instance.User.GetResCount(TypeDefs.Resources.ResType.Trophies));
+                parameters.Add(EVENT_PARAM_GLOBAL_TROPHIES, NordeRen.Instance.User.GetResCount(TypeDefs.Resources.ResType.RATING));
                 // "hh" is a 12-hour clock with no AM/PM marker, so 14:05 and 02:05 give the same
                 // string.
                 string regDate = string.Format("{0:yyyy-MM-dd hh:mm:ss}", pdata.Created);

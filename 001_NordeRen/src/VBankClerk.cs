@@ -455,7 +455,7 @@ namespace NordeRen
         {
 			if (string.IsNullOrEmpty(uid))
 			{
-				return TypeDefs.Shop.ShopEntry.SubscriptionType._NONE;
+				return TypeDefs.Shop.ShopEntry.SubscriptionType.NONE;
 			}
 
 			// The full-price and _HALF ids give the same subscription period.
@@ -471,7 +471,7 @@ namespace NordeRen
 			{
 				return TypeDefs.Shop.ShopEntry.SubscriptionType.YEAR;
 			}
-			return TypeDefs.Shop.ShopEntry.SubscriptionType._NONE;
+			return TypeDefs.Shop.ShopEntry.SubscriptionType.NONE;
 		}
 
 		/// <summary>
@@ -533,12 +533,12 @@ namespace NordeRen
 
 			GameLogger.Log(string.Format("[VBankClerk] OnCheckShopEntryResponse: {0} {1}", shopSKU, response), GameLogger.LogLevel.WARNING);
 
-			if (response.Parameters.ContainsKey((byte)TypeDefs.PhotonOperationParameter.ParameterCode.kResult))
+			if (response.Parameters.ContainsKey((byte)TypeDefs.Codes.ParameterCode.RESULT))
 			{
-				bool result = (bool)response.Parameters[(byte)TypeDefs.PhotonOperationParameter.ParameterCode.kResult];
+				bool result = (bool)response.Parameters[(byte)TypeDefs.Codes.ParameterCode.RESULT];
 				if (result && _mobilePurchaser != null)
 				{
-					// The store purchase opens only if the server returns a true kResult; a
+					// The store purchase opens only if the server returns a true RESULT; a
 					// missing result or an error does nothing.
 					_mobilePurchaser.BuyProduct(shopSKU);
 				}
@@ -552,10 +552,10 @@ namespace NordeRen
 				return;
 			}
 			
-			if(response.Parameters.ContainsKey((byte)TypeDefs.PhotonOperationParameter.ParameterCode.kAvailableSales))
+			if(response.Parameters.ContainsKey((byte)TypeDefs.Codes.ResponseParameterCode.SaleList))
 			{
 				_saleCollection = TypeDefs.Utils.Serializable<TypeDefs.Shop.SaleCollection>.FromByteArray(
-					(byte[])response.Parameters[ (byte)TypeDefs.PhotonOperationParameter.ParameterCode.kAvailableSales ] );
+					(byte[])response.Parameters[ (byte)TypeDefs.Codes.ResponseParameterCode.SaleList ] );
 				
 				if(_mobilePurchaser != null) 
 				{

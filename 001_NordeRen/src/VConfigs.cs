@@ -115,7 +115,7 @@ namespace NordeRen
             if (AMonoSingleton<VServer>.Exist)
             {
                 AMonoSingleton<VServer>.Instance.RemoveOpCallback(OperationCode.GetActiveStory, OnActiveStoryResponse);
-                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.GetActiveChallenge, OnGetActiveChallengeEvent);
+                AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ActiveChallenge, OnGetActiveChallengeEvent);
             }
         }
 
@@ -444,7 +444,7 @@ namespace NordeRen
         {
             // The event callback is registered before the request so the push event is not missed.
             // The handler removes it after one event, so each call gets one callback.
-            AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.GetActiveChallenge, OnGetActiveChallengeEvent);
+            AMonoSingleton<VServer>.Instance.AddEventCallback(EventCode.ActiveChallenge, OnGetActiveChallengeEvent);
             AMonoSingleton<VServer>.Instance.OPS.GetActiveChallenge(OnActiveChallengeResponse);
         }
 
@@ -480,7 +480,7 @@ namespace NordeRen
         /// </summary>
         private void OnGetActiveChallengeEvent(EventCode eCode, Dictionary<byte, object> parameters)
         {
-            AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.GetActiveChallenge, OnGetActiveChallengeEvent);
+            AMonoSingleton<VServer>.Instance.RemoveEventCallback(EventCode.ActiveChallenge, OnGetActiveChallengeEvent);
 
             object result;
             if (parameters.TryGetValue((byte)ParameterCode.CHALLENGEINFO, out result))

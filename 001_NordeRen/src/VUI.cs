@@ -15,9 +15,6 @@ using TypeDefs.Clans;
 using TypeDefs.Consumables;
 using TypeDefs.Activities;
 using TypeDefs.Craft;
-using TypeDefs.Craft.Parts;
-using TypeDefs.MMProto;
-using TypeDefs.Combat.Events;
 using TypeDefs.Challenge;
 
 namespace NordeRen
@@ -1558,7 +1555,7 @@ namespace NordeRen
                 // types are skipped.
                 if (resCont != null && resCont.Res != null)
                 {
-                    if (resCont.Res.type == ResType.HC || resCont.Res.type == ResType.SC)
+                    if (resCont.Res.type == ResType.GEMS || resCont.Res.type == ResType.GOLD)
                     {
                         ResourceVFX vfx = GameObject.Instantiate(ResourceVFX.GetPrefab(), OverlayCanvas.transform).GetComponent<ResourceVFX>();
                         vfx.Init(resCont.Res, resCont.transform);
@@ -1581,7 +1578,7 @@ namespace NordeRen
                 ResourceContainer resCont = tr.GetComponent<ResourceContainer>();
                 if (resCont != null && resCont.Res != null)
                 {
-                    if (resCont.Res.type == ResType.HC || resCont.Res.type == ResType.SC)
+                    if (resCont.Res.type == ResType.GEMS || resCont.Res.type == ResType.GOLD)
                     {
                         ResourceVFX vfx = GameObject.Instantiate(ResourceVFX.GetPrefab(), OverlayCanvas.transform).GetComponent<ResourceVFX>();
                         vfx.Init(resCont.Res, resCont.transform);

@@ -125,10 +125,16 @@ namespace TypeDefs.Codes
 
         #region Ban
         /// <summary>
-        /// The highest code in use is 66; adding a member without an explicit value would give it
-        /// 67.
+        /// The highest code in use is 69; adding a member without an explicit value would give it
+        /// 70.
         /// </summary>
         UserBannedInChat            = 66,
+        #endregion
+
+        #region Client
+        TutorialCompleted           = 67,
+        CLANWAR_ATTACK              = 68,
+        CLANWAR_SMUPDATE            = 69,
         #endregion
 
     }
