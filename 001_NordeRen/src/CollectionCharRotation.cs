@@ -1,6 +1,5 @@
 using UnityEngine;
 using NordeRen.StaticData;
-using CharacterType = TypeDefs.Collections.CharacterType;
 
 public class CollectionCharRotation : MonoBehaviour
 {

@@ -4,7 +4,7 @@ using TypeDefs.Character;
 using TypeDefs.Combat;
 using TypeDefs.Combat.Logic;
 using UnityEngine;
-using Logger = GameLogger;
+using Logger = NordeRen.GameLogger;
 
 namespace NordeRen
 {

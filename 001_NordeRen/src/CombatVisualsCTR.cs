@@ -9,7 +9,6 @@ using TypeDefs.Character;
 using TypeDefs.Combat.Effects;
 using TypeDefs.Character.Specials;
 using TypeDefs.General.Matchmaking;
-using TypeDefs.Combat.ArenaProperties;
 using TypeDefs.Combat.Logic;
 
 namespace NordeRen

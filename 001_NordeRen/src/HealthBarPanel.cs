@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using NordeRen;
 using TypeDefs.General;
 using TypeDefs;
-using TypeDefs.Character.Modifier;
+using static TypeDefs.Character.Modifier;
 using ActiveEffect = NordeRen.ActiveEffect;
 
 namespace NordeRen

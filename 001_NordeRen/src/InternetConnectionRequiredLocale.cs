@@ -1,7 +1,6 @@
 using UnityEngine;
 using NordeRen;
 using UnityEngine.UI;
-using TypeDefs.General.Locale;
 
 public class InternetConnectionRequiredLocale : MonoBehaviour {
 

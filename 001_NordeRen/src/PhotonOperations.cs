@@ -7,6 +7,7 @@ namespace NordeRen
     using TypeDefs.Clans;
     using TypeDefs.Codes;
     using Codes = TypeDefs.Codes;
+    using ClanData = TypeDefs.Clans.ClanData;
     using TypeDefs.Combat;
     using TypeDefs.Combat.Logic;
     using TypeDefs.General;

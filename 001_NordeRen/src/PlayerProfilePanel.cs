@@ -57,7 +57,7 @@ namespace NordeRen
         private const int ACHIEVES_TAB = 1;
 
         private ModalPanel _panel;
-        private ClanData.ClanMember.Role _playerRole = ClanData.ClanMember.Role.None;
+        private ClanMember.Role _playerRole = ClanMember.Role.None;
         private long _userID;
         private bool _isShowFinish = false;
         private bool _isResponseReceived = false;
@@ -73,7 +73,7 @@ namespace NordeRen
         /// Call once after the panel is created. playerRole is the viewed user's clan role and
         /// decides which management buttons appear.
         /// </summary>
-        public void Init(long userID, ModalPanel panel, ClanData.ClanMember.Role playerRole)
+        public void Init(long userID, ModalPanel panel, ClanMember.Role playerRole)
         {
             _userID = userID;
             _panel = panel;
@@ -157,7 +157,7 @@ namespace NordeRen
             {
                 ClanData clanData = NordeRen.Instance.Clan.ClanData;
                 if(clanData != null
-                    && clanData.currentEvent.type != ClanData.ClanEventData.EventType.TOURNAMENT 
+                    && clanData.currentEvent.type != ClanEventData.EventType.TOURNAMENT 
                     && NordeRen.Instance.Clan.IsLeader(true) 
                     && NordeRen.Instance.User.Profile.clanUID == migrateUserInfo.clanUID)
                 {
@@ -225,34 +225,34 @@ namespace NordeRen
         /// </summary>
         private void InitClanMemberManagementPanel()
         {
-            ClanData.ClanMember.Role viewingClanMemberRole = NordeRen.Instance.Clan.GetUserRole(NordeRen.Instance.User.Profile.ID);
+            ClanMember.Role viewingClanMemberRole = NordeRen.Instance.Clan.GetUserRole(NordeRen.Instance.User.Profile.ID);
 
-            if(viewingClanMemberRole == ClanData.ClanMember.Role.Leader)
+            if(viewingClanMemberRole == ClanMember.Role.Leader)
             {
-                if(_playerRole != ClanData.ClanMember.Role.Leader)
+                if(_playerRole != ClanMember.Role.Leader)
                 {
                     promoteBtn.gameObject.SetActive(true);
                     promoteBtn.onClick.AddListener(OnPromoteBtnClick);
                 }
 
-                if(_playerRole == ClanData.ClanMember.Role.Officer)
+                if(_playerRole == ClanMember.Role.Officer)
                 {
                     demoteBtn.gameObject.SetActive(true);
-                    demoteBtn.onClick.AddListener(() => OnChangeRoleBtnClick(ClanData.ClanMember.Role.Member));
+                    demoteBtn.onClick.AddListener(() => OnChangeRoleBtnClick(ClanMember.Role.Member));
                 }
-                else if(_playerRole == ClanData.ClanMember.Role.Member)
+                else if(_playerRole == ClanMember.Role.Member)
                 {
                     kickBtn.gameObject.SetActive(true);
-                    kickBtn.onClick.AddListener(() => OnChangeRoleBtnClick(ClanData.ClanMember.Role.None));
+                    kickBtn.onClick.AddListener(() => OnChangeRoleBtnClick(ClanMember.Role.None));
                 }
             }
-            else if (viewingClanMemberRole == ClanData.ClanMember.Role.Officer && _playerRole == ClanData.ClanMember.Role.Member)
+            else if (viewingClanMemberRole == ClanMember.Role.Officer && _playerRole == ClanMember.Role.Member)
             {
                 promoteBtn.gameObject.SetActive(true);
                 promoteBtn.onClick.AddListener(OnPromoteBtnClick);
 
                 kickBtn.gameObject.SetActive(true);
-                kickBtn.onClick.AddListener(() => OnChangeRoleBtnClick(ClanData.ClanMember.Role.None));
+                kickBtn.onClick.AddListener(() => OnChangeRoleBtnClick(ClanMember.Role.None));
             }
 
             memberMangementGO.gameObject.SetActive(demoteBtn.gameObject.activeSelf || kickBtn.gameObject.activeSelf || promoteBtn.gameObject.activeSelf);
@@ -374,9 +374,9 @@ namespace NordeRen
             }
         }
 
-        private void OnChangeRoleBtnClick(ClanData.ClanMember.Role newRole)
+        private void OnChangeRoleBtnClick(ClanMember.Role newRole)
         {
-            if (newRole == ClanData.ClanMember.Role.None)
+            if (newRole == ClanMember.Role.None)
             {
                 VUI.Instance.ShowAreYouSurePanel(VLocale.Instance.Text("SID_SURE_KICK_T"),
                 VLocale.Instance.Text("SID_SURE_KICK_D"), _fullName, () =>
@@ -407,13 +407,13 @@ namespace NordeRen
         /// </summary>
         private void OnPromoteBtnClick()
         {
-            if (_playerRole == ClanData.ClanMember.Role.None)
+            if (_playerRole == ClanMember.Role.None)
             {
                 GameLogger.Log("Role can't be NONE", GameLogger.LogLevel.ERROR);
                 return;
             }
             int newRole = (int)(_playerRole - 1);
-            if(newRole == (int)ClanData.ClanMember.Role.Leader)
+            if(newRole == (int)ClanMember.Role.Leader)
             {
                 VUI.Instance.ShowAreYouSurePanel(VLocale.Instance.Text("SID_SURE_MAKE_LEADER_T"),
                     VLocale.Instance.Text("SID_SURE_MAKE_LEADER_D"), _fullName, () =>

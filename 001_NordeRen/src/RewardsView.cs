@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using TypeDefs.General;
-using TypeDefs.Consumables.ChestInfo;
+using static TypeDefs.Consumables.ChestInfo;
 using TypeDefs.Craft;
 using TypeDefs.Resources;
 using TypeDefs.Utils;

@@ -5,6 +5,7 @@ using TypeDefs.Character;
 using TypeDefs.Clans;
 using UnityEngine;
 using UnityEngine.UI;
+using ClanData = TypeDefs.Clans.ClanData;
 
 namespace NordeRen
 {

@@ -6,7 +6,6 @@ using TypeDefs.Character;
 using TypeDefs.Clans;
 using TypeDefs.Combat;
 using TypeDefs.Consumables;
-using TypeDefs.Gear;
 using TypeDefs.Requests.Responses.FriendshipHandling;
 using TypeDefs.Resources;
 using TypeDefs.Shop;

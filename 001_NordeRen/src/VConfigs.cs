@@ -14,7 +14,7 @@ using TypeDefs.Combat;
 using TypeDefs.Consumables;
 using TypeDefs.Craft;
 using TypeDefs.General;
-using TypeDefs.General.Locale;
+using static TypeDefs.General.Locale;
 using TypeDefs.General.User;
 using TypeDefs.League;
 using TypeDefs.Resources;

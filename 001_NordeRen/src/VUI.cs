@@ -16,6 +16,7 @@ using TypeDefs.Consumables;
 using TypeDefs.Activities;
 using TypeDefs.Craft;
 using TypeDefs.Challenge;
+using ClanData = TypeDefs.Clans.ClanData;
 
 namespace NordeRen
 {

@@ -8,6 +8,12 @@ namespace TypeDefs.Boosts {
         CHEST_TIME,
         CRAFT_MACHINE_COST,
         DAILY_BONUS,
-        ARENA_WIN_REWARD
+        ARENA_WIN_REWARD,
+        SPECIAL_BUNDLE,
+        TELEPORT,
+        SHIELD,
+        SAW,
+        LIGHTNING,
+        VIP
     }
 }

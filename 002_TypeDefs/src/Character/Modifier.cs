@@ -19,7 +19,11 @@ namespace TypeDefs.Character
             A_DODGE,
             A_CRIT,
             MF_CRIT,
-            NONE
+            NONE,
+            ADD_BUFF_ID,
+            CRIT_MULTIPLIER,
+            ENERGY_PER_MATCH,
+            RATING_BOOST
         }
 
         public ModifierType type { get; set; }

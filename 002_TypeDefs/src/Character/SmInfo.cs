@@ -30,6 +30,27 @@ namespace TypeDefs.Character
             EPIC_DODGE,
             EPIC_TANK,
             LEGENDARY,
+            ACTIVE,
+            ATTACK,
+            BATTLE_CRY,
+            BRAWL_EPIC,
+            BRAWL_NORMAL,
+            BUFF,
+            CLASS,
+            CLASS_1,
+            CLASS_2,
+            CLASS_3,
+            CLASS_4,
+            COMBO,
+            DEFENSE,
+            DMG,
+            DRAIN_HP,
+            INTENAL,
+            MANA,
+            OUTTERNAL,
+            RAGE,
+            SHOT,
+            ULT
         }
 
         public string uid { get; set; }

@@ -228,7 +228,8 @@ namespace TypeDefs.Combat
 		#endregion
 
 		public enum Phase {
-			NONE, OFFENSE, DEFENSE, SELECT_OPP, WAIT
+			NONE, OFFENSE, DEFENSE, SELECT_OPP, WAIT,
+			NOT_YET, ON_TURN, SELECT, NPCTurn, InitiativeDrivenTargetSelection
 		}
 
 		/// <summary>

@@ -12,6 +12,7 @@ namespace TypeDefs.Combat
         GG, // Поражение
         KISS, // Поцелуй
         FRIGHT, // Трус
-        POO // Говноход
+        POO, // Говноход
+        SUPPLY
     }
 }

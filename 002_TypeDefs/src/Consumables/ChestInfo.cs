@@ -21,7 +21,19 @@ namespace TypeDefs.Consumables
 			X,
 			Y,
 			Z,
-			ANY
+			ANY,
+			FREE,
+			COMMON,
+			EPIC,
+			LEGENDARY,
+			LEG_NORMAL,
+			LEG_SUPER,
+			GEAR_D,
+			GEAR_E,
+			LOOKALIKE_QUEST,
+			Special_1,
+			Special_2,
+			CHEST_0
 
 		}
 

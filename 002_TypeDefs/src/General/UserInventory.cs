@@ -710,15 +710,4 @@ namespace TypeDefs.General
             }
         }
     }
-
-    namespace InventoryEvents
-    {
-        public delegate void Inventory_OnGearChange(bool add, Gear gear);
-
-        public delegate void Inventory_OnRessChange(bool add, Resource ress);
-
-        public delegate void Inventory_OnSMSChange(bool add, string SM_uid, int amount, bool isDonate);
-
-        public delegate void Inventory_OnConsumChange(bool add, Consumable consum);
-    }
 }

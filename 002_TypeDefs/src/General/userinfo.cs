@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Resources;
 
 using TypeDefs.Resources;
-using TypeDefs.Clan;
 using TypeDefs.Utils;
 using TypeDefs.Consumables;
 using TypeDefs.Craft;

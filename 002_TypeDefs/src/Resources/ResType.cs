@@ -16,5 +16,8 @@ namespace TypeDefs.Resources
         CLAN_POINTS, 
         CLAN_XP,
         CHALLENGE_PTS,
+        CHEST,
+        HI_SCORE,
+        SUB_TOKENS
     }
 }

@@ -44,6 +44,7 @@ namespace TypeDefs.General.Matchmaking
             INVITED,
             IN_PARTY,
             READY,
+            SELECTED
         };
         public PlayerInfo pInfo;
         public PlayerMatchInfo mInfo = new PlayerMatchInfo();

@@ -1,0 +1,43 @@
+// Plain stand-in for the game's server (not a rebuild: no game rules): the one world it keeps.
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using TypeDefs.Activities.Achievs;
+using TypeDefs.Character;
+using TypeDefs.General;
+using TypeDefs.Shop;
+using TypeDefs.Social;
+using TypeDefs.Stories;
+using TypeDefs.Utils.Config;
+
+namespace GameServer
+{
+    /// <summary>
+    /// One player (profile, characters, inventory, chest slots) and the config files, built from the Seed.
+    /// The config bytes are made once and served unchanged; the player's objects are serialised at each reply.
+    /// </summary>
+    public class World
+    {
+        public UserProfile Profile;
+        public CharactersCollection Characters;
+
+        /// <summary>Config name to the exact bytes served (GET_CONFIG) and hashed (MD5_INFO).</summary>
+        public readonly Dictionary<string, byte[]> Configs;
+        public readonly ConfigMD5List ConfigMD5 = new ConfigMD5List();
+
+        public StoryInfo ActiveStory = Seed.Story();
+        public SaleCollection Sales = new SaleCollection();
+        public UserAchievements Achievements = Seed.UserAchievements();
+        public PersonalMessageCollection Messages = Seed.Messages();
+
+        public World()
+        {
+            Profile = Seed.Profile();
+            Characters = Seed.Characters(Profile.ID);
+            Configs = Seed.Configs();
+            foreach (KeyValuePair<string, byte[]> config in Configs)
+            {
+                ConfigMD5.AddMD5(config.Key, MD5.HashData(config.Value));
+            }
+        }
+    }
+}
