@@ -1,7 +1,5 @@
 using UnityEngine;
-using System.Ext;
 
-using NordeRen.Common.Defines;
 
 
 

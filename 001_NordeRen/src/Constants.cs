@@ -84,6 +84,8 @@ namespace NordeRen {
         public class Analitycs{
             public const string DISCONNECT = "disconnected";
             public const string CLOSE = "closed_game";
+            public class EventNames { public const string FIGHT = "fight"; }
+            public class ParameterNames { public const string NUM = "num"; }
         }
 	}
 }

@@ -1,6 +1,6 @@
 namespace NordeRen {
 	using UnityEngine;
-	using TypeDefs.General.Locale;
+	using static TypeDefs.General.Locale;
 	using UnityEngine.UI;
 	using System.Collections.Generic;
 

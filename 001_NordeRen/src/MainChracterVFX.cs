@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Ext;
 using UnityEngine;
 
 namespace NordeRen

@@ -206,7 +206,7 @@ namespace NordeRen
 
         public void GetChallengeRatings()
         {
-            AMonoSingleton<VServer>.Instance.OPS.GetChallengeRatings();
+            AMonoSingleton<VServer>.Instance.OPS.GetChallengeRatings(null);
         }
 
         /// <summary>
@@ -863,7 +863,7 @@ namespace NordeRen
             else
             {
                 AMonoSingleton<VUI>.Instance.CloseTopPanel();
-                AMonoSingleton<VServer>.Instance.OPS.RejectFriendChallenge();
+                AMonoSingleton<VServer>.Instance.OPS.RejectFriendChallenge(null);
             }
         }
 

@@ -13,8 +13,8 @@ namespace UnityEngine
     /// </summary>
     public static class EngineLoop
     {
-        private sealed class PendingInvoke { public MonoBehaviour owner; public MethodInfo method; public float due; public int frame; }
-        private sealed class PendingDestroy { public Object target; public float due; }
+        private sealed class PendingInvoke { public MonoBehaviour owner; public MethodInfo method; public double due; public int frame; }
+        private sealed class PendingDestroy { public Object target; public double due; }
 
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -24,18 +24,22 @@ namespace UnityEngine
         private static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         private static bool quitSent;
 
+        /// <summary>Raised each frame after the Update calls with the scaled delta time (the DOTween stand-in
+        /// advances its tweens here). Reset keeps its handlers.</summary>
+        public static event Action<float> FrameUpdate;
+
         internal static int frame;
         internal static bool inEndOfFrame;
 
-        /// <summary>Steps one frame of deltaTime seconds: Start, Update, Invoke, coroutines, LateUpdate,
+        /// <summary>Steps one frame of deltaTime seconds: Start, Update, FrameUpdate, Invoke, coroutines, LateUpdate,
         /// end-of-frame coroutines, pending destroys, Application.Quit, then a pending scene load.</summary>
         public static void Step(float deltaTime)
         {
             frame++;
             Time.unscaledDeltaTime = deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
-            Time.time += Time.deltaTime;
-            Time.realtimeSinceStartup += deltaTime;
+            Time.timeD += (double)deltaTime * Time.timeScale;
+            Time.realD += deltaTime;
 
             List<MonoBehaviour> behaviours = LiveBehaviours();
             foreach (MonoBehaviour mb in behaviours)
@@ -46,11 +50,12 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in behaviours)
                 if (mb.started && Runnable(mb)) SendMessage(mb, "Update");
+            FrameUpdate?.Invoke(Time.deltaTime);
 
             foreach (PendingInvoke inv in invokes.ToArray())
             {
                 if (inv.owner.destroyed) { invokes.Remove(inv); continue; }
-                if (inv.frame >= frame || inv.due > Time.time) continue;
+                if (inv.frame >= frame || !Time.Reached(inv.due)) continue;
                 invokes.Remove(inv);
                 Call(inv.owner, inv.method, null);
             }
@@ -81,8 +86,10 @@ namespace UnityEngine
         /// handlers, sets time to 0 and the scene back to "Loading", and forgets cached PlayerPrefs and test hooks.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects.ToArray())
-                if (go.transform.parentT == null) DestroyNow(go);
+            // Destroy callbacks may create objects again (a singleton asked for in OnDestroy): a few passes.
+            for (int pass = 0; pass < 5 && objects.Count > 0; pass++)
+                foreach (GameObject go in Roots()) DestroyNow(go);
+            foreach (GameObject go in objects) go.destroyed = true;
             objects.Clear();
             coroutines.Clear();
             invokes.Clear();
@@ -194,7 +201,7 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object target, float delay)
         {
-            destroys.Add(new PendingDestroy { target = target, due = Time.time + delay });
+            destroys.Add(new PendingDestroy { target = target, due = Time.timeD + delay });
         }
 
         private static void RunDestroys()
@@ -204,7 +211,7 @@ namespace UnityEngine
                 any = false;
                 foreach (PendingDestroy d in destroys.ToArray())
                 {
-                    if (d.due > Time.time) continue;
+                    if (!Time.Reached(d.due)) continue;
                     destroys.Remove(d);
                     DestroyNow(d.target);
                     any = true;
@@ -291,22 +298,29 @@ namespace UnityEngine
         {
             MethodInfo m = FindMethod(owner.GetType(), methodName, Type.EmptyTypes);
             if (m == null) { Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + methodName + " couldn't be called."); return; }
-            invokes.Add(new PendingInvoke { owner = owner, method = m, due = Time.time + time, frame = frame });
+            invokes.Add(new PendingInvoke { owner = owner, method = m, due = Time.timeD + time, frame = frame });
         }
     }
 
     public static class Time
     {
-        public static float time { get; internal set; }
+        internal static double timeD;
+        internal static double realD;
+
+        public static float time { get { return (float)timeD; } }
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float realtimeSinceStartup { get; internal set; }
+        public static float realtimeSinceStartup { get { return (float)realD; } }
         public static float timeScale { get; set; } = 1f;
+
+        // Waits end on the frame whose time reaches them; the small margin absorbs float steps (10 x 0.1f reaches 1s).
+        internal static bool Reached(double due) { return timeD + 1e-6 >= due; }
 
         internal static void ResetTime()
         {
-            time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
+            timeD = realD = 0.0;
+            deltaTime = unscaledDeltaTime = 0f;
             timeScale = 1f;
         }
     }
@@ -332,9 +346,9 @@ namespace UnityEngine
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        private readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
+        private readonly double until;
+        public WaitForSecondsRealtime(float time) { until = Time.realD + time; }
+        public override bool keepWaiting { get { return Time.realD + 1e-6 < until; } }
     }
 
     public class AsyncOperation : YieldInstruction
@@ -351,7 +365,7 @@ namespace UnityEngine
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         private List<Coroutine> waiters;
         private object wait;
-        private float waitUntil;
+        private double waitUntil;
         private int waitFrame;
         private bool waitInEnd;
         private bool running;
@@ -372,7 +386,7 @@ namespace UnityEngine
             if (endOfFrame || waitFrame >= EngineLoop.frame) return false;
             if (wait is Coroutine c) return c.finished;
             if (wait is AsyncOperation op) return op.isDone;
-            if (wait is WaitForSeconds) return Time.time >= waitUntil;
+            if (wait is WaitForSeconds) return Time.Reached(waitUntil);
             return true;
         }
 
@@ -405,7 +419,7 @@ namespace UnityEngine
                     wait = y;
                     waitFrame = EngineLoop.frame;
                     waitInEnd = EngineLoop.inEndOfFrame;
-                    if (y is WaitForSeconds w) waitUntil = Time.time + w.seconds;
+                    if (y is WaitForSeconds w) waitUntil = Time.timeD + w.seconds;
                     return;
                 }
             }

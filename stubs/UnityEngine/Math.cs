@@ -136,7 +136,7 @@ namespace UnityEngine
             }
         }
 
-        private static float Wrap(double a) { a %= 360.0; return (float)(a < 0 ? a + 360.0 : a); }
+        private static float Wrap(double a) { a %= 360.0; return (float)(a < 0 ? a + 360.0 : a + 0.0); }
 
         public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
