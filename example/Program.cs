@@ -19,6 +19,7 @@ namespace NordeRen.Example
                 seconds = double.Parse(args[at + 1], CultureInfo.InvariantCulture);
             }
 
+            GameLogger.currentLogLevel = GameLogger.LogLevel.VERBOSE;
             GameServer.StandInServer.Install();
             LoadingScene();
 

@@ -47,6 +47,10 @@ namespace NordeRen {
 			AMonoSingleton<NordeRen>.Instance.RegisterManager (go);	
 		}
 
+		// Without this, Destroy(someObject) inside a manager would bind to Destroy(bool) above through
+		// Object's implicit bool and destroy the manager itself.
+		public static new void Destroy(UnityEngine.Object obj) { UnityEngine.Object.Destroy(obj); }
+
 		public static void Destroy(bool immediate = false) {
 			if(instance!=null && instance.gameObject!=null){
 				if(immediate){

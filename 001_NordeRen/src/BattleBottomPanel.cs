@@ -246,7 +246,7 @@ namespace NordeRen
         public void OnStickerButtonClicked()
         {
             this.stickerMenuButton.interactable = false;
-            this.stickersMenuBubble.ShowBubble();
+            this.stickersMenuBubble.ShowBubble(true);
         }
 
         //consumables

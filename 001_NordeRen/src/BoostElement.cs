@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using PRIDENIXTools.Logger;
 using TypeDefs.Boosts;
 using UnityEngine;
 using UnityEngine.UI;

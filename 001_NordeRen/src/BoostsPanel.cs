@@ -31,7 +31,7 @@ namespace NordeRen
                 }
                 else
                 {
-                    PRIDENIXTools.Logger.GameLogger.Log("BoostInfo is null", PRIDENIXTools.Logger.GameLogger.LogLevel.ERROR);
+                    GameLogger.Log("BoostInfo is null", GameLogger.LogLevel.ERROR);
                 }
             }
         }

@@ -165,9 +165,9 @@ namespace NordeRen
       addFriendLabel.SetActive(false);
 
       // An empty slot becomes received so that IsEmpty stays true while it shows a loader.
-      if (CurrentState == Status.none)
+      if (CurrentState == Status.NONE)
       {
-        CurrentState = Status.received;
+        CurrentState = Status.INVITED;
         loader.gameObject.SetActive(true);
         loader.EnableLoader();
       }
@@ -176,7 +176,7 @@ namespace NordeRen
     public void MakeWaitForUser(long userID)
     {
       UserID = userID;
-      CurrentState = Status.received;
+      CurrentState = Status.INVITED;
       ChangeStateToInvited();
 
       if (_uidChangedCallback != null)
@@ -190,7 +190,7 @@ namespace NordeRen
     {
       UserID = -1;
       _isFinalLoading = false;
-      CurrentState = Status.none;
+      CurrentState = Status.NONE;
       ChangeStateToNone();
 
       if (_uidChangedCallback != null)
@@ -233,13 +233,13 @@ namespace NordeRen
       // alpha with bcgrAlpha.
       bcgrImage.color = IsPlayerTeam ? allyColor : enemyColor;
 
-      if (CurrentState == Status.none)
+      if (CurrentState == Status.NONE)
       {
         ChangeStateToNone();
       }
       else
       {
-        if (CurrentState == Status.ready || CurrentState == Status.inParty)
+        if (CurrentState == Status.READY || CurrentState == Status.IN_PARTY)
         {
           ChangeStateToInPartyOrReady(name, level, charUID);
         }
@@ -354,7 +354,7 @@ namespace NordeRen
       closeButton.gameObject.SetActive(IsPlayerTeam && !isPlayerInIcon && NordeRen.Instance.MM.IsPartyLeader && !_isFinalLoading);
       loader.gameObject.SetActive(false);
       // "Waiting" stays on until the member is ready, but only the leader sees it.
-      waitingLabel.SetActive(IsPlayerTeam && NordeRen.Instance.MM.IsPartyLeader && CurrentState != Status.ready);
+      waitingLabel.SetActive(IsPlayerTeam && NordeRen.Instance.MM.IsPartyLeader && CurrentState != Status.READY);
       addFriendButton.gameObject.SetActive(false);
       addFriendLabel.SetActive(false);
 
@@ -389,7 +389,7 @@ namespace NordeRen
     {
       // The state is set to none before the kick, so the slot already reads as empty while
       // RemoveUser runs.
-      CurrentState = Status.none;
+      CurrentState = Status.NONE;
       NordeRen.Instance.MM.KickFriendFromParty(UserID);
       RemoveUser();
     }
@@ -398,7 +398,7 @@ namespace NordeRen
     {
       // The slot is marked as invited before the friend list comes back. If the panel is closed or
       // the invite fails, RemoveUser resets it.
-      CurrentState = Status.received;
+      CurrentState = Status.INVITED;
       ChangeStateToInvited();
       SocialManager.Instance.getFriendListServEvent += OnGetFriendListServ;
       SocialManager.Instance.GetFriendListServ();

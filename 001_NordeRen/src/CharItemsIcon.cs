@@ -88,7 +88,7 @@ namespace NordeRen
         /// index is the zero-based slot position; when the slot is unavailable it is matched
         /// against league maxGears as index + 1, so slot 0 looks for a league allowing 1 gear.
         /// </summary>
-        public void InitGear(Craft.Gear gear, UnityAction callback, bool isAvailable, int index, bool isShowCharacter)
+        public void InitGear(Craft.Gear gear, UnityAction callback, bool isAvailable, int index = -1, bool isShowCharacter = false)
         {
             _gear = gear;
             gearContainer.SetActive(true);

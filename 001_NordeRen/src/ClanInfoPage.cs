@@ -408,7 +408,7 @@ namespace NordeRen
 			}
 			else
 			{
-				AMonoSingleton<VUI>.Instance.ShowConfirmationPanel(null, AMonoSingleton<VLocale>.Instance.Text("SID_LEAVE_CLAN_SURE"), OnNoticeClickYes);
+				AMonoSingleton<VUI>.Instance.ShowConfirmationPanel(null, AMonoSingleton<VLocale>.Instance.Text("SID_LEAVE_CLAN_SURE"), OnNoticeClickYes, null, null);
 			}
 		}
 			

@@ -371,7 +371,7 @@ namespace NordeRen
             return result;
         }
 
-        private void OnCreateClanClick() => AMonoSingleton<VUI>.Instance.ShowCreateClanPanel();
+        private void OnCreateClanClick() => AMonoSingleton<VUI>.Instance.ShowCreateClanPanel(false);
 
         private void OnMoreInfoClanClick()
         {

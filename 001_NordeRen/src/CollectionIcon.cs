@@ -34,7 +34,7 @@ namespace NordeRen
             // A skin sprite, when given, takes the place of the character icon.
             if(skinSprite == null)
             {
-				iconImage.sprite = VAssets.Instance.GetIconForCharacter(uid);
+				iconImage.sprite = VAssets.Instance.GetIconForCharacter(uid, null);
             }
             else
             {

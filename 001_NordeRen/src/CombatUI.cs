@@ -32,7 +32,7 @@ namespace NordeRen
             // Needs a scene object tagged OverlayCanvas. It is cached here for move pop-ups, so
             // UpdateHistoryUsedMove must not run before InitUI.
             _overlayCanvas = GameObject.FindGameObjectWithTag("OverlayCanvas").GetComponent<Canvas>();
-            battleBottomPanel.Init(isAvailable: true, onConsumableClick, player, onSpecialMoveClick, onEndTurnCallback, isTurnOnEndButton, OnStickerButtonClicked);
+            battleBottomPanel.Init(isShowConsumables: true, onConsumableClick, player, onSpecialMoveClick, onEndTurnCallback, isTurnOnEndButton, OnStickerButtonClicked);
             battleBottomPanel.Show(0f);
             if (historyPanel != null)
             {

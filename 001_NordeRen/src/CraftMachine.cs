@@ -390,7 +390,7 @@ namespace NordeRen
             if (response.Parameters.ContainsKey(RESOURCE_KEY))
             {
                 ResourceList currList = Serializable<ResourceList>.FromByteArray((byte[])response.Parameters[RESOURCE_KEY]);
-                VAnalytics.Instance.ProcessCurrencySpent(currList.ress, "craft");
+                VAnalytics.Instance.ProcessCurrencySpent(currList.ress, "craft", false, true);
                 NordeRen.Instance.User.SetResourceList(currList.ress);
             }
         }
@@ -419,7 +419,7 @@ namespace NordeRen
 
         IEnumerator StartRotatingReels(int index)
         {
-            VSound.Instance.PlayCraftSound(CraftSoundHelper.CraftSFXType.START);
+            VSound.Instance.PlayCraftSound(CraftSoundHelper.CraftSFXType.START, index);
 
             // Waits one frame so every reel coroutine is started before the first StopFirstReel
             // timer can run.

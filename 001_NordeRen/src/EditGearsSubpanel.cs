@@ -270,7 +270,7 @@ namespace NordeRen
                         gear,
                         -1,
                         chooseFromDropSlot,
-                        OnClickGearInTower
+                        OnClickGearInTower, null
                     );
                     gearDragItem.SetGearUsedInTower();
                 }

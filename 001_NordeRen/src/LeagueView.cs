@@ -1,4 +1,5 @@
 using DG.Tweening;
+using NordeRenUI;
 using System.Collections.Generic;
 using TypeDefs.Character;
 using TypeDefs.Consumables;
@@ -341,7 +342,7 @@ namespace NordeRen
                     }
 
                     CharItemsIcon icon = Instantiate(specialMovePrefab, row, false);
-                    icon.InitSM(sm, 1, OnSMClick);
+                    icon.InitSM(sm, 1, OnSMClick, true, -1, false);
                     icon.SetUpdateArrowVisibility(false);
                     icon.HideSMLevel();
                     icon.HideSMMana();

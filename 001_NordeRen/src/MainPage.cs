@@ -45,7 +45,7 @@ namespace NordeRen
 					}
 					else
 					{
-						VUI.Instance.ShowYesNoPanel(OnYesBtnClick);
+						VUI.Instance.ShowYesNoPanel(OnYesBtnClick, null);
 					}
 				}
 			}

@@ -128,8 +128,8 @@ namespace NordeRen
                 ratingIconImage.sprite = bgSprite;
             
             TypeDefs.Resources.Resource rating = new TypeDefs.Resources.Resource(TypeDefs.Resources.ResType.RATING, migrateUserInfo.rating);
-            leagueRatingIcon.Init(rating, hasShadow: false, init3dLabel: false, hasSub: migrateUserInfo.hasSubscription);
-            leagueRating.Init(rating, hasShadow: false, init3dLabel: false, hasSub: migrateUserInfo.hasSubscription);
+            leagueRatingIcon.Init(rating, false, false, migrateUserInfo.hasSubscription);
+            leagueRating.Init(rating, false, false, migrateUserInfo.hasSubscription);
 
             leagueLabel.text = VLocale.Instance.Text("SID_LEAGUE_" + league + "_NAME");
 

@@ -82,7 +82,7 @@ namespace NordeRen
             }
             else
             {
-                resImage.sprite = VAssets.Instance.GetIconForResourceBig(res.type);
+                resImage.sprite = VAssets.Instance.GetIconForResourceBig(res.type, true);
             }
 
             // Sprite index mapping: 2 is gold, 1 is gems, 0 is every other type. Both arrays need
@@ -157,7 +157,7 @@ namespace NordeRen
                 return;
             }
 
-            smContainer.InitSM(_smBase);
+            smContainer.InitSM(_smBase, null, true, true);
             smContainer.GetComponent<CanvasGroup>().blocksRaycasts = false;
             smNumLabel.text = "x" + count;
             var col = VUI.Instance.GetColorForSmType(_smBase.type);
@@ -254,7 +254,7 @@ namespace NordeRen
 
         private void OnSmInfoCanUpgradeClick()
         {
-            VUI.Instance.ShowSMUpgradePanel(_smBase.uid);
+            VUI.Instance.ShowSMUpgradePanel(_smBase.uid, false);
         }
 
         private void OnSmInfoCanNOTUpgradeClick()

@@ -198,7 +198,7 @@ namespace NordeRen
         {
             VUI.Instance.ShowChestInfoPanel(
                 VConfigs.Instance.GetChestInfoCollection().GetInfoLeagueType(NordeRen.Instance.User.Profile.LeagueUID, type),
-                    leagueUID: NordeRen.Instance.User.Profile.LeagueUID
+                    null, NordeRen.Instance.User.Profile.LeagueUID
                 );
         }
         #endregion

@@ -124,7 +124,7 @@ namespace NordeRen
             SceneManager.sceneLoaded += SceneLoaded;
         }
 
-        public void StartUp(UnityAction<SocUserInfo> callback, string gameVersionParam, Canvas canvas = null)
+        public void StartUp(UnityAction<SocUserInfo> callback, string gameVersionParam = null, Canvas canvas = null)
         {
             _gameVersion = gameVersionParam;
             // When the network is not ready the callback still fires with null, so callers are not

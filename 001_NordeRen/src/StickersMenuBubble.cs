@@ -65,7 +65,7 @@ namespace NordeRen
             Image stickerImage = sticker.GetComponent <Image>();
             if (stickerImage != null)
             {
-                stickerImage.sprite = NordeRen.Instance.Assets.GetStickerSprite(stickerType.ToString());
+                stickerImage.sprite = VAssets.Instance.GetStickerSprite(stickerType.ToString());
                 if (stickerNum >= NORMAL_STICKERS_AMOUNT && !isSubscribed)
                 {
                     stickerImage.material = greyScaleMaterial;

@@ -97,7 +97,7 @@ namespace NordeRen
                 // The pair's second value is passed as the trap level to SMBase.
                 SMBase smBase = new SMBase(availableTraps[i], value.second);
 
-                trapIcon.InitSM(smBase);
+                trapIcon.InitSM(smBase, null, true, true, false);
 
                 SetTrapLevelAndAmount(trapIcon, smBase.uid, smBase.lvl.nextLevel);
 
@@ -255,7 +255,7 @@ namespace NordeRen
                     GameObject newSMIcon = Instantiate(smPrefab, smParent, false);
                     CharItemsIcon smIcon = newSMIcon.GetComponent<CharItemsIcon>();
                     var newSM = VConfigs.Instance.GetSMBase(_smCollectionList[i].uid);
-                    smIcon.InitSM(newSM);
+                    smIcon.InitSM(newSM, null, true, true, false);
                     smIcon.button.onClick.AddListener(() =>
                     {
                         OnSMIconClick(newSM, smIcon);

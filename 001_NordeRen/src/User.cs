@@ -934,7 +934,7 @@ namespace NordeRen
 					// The reason string "DailyBonus" is the only value that switches the reward
 					// panel into daily-bonus mode.
 					ProcessReward(reward, reason == "DailyBonus");
-					VAnalytics.Instance.ProcessCurrencySpent (reward.ress, reason);
+					VAnalytics.Instance.ProcessCurrencySpent (reward.ress, reason, true);
 				}
 			}				
 		}

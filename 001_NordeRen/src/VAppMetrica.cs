@@ -187,10 +187,10 @@ namespace NordeRen {
         }
 
 
-        public void OpenChest(string type, string reasonType) {
+        public void OpenChest(string type, string source) {
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add(FB_PARAM_CHEST_TYPE, type);
-            parameters.Add(AM_PARAM_REASON_TYPE, reasonType);
+            parameters.Add(AM_PARAM_REASON_TYPE, source);
             SendCustomEvent(EVENT_OPEN_CHEST, parameters);
         }
 

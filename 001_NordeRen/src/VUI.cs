@@ -126,7 +126,7 @@ namespace NordeRen
                 if (arenaProps.combatType == ArenaProperties.CombatType.DUEL) // for premade arena build the window to names of 2 characters
                     searchEnemyPanel.InitForBrawl(activeCharacter, arenaProps, searchClick, stopClick);
                 else if (arenaProps.combatSubType == ArenaProperties.CombatSubType.FRIEND_CHALLENGE) // for friend challenge (send request to enemy)
-                    searchEnemyPanel.InitForFriendChallenge(mInfo, null, searchClick);
+                    searchEnemyPanel.InitForFriendChallenge(mInfo, null, searchClick, stopClick);
                 else if (arenaProps.combatType == ArenaProperties.CombatType.TEST_YOUR_LUCK && arenaProps.combatSubType == ArenaProperties.CombatSubType.SINGLE_RATING) //for single without scheme we dont need the make party panel
                     searchEnemyPanel.InitForTestYourLuck(isPartyLeader, arenaProps, partyInfo, closeCallback, searchClick, stopClick);
                 else
@@ -146,7 +146,7 @@ namespace NordeRen
         /// <summary>
         /// Show view of characters stats
         /// </summary>
-        public void ShowCharacterProfilePanel(string charUID, Sprite avatar, UnityAction<Character> buyClickCallback)
+        public void ShowCharacterProfilePanel(string charUID, Sprite avatar, UnityAction<Character> buyClickCallback = null)
         {
             //Create general panel (background & closeButton)
             GameObject panelGO = GameObject.Instantiate(GeneralPanel.GetPrefab(), _menuUI.mainPage, false) as GameObject;
@@ -705,7 +705,7 @@ namespace NordeRen
             chestOpenedBig.ShowButtonsWithAnimation(0.3f + numberOfItems * 0.5f);
         }
 
-        public void ShowChestInfoPanel(ChestInfo chestInfo, Resource cost, int leagueOrChestLevel, UnityAction<ChestInfoPanel> buyClickCallback, UnityAction adWatchCallback, UnityAction closeCallback = null, 
+        public void ShowChestInfoPanel(ChestInfo chestInfo, Resource cost, int leagueOrChestLevel, UnityAction<ChestInfoPanel> buyClickCallback = null, UnityAction adWatchCallback = null, UnityAction closeCallback = null, 
             float seconds = -1, bool openChest = false)
         {
             Transform chestInfoGO = Instantiate(ChestInfoPanel.GetPrefab()).transform;
@@ -1290,7 +1290,7 @@ namespace NordeRen
             gearUpgradedPanel.Init(gear, upgradeType);
         }
 
-        public void ShowAreYouSurePanel(string title, string description, string userName, UnityAction yesClickCallback, UnityAction noClickCallback)
+        public void ShowAreYouSurePanel(string title, string description, string userName, UnityAction yesClickCallback, UnityAction noClickCallback = null)
         {
             Transform areYouSureGO = GameObject.Instantiate(AreYouSurePanel.GetPrefab()).transform;
             AreYouSurePanel areYouSurePanel = areYouSureGO.GetComponent<AreYouSurePanel>();
@@ -1419,7 +1419,7 @@ namespace NordeRen
                 {
                     if (_fullPanelsStack[i] != null)
                     {
-                        _fullPanelsStack[i].Hide();
+                        _fullPanelsStack[i].Hide(false);
                         // Only the topmost live panel is hidden. Panels below it were already
                         // hidden when they were covered.
                         break;

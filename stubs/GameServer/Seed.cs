@@ -31,7 +31,7 @@ namespace GameServer
     /// <summary>
     /// The seed: one player and one entry or a few of each config, all naming each other by these UIDs.
     /// </summary>
-    public static class Seed
+    public static partial class Seed
     {
         public const long PLAYER_ID = 1001;
         public const string PLAYER_NAME = "Hero";

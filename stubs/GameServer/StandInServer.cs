@@ -56,7 +56,29 @@ namespace GameServer
         public StandInServer()
         {
             AddStartupHandlers();
+            AddCharacterHandlers();
+            AddWorkshopHandlers();
+            AddChestHandlers();
+            AddShopHandlers();
+            AddMissionHandlers();
+            AddStoryHandlers();
+            AddCombatHandlers();
+            AddClanHandlers();
+            AddSocialHandlers();
+            AddTutorialHandlers();
         }
+
+        // Each area's handlers live in a file of their own.
+        partial void AddCharacterHandlers();
+        partial void AddWorkshopHandlers();
+        partial void AddChestHandlers();
+        partial void AddShopHandlers();
+        partial void AddMissionHandlers();
+        partial void AddStoryHandlers();
+        partial void AddCombatHandlers();
+        partial void AddClanHandlers();
+        partial void AddSocialHandlers();
+        partial void AddTutorialHandlers();
 
         public List<Dictionary<byte, object>> RequestsOf(OperationCode code)
         {
@@ -105,6 +127,7 @@ namespace GameServer
                 reply = handler(request);
             }
             peer.QueueResponse(new OperationResponse { OperationCode = operationCode, Parameters = reply ?? new Dictionary<byte, object>() });
+            Console.WriteLine("GameServer: answered " + code + (reply == null ? " (empty)" : ""));
         }
 
         public void OnDisconnect(PhotonPeer peer)

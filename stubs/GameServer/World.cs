@@ -15,7 +15,7 @@ namespace GameServer
     /// One player (profile, characters, inventory, chest slots) and the config files, built from the Seed.
     /// The config bytes are made once and served unchanged; the player's objects are serialised at each reply.
     /// </summary>
-    public class World
+    public partial class World
     {
         public UserProfile Profile;
         public CharactersCollection Characters;

@@ -38,6 +38,7 @@ namespace UnityEngine.SceneManagement
                 if (!go.keep) EngineLoop.DestroyNow(go);
             Scene old = active;
             active = new Scene(name);
+            Debug.Log("Scene loaded: " + name);
             sceneUnloaded?.Invoke(old);
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }
