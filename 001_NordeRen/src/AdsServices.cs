@@ -99,6 +99,7 @@ namespace NordeRen
             switch (result)
             {
                 case ShowResult.Finished:
+                    CheckUnclaimedAd();
                     break;
                 case ShowResult.Skipped:
                     _currentWatchedInfo = null;

@@ -509,17 +509,16 @@ namespace NordeRen
 			}
 
 			TypeDefs.Shop.Sale sale = GetSale(sku);
-			if (sale != null)
+			if (isSuccess && sale != null)
 			{
 				// A bought sale is removed from the local list, so GetSale no longer finds it and
 				// it cannot be bought twice in this session.
 				_saleCollection.collection.Remove(sale);
 			}
 
-			if (productBoughtSuccessEvent != null)
+			if (isSuccess && productBoughtSuccessEvent != null)
 			{
-				// The second argument tells listeners whether the sku was a sale. The event fires
-				// even when the server reports failure.
+				// The second argument tells listeners whether the sku was a sale.
 				productBoughtSuccessEvent.Invoke(sku, sale != null);
 			}
 		}

@@ -887,7 +887,13 @@ namespace NordeRen
 
         public void ShowSubPurchasedPanel()
         {
-            Transform subProcessedGO = GameObject.Instantiate(SubPurchasedPanel.GetPrefab()).transform;
+            GameObject prefab = SubPurchasedPanel.GetPrefab();
+            if (prefab == null)
+            {
+                GameLogger.Log("There is no SubPurchasedPanel prefab", GameLogger.LogLevel.ERROR);
+                return;
+            }
+            Transform subProcessedGO = GameObject.Instantiate(prefab).transform;
             ModalPanel panel = ShowPanel(null, false, null, subProcessedGO, true, true, true, false, true, null, null, null, null, null);
             panel.SetupButton(VLocale.Instance.Text("SID_OK"), () =>
             {
@@ -921,7 +927,13 @@ namespace NordeRen
                 && (reward.gears == null || reward.gears.Count == 0) && (reward.skins == null || reward.skins.Count == 0))
                     return;
 
-            Transform newResGO = GameObject.Instantiate(NewResourcesPanel.GetPrefab()).transform;
+            GameObject prefab = NewResourcesPanel.GetPrefab();
+            if (prefab == null)
+            {
+                GameLogger.Log("There is no NewResPanel prefab", GameLogger.LogLevel.ERROR);
+                return;
+            }
+            Transform newResGO = GameObject.Instantiate(prefab).transform;
             var newResPanel = newResGO.GetComponent<NewResourcesPanel>();
             var modalPanel = ShowPanel(VLocale.Instance.Text("SID_NEW_RES"), false, null, newResGO, true, false, true, false, true, null, null, null, null, null);
             newResPanel.Init(reward, descriptionText, modalPanel.ID, hasNewBoost, isDailyBonus);

@@ -60,12 +60,12 @@ namespace GameServer
             p.MaxConsumables = 3;
             p.MaxGears = 2;
             p.ActiveCharID = CHARACTERS[0];
-            p.ActiveMissions = new List<Task>();
+            p.ActiveMissions = Missions();
             p.StoryProgress = new UserStoryProgress();
             p.StoryProgress.NewStory(STORY);
             p.DailyBonus = new DailyBonusList(1, false, DailyBonuses(), default(DateTime));
             p.Boosts = new UserBoosts();
-            p.DailyOffer = new UserDailyOffer(new List<ShopEntry>());
+            p.DailyOffer = new UserDailyOffer(new List<ShopEntry> { DailyBonusOffer() });
 
             UserInventory inv = p.Inventory;   // gold, gems and rating come from the profile's constructor
             inv.AddRes(new Resource(ResType.EXP, 0, -1));
@@ -216,6 +216,7 @@ namespace GameServer
             chest.reward.chests.Add(ChestType.A);
             c.AddEntry(gold);
             c.AddEntry(chest);
+            c.AddEntry(new ShopEntry { uid = "SHOP_VIP_WEEK", type = ShopEntry.ShopEntryType.SUBSCRIPTION, costString = "-" });
             return c;
         }
 
@@ -275,6 +276,7 @@ namespace GameServer
                     reward = GoldReward(100 * uid),
                     smReqSettings = new SmRequestSettings { commonReqAmount = 5, classReqAmount = 3, epicReqAmount = 1, commonDonateMax = 5, classDonateMax = 3, epicDonateMax = 1 },
                 });
+                c.collection[uid].reward.chests.Add(ChestType.B);
             }
             return c;
         }
@@ -367,7 +369,7 @@ namespace GameServer
                 UID = STORY,
                 titleSprite = STORY,
                 chestReward = new List<ChestType> { ChestType.B },
-                easy = new List<StoryQuestInfo>(),
+                easy = StoryQuests(),
                 medium = new List<StoryQuestInfo>(),
                 hard = new List<StoryQuestInfo>(),
                 startDate = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc),
@@ -413,7 +415,11 @@ namespace GameServer
                 type = type,
                 league = LEAGUE,
                 manaCost = 2,
-                levels = new List<SMLevel> { new SMLevel { lvl = 1, nextLevel = 5, eVals = new List<EVals> { new EVals(EffectValues()) } } },
+                levels = new List<SMLevel>
+                {
+                    new SMLevel { lvl = 1, nextLevel = 5, eVals = new List<EVals> { new EVals(EffectValues()) } },
+                    new SMLevel { lvl = 2, nextLevel = 10, eVals = new List<EVals> { new EVals(EffectValues()) } },
+                },
             };
         }
 

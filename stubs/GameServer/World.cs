@@ -25,7 +25,7 @@ namespace GameServer
         public readonly ConfigMD5List ConfigMD5 = new ConfigMD5List();
 
         public StoryInfo ActiveStory = Seed.Story();
-        public SaleCollection Sales = new SaleCollection();
+        public SaleCollection Sales = Seed.Sales();
         public UserAchievements Achievements = Seed.UserAchievements();
         public PersonalMessageCollection Messages = Seed.Messages();
 

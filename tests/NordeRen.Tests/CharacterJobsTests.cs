@@ -1,0 +1,319 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameServer;
+using TypeDefs.Character;
+using TypeDefs.Codes;
+using TypeDefs.Craft;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace NordeRen.Tests
+{
+    public class CharacterJobsTests
+    {
+        static User Player { get { return NordeRen.Instance.User; } }
+
+        [Fact]
+        public void SetActiveCharacterSwitchesCharacterAndSkin()
+        {
+            StandInServer server = Boot.ToMain();
+            bool? done = null;
+
+            Player.SetActiveCharacter("ACIDBURN", "gold", ok => done = ok);
+            Assert.True(Boot.Until(() => done != null));
+
+            Assert.True(done);
+            Assert.Equal("ACIDBURN", Player.Profile.ActiveCharID);
+            Assert.Equal("gold", Player.ActiveCharacter.ActiveSkinID);
+            Assert.Equal("ACIDBURN", server.World.Profile.ActiveCharID);
+
+            // An unknown character gets an error reply: no callback, nothing changes.
+            done = null;
+            Player.SetActiveCharacter("NOBODY", "default", ok => done = ok);
+            Boot.Steps(10);
+            Assert.Equal(2, server.RequestsOf(OperationCode.SetActiveCharacter).Count);
+            Assert.Null(done);
+            Assert.Equal("ACIDBURN", Player.Profile.ActiveCharID);
+        }
+
+        [Fact]
+        public void BuyCharacterAndSkinThenGetCollectionRefreshes()
+        {
+            StandInServer server = Boot.ToMain();
+            Character bought = null;
+            bool? skin = null;
+
+            Player.BuyCharacter("NIGHTMARE", "default", ch => bought = ch);
+            Assert.True(Boot.Until(() => bought != null));
+            Assert.Equal("NIGHTMARE", bought.UID);
+            Assert.True(Player.Characters.Contains("NIGHTMARE"));
+            Assert.True(server.World.Characters.Contains("NIGHTMARE"));
+
+            Player.BuyCharSkin("NIGHTMARE", "gold", ok => skin = ok);
+            Assert.True(Boot.Until(() => skin != null));
+            Assert.True(skin);
+            Assert.Contains("gold", Player.GetMyCharacter("NIGHTMARE").Base.skins);
+
+            CharactersCollection before = Player.Characters;
+            bool refreshed = false;
+            Player.onGetCollectionEvent += () => refreshed = true;
+            Player.UpdateMyCollection();
+            Assert.True(Boot.Until(() => refreshed));
+            Assert.NotSame(before, Player.Characters);
+            Assert.Equal(3, Player.Characters.Count);
+            Assert.Contains("gold", Player.GetMyCharacter("NIGHTMARE").Base.skins);
+        }
+
+        [Fact]
+        public void BuyCharacterSendsNothingWithoutCostAndNeedsBothReplyKeys()
+        {
+            StandInServer server = Boot.ToMain();
+
+            // GUARD has no configured cost.
+            Player.BuyCharacter("GUARD", "default", ch => { });
+            Boot.Steps(5);
+            Assert.Empty(server.RequestsOf(OperationCode.BuyCharacter));
+
+            // A reply without RESOURCE_LIST: nothing is added, no callback.
+            server.Handlers[OperationCode.BuyCharacter] = request => new Dictionary<byte, object>
+            {
+                { (byte)ParameterCode.SELLABLE_CHARACTER, new Character("NIGHTMARE", "N", 1, new Modifiers(), new List<SMInfo.SMType>()).ToByteArray() },
+            };
+            Character bought = null;
+            Player.BuyCharacter("NIGHTMARE", "default", ch => bought = ch);
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.BuyCharacter).Count == 1));
+            Boot.Steps(5);
+            Assert.Null(bought);
+            Assert.False(Player.Characters.Contains("NIGHTMARE"));
+        }
+
+        [Fact]
+        public void RenamePlayerThroughEnterNamePanelAndRenameCharacter()
+        {
+            StandInServer server = Boot.ToMain();
+
+            GameObject go = new GameObject("EnterNamePanel");
+            EnterNamePanel panel = go.AddComponent<EnterNamePanel>();
+            panel.inputField = go.AddComponent<InputField>();
+            panel.button = go.AddComponent<Button>();
+            panel.warningText = new GameObject("warning").AddComponent<Text>();
+            panel.placeholderLabel = go.AddComponent<Text>();
+            panel.warningText.gameObject.SetActive(false);
+            panel.InitForUserName(false, 0);
+
+            // The empty name is refused by the panel: a warning, no request.
+            panel.button.onClick.Invoke();
+            Boot.Steps(5);
+            Assert.True(panel.warningText.gameObject.activeSelf);
+            Assert.Empty(server.RequestsOf(OperationCode.ChangeName));
+
+            string nameAtEvent = null;
+            Player.onChangeUserNameEvent += ok => nameAtEvent = ok ? Player.Profile.Name : "failed";
+            panel.inputField.text = "Zed";
+            panel.button.onClick.Invoke();
+            Assert.True(Boot.Until(() => nameAtEvent != null));
+            Assert.Equal("Zed", nameAtEvent);
+            Assert.Equal("Zed", server.World.Profile.Name);
+            Assert.True(panel.button.interactable);
+
+            string charNameAtEvent = null;
+            Player.onChangeCharacterNameEvent += ok => charNameAtEvent = ok ? Player.GetMyCharacter("GUARD").Name : "failed";
+            Player.ChangeCharacterName("GUARD", "Rex");
+            Assert.True(Boot.Until(() => charNameAtEvent != null));
+            Assert.Equal("Rex", charNameAtEvent);
+            Assert.Equal("Rex", server.World.Characters.Get("GUARD").Name);
+        }
+
+        [Fact]
+        public void RenameCharacterFailsOnUnknownCharacterOrMissingKey()
+        {
+            StandInServer server = Boot.ToMain();
+            List<bool> events = new List<bool>();
+            Player.onChangeCharacterNameEvent += ok => events.Add(ok);
+
+            // An error reply fires no event.
+            Player.ChangeCharacterName("NOBODY", "Rex");
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.ChangeCharacterName).Count == 1));
+            Boot.Steps(5);
+            Assert.Empty(events);
+
+            // A reply without RESOURCE_LIST fires false and renames nothing.
+            server.Handlers[OperationCode.ChangeCharacterName] = request => new Dictionary<byte, object>
+            {
+                { (byte)ParameterCode.CHARACTER_NAME, "Rex" },
+                { (byte)ParameterCode.CHARACTER_UID, "GUARD" },
+            };
+            string oldName = Player.GetMyCharacter("GUARD").Name;
+            Player.ChangeCharacterName("GUARD", "Rex");
+            Assert.True(Boot.Until(() => events.Count == 1));
+            Assert.False(events[0]);
+            Assert.Equal(oldName, Player.GetMyCharacter("GUARD").Name);
+        }
+
+        [Fact]
+        public void SpecialDeckHandAndUpgrade()
+        {
+            StandInServer server = Boot.Prepare();
+            server.World.Profile.Inventory.AddSM("SM_PUNCH", 6);   // the stand-in holds more cards than the client saw
+            Boot.ToMain(server);
+
+            bool deckSet = false;
+            Player.onSetActiveSpecialsEvent += () => deckSet = true;
+            Player.SetActiveSpecialsForCharacter("GUARD", "SM_CRIT,SM_BLOCK", 0);
+            Assert.True(Boot.Until(() => deckSet));
+            Assert.Equal(new[] { "SM_CRIT", "SM_BLOCK" }, Player.GetMyCharacter("GUARD").ActiveSpecials);
+            Assert.Equal(new[] { "SM_CRIT", "SM_BLOCK" }, server.World.Characters.Get("GUARD").ActiveSpecials);
+
+            bool? hand = null;
+            Player.SetActiveHandID("GUARD", 1, ok => hand = ok);
+            Assert.True(Boot.Until(() => hand != null));
+            Assert.True(hand);
+            Assert.Equal(1, Player.GetMyCharacter("GUARD").ActiveHandID);
+
+            string upgraded = null;
+            Player.onSmUpgradedEvent += uid => upgraded = uid;
+            Assert.Equal(1, Player.GetSMLevel("SM_PUNCH"));
+            Player.UpgradeSpecial("SM_PUNCH");
+            Assert.True(Boot.Until(() => upgraded != null));
+            Assert.Equal("SM_PUNCH", upgraded);
+            Assert.Equal(2, Player.GetSMLevel("SM_PUNCH"));
+            Assert.Equal(7, Player.GetSMCurrentCardsCount("SM_PUNCH"));
+
+            // Level 2 is the last configured one: no further upgrade is sent.
+            Player.UpgradeSpecial("SM_PUNCH");
+            Boot.Steps(5);
+            Assert.Single(server.RequestsOf(OperationCode.UpgradeSpecial));
+        }
+
+        [Fact]
+        public void SpecialsOfUnknownCharacterAndHandReplyWithoutSuccess()
+        {
+            StandInServer server = Boot.ToMain();
+
+            Player.SetActiveSpecialsForCharacter("NOBODY", "SM_CRIT", 0);
+            Player.SetActiveHandID("NOBODY", 1, ok => { });
+            Boot.Steps(5);
+            Assert.Empty(server.RequestsOf(OperationCode.SetSpecials));
+            Assert.Empty(server.RequestsOf(OperationCode.SetActiveHandID));
+
+            server.Handlers[OperationCode.SetActiveHandID] = request => new Dictionary<byte, object>();
+            bool? hand = null;
+            Player.SetActiveHandID("GUARD", 2, ok => hand = ok);
+            Assert.True(Boot.Until(() => hand != null));
+            Assert.False(hand);
+            Assert.Equal(0, Player.GetMyCharacter("GUARD").ActiveHandID);
+        }
+
+        [Fact]
+        public void GearLoadoutMovesGearBetweenCharacters()
+        {
+            StandInServer server = Boot.ToMain();
+            Gear gear = Player.Inventory.GetAllGearsList()[0];
+            List<string> changed = new List<string>();
+            List<Gear> lastAdded = null, lastRemoved = null;
+            Player.onActiveGearsChangedEvent += (uid, removed, added) => { changed.Add(uid); lastRemoved = removed; lastAdded = added; };
+
+            Player.SetActiveGears("GUARD", gear.guid.ToString());
+            Assert.True(Boot.Until(() => changed.Count == 1));
+            Assert.Equal(gear.guid, Player.GetMyCharacter("GUARD").Gears.Single().guid);
+            Assert.Equal("GUARD", Player.Inventory.GetGearByID(gear.guid).equipedOnChar);
+            Assert.Equal(gear.guid, lastAdded.Single().guid);
+
+            Player.SetActiveGears("ACIDBURN", gear.guid.ToString());
+            Assert.True(Boot.Until(() => changed.Count == 2));
+            Assert.Empty(Player.GetMyCharacter("GUARD").Gears);
+            Assert.Equal(gear.guid, Player.GetMyCharacter("ACIDBURN").Gears.Single().guid);
+            Assert.Equal("ACIDBURN", Player.Inventory.GetGearByID(gear.guid).equipedOnChar);
+            Assert.Empty(server.World.Characters.Get("GUARD").Gears);
+
+            Player.SetActiveGears("ACIDBURN", "");
+            Assert.True(Boot.Until(() => changed.Count == 3));
+            Assert.Equal(gear.guid, lastRemoved.Single().guid);
+            Assert.Null(Player.Inventory.GetGearByID(gear.guid).equipedOnChar);
+        }
+
+        [Fact]
+        public void ConsumablesLoadoutAndSale()
+        {
+            StandInServer server = Boot.ToMain();
+            Assert.Equal(3, Player.Inventory.GetConsumable(Seed.CONSUMABLE).amount);
+
+            Player.SetActiveConsumables(Seed.CONSUMABLE);
+            Assert.True(Boot.Until(() => Player.Profile.ActiveConsumables.Count == 1));
+            Assert.Equal(2, Player.Inventory.GetConsumable(Seed.CONSUMABLE).amount);
+            Assert.Equal(new[] { Seed.CONSUMABLE }, server.World.Profile.ActiveConsumables);
+
+            bool? sold = null;
+            Player.SellConsumables(Seed.CONSUMABLE, 1, ok => sold = ok);
+            Assert.True(Boot.Until(() => sold != null));
+            Assert.True(sold);
+            Assert.Equal(1, Player.Inventory.GetConsumable(Seed.CONSUMABLE).amount);
+            Assert.Equal(new[] { Seed.CONSUMABLE }, Player.Profile.ActiveConsumables);
+            Assert.Equal(1, server.World.Profile.Inventory.GetConsumable(Seed.CONSUMABLE).amount);
+        }
+
+        [Fact]
+        public void ConsumableSaleOfZeroSendsNothingAndReplyNeedsConsumableList()
+        {
+            StandInServer server = Boot.ToMain();
+            bool? sold = null;
+
+            Player.SellConsumables(Seed.CONSUMABLE, 0, ok => sold = ok);
+            Boot.Steps(5);
+            Assert.Empty(server.RequestsOf(OperationCode.SetActiveConsumables));
+            Assert.Null(sold);
+
+            server.Handlers[OperationCode.SetActiveConsumables] = request => new Dictionary<byte, object>
+            {
+                { (byte)ParameterCode.ACTIVE_CONSUMABLE_IDS, Seed.CONSUMABLE },
+            };
+            Player.SellConsumables(Seed.CONSUMABLE, 1, ok => sold = ok);
+            Assert.True(Boot.Until(() => sold != null));
+            Assert.False(sold);
+            Assert.Equal(3, Player.Inventory.GetConsumable(Seed.CONSUMABLE).amount);
+            Assert.Empty(Player.Profile.ActiveConsumables);
+        }
+
+        [Fact]
+        public void LevelUpDuringCombatIsShownOnReturnToMain()
+        {
+            StandInServer server = Boot.ToMain();
+            Dictionary<byte, object> levelUp = new Dictionary<byte, object> { { 4, server.World.Characters.Get("GUARD").ToByteArray() } };
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                // Outside combat the event is dropped.
+                server.PushEvent(EventCode.CharacterLevelUp, levelUp);
+                Boot.Steps(5);
+                SceneManager.LoadScene(Constants.Scenes.MAIN);
+                Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == "Main"));
+                Boot.Steps(5);
+                Assert.DoesNotContain("No CharacterLvlUp panel!", log.ToString());
+
+                // No battle is going on: the loading-complete reply only lets the client stay in the Combat scene.
+                server.Handlers[OperationCode.BattleLoadingComplete] = request => null;
+                SceneManager.LoadScene(Constants.Scenes.COMBAT);
+                Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == "Combat"));
+                server.PushEvent(EventCode.CharacterLevelUp, levelUp);
+                Boot.Steps(5);
+                Assert.DoesNotContain("No CharacterLvlUp panel!", log.ToString());
+
+                SceneManager.LoadScene(Constants.Scenes.MAIN);
+                Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == "Main"));
+                Boot.Steps(5);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            // ShowCharacterLevelUp was reached with the character; the panel's prefab does not exist here.
+            Assert.Contains("No CharacterLvlUp panel!", log.ToString());
+        }
+    }
+}

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using GameServer;
+using TypeDefs.Codes;
+using TypeDefs.DailyBonus;
+using TypeDefs.Resources;
+using TypeDefs.Shop;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace NordeRen.Tests
+{
+    public class ShopJobsTests
+    {
+        static User Player { get { return NordeRen.Instance.User; } }
+
+        static int Res(ResType type) { return Player.Inventory.GetResCount(type); }
+
+        /// <summary>Every sku the clerk reports bought, with its is-sale flag.</summary>
+        static List<KeyValuePair<string, bool>> RecordBought()
+        {
+            List<KeyValuePair<string, bool>> bought = new List<KeyValuePair<string, bool>>();
+            VBankClerk.Instance.productBoughtSuccessEvent += (sku, isSale) => bought.Add(new KeyValuePair<string, bool>(sku, isSale));
+            return bought;
+        }
+
+        /// <summary>TryToPurchase, then steps until the stand-in has answered the count-th BUY_SHOP_ENTRY.</summary>
+        static void Buy(StandInServer server, string sku, int count)
+        {
+            VBankClerk.Instance.TryToPurchase(sku);
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.BuyShopEntry).Count == count));
+            Boot.Steps(3);
+        }
+
+        [Fact]
+        public void UnpaidPurchaseGrantsNothingAndAnUnknownSkuOnlyLogs()
+        {
+            StandInServer server = Boot.ToMain();
+            List<KeyValuePair<string, bool>> bought = RecordBought();
+            int gold = Res(ResType.GOLD), gems = Res(ResType.GEMS);
+
+            Buy(server, "SHOP_GOLD_100", 1);
+            Buy(server, "SALE_STARTER", 2);
+            VBankClerk.Instance.TryToPurchase("NO_SUCH_SKU");
+            Boot.Steps(10);
+
+            Dictionary<byte, object> request = server.RequestsOf(OperationCode.BuyShopEntry)[0];
+            Assert.Equal("SHOP_GOLD_100", request[(byte)ParameterCode.SHOP_ENTRY_UID]);
+            Assert.Equal("QWE", request[(byte)ParameterCode.STORE_NAME]);
+            Assert.Equal("ASD", request[(byte)ParameterCode.TRANSACTION_ID]);
+            Assert.Equal("ZXC", request[(byte)ParameterCode.PURCHASE_THROUGH_GOOGLE]);
+            Assert.Equal("123", request[(byte)ParameterCode.DEVELOPER_PAYLOAD]);
+            Assert.Equal(ShopEntry.ShopEntryType.RES, request[(byte)ParameterCode.SHOP_ENTRY_TYPE]);
+            Assert.Equal(ShopEntry.ShopEntryType.SALE, server.RequestsOf(OperationCode.BuyShopEntry)[1][(byte)ParameterCode.SHOP_ENTRY_TYPE]);
+            Assert.Equal(2, server.RequestsOf(OperationCode.BuyShopEntry).Count);
+            Assert.Empty(server.RequestsOf(OperationCode.CheckShopEntry));
+            Assert.Empty(bought);
+            Assert.Equal(gold, Res(ResType.GOLD));
+            Assert.Equal(gems, Res(ResType.GEMS));
+            Assert.NotNull(VBankClerk.Instance.GetSale("SALE_STARTER"));
+        }
+
+        [Fact]
+        public void PaidPurchasesGrantTheirRewards()
+        {
+            StandInServer server = Boot.ToMain();
+            List<KeyValuePair<string, bool>> bought = RecordBought();
+            int gold = Res(ResType.GOLD), gems = Res(ResType.GEMS);
+
+            server.MarkNextPurchasePaid("SHOP_GOLD_100");
+            Buy(server, "SHOP_GOLD_100", 1);
+            Assert.Equal(gold + 100, Res(ResType.GOLD));
+
+            // A chest entry: the chest opens through CHEST_LIST (its content's gold).
+            server.MarkNextPurchasePaid("SHOP_CHEST_A");
+            Buy(server, "SHOP_CHEST_A", 2);
+            Assert.Equal(gold + 110, Res(ResType.GOLD));
+
+            server.MarkNextPurchasePaid("SALE_STARTER");
+            Buy(server, "SALE_STARTER", 3);
+            Assert.Equal(gems + 100, Res(ResType.GEMS));
+            Assert.Null(VBankClerk.Instance.GetSale("SALE_STARTER"));
+            Assert.Empty(server.World.Sales.collection);
+
+            // A subscription sets the boosts from the reply.
+            Assert.Empty(Player.Profile.Boosts.boosts);
+            server.MarkNextPurchasePaid("SHOP_VIP_WEEK");
+            Buy(server, "SHOP_VIP_WEEK", 4);
+            Assert.Equal(server.World.Profile.Boosts.boosts[0].ID, Assert.Single(Player.Profile.Boosts.boosts).ID);
+
+            Assert.Equal(new[] { new KeyValuePair<string, bool>("SHOP_GOLD_100", false), new KeyValuePair<string, bool>("SHOP_CHEST_A", false),
+                new KeyValuePair<string, bool>("SALE_STARTER", true), new KeyValuePair<string, bool>("SHOP_VIP_WEEK", false) }, bought);
+            Assert.Equal(server.World.Profile.Inventory.GetResCount(ResType.GOLD), Res(ResType.GOLD));
+        }
+
+        [Fact]
+        public void DailyBonusIsBoughtFromTheDailyOfferWithoutTheStore()
+        {
+            StandInServer server = Boot.ToMain();
+            // The daily offer panel as the shop hosts it, with its tile prefab.
+            ResRect3_DailyOffer tile = new GameObject("tile").AddComponent<ResRect3_DailyOffer>();
+            tile.resImage = tile.gameObject.AddComponent<Image>();
+            tile.costResImage = tile.gameObject.AddComponent<Image>();
+            tile.numLabel = tile.gameObject.AddComponent<Text>();
+            tile.costLabel = new GameObject("cost").AddComponent<Text>();
+            tile.btn = tile.gameObject.AddComponent<Button>();
+            DailyOfferPanel panel = new GameObject("daily").AddComponent<DailyOfferPanel>();
+            panel.dailyOfferContainer = new GameObject("container").transform;
+            panel.nextOfferTimer = panel.gameObject.AddComponent<Text>();
+            panel.resRectPrefab = tile;
+            panel.Init(Player.Profile.DailyOffer);
+            VBankClerk.Instance.productBoughtSuccessEvent += (sku, isSale) => panel.OnBought(sku);
+            int gold = Res(ResType.GOLD);
+            Assert.False(Player.Profile.DailyBonus.isConsumed);
+
+            server.MarkNextPurchasePaid("DailyBonus");
+            panel.dailyOfferContainer.GetChild(0).GetComponent<ResRect3_DailyOffer>().btn.onClick.Invoke();
+            Assert.True(Boot.Until(() => Player.Profile.DailyBonus.isConsumed));
+
+            Assert.Equal(gold + 50, Res(ResType.GOLD));
+            Assert.Equal("X", Player.Profile.DailyOffer.GetOffer("DailyBonus").sticker);
+            Assert.Empty(server.RequestsOf(OperationCode.CheckShopEntry));
+            Assert.True(server.World.Profile.DailyBonus.isConsumed);
+
+            // With no cached list, CheckDailyBonus asks the server for it.
+            Player.Profile.DailyBonus.bonuses.Clear();
+            DailyBonusList got = null;
+            Player.CheckDailyBonus(list => got = list);
+            Assert.True(Boot.Until(() => got != null));
+            Assert.Single(server.RequestsOf(OperationCode.GetDailyBonus));
+            Assert.Equal(7, got.bonuses.Count);
+            Assert.Same(got, Player.Profile.DailyBonus);
+        }
+
+        [Fact]
+        public void SalesPopupAndVipOfferShowOncePer24Hours()
+        {
+            StandInServer server = Boot.ToMain();
+            Assert.Single(server.RequestsOf(OperationCode.GetAvailableSales));
+            Assert.Equal("SALE_STARTER", Assert.Single(VBankClerk.Instance.GetSalesList()).uid);
+            // The popup was shown once on reaching Main.
+            Assert.True((DateTime.Now - VConfigs.Instance.SalesLastTimeShown).TotalMinutes < 5);
+            Assert.False(VBankClerk.Instance.CheckSalesWereShownDaily());
+            VConfigs.Instance.SalesLastTimeShown = DateTime.Now.AddHours(-25);
+            Assert.True(VBankClerk.Instance.CheckSalesWereShownDaily());
+            Assert.False(VBankClerk.Instance.CheckSalesWereShownDaily());
+
+            // The VIP offer (before EPIC or LEGENDARY chests): its panel needs prefabs absent here, so opening it throws after the time is kept.
+            Assert.Equal(default(DateTime), VConfigs.Instance.SubsLastTimeShown);
+            Record.Exception(() => VBankClerk.Instance.CheckSubsWereShownDaily());
+            Assert.True((DateTime.Now - VConfigs.Instance.SubsLastTimeShown).TotalMinutes < 5);
+            Assert.False(VBankClerk.Instance.CheckSubsWereShownDaily());
+        }
+
+        [Fact]
+        public void MobileStorePurchasesNeedTheServersCheckAndArePendingUntilConnected()
+        {
+            StandInServer server = Boot.ToMain();
+            // As VBankClerk.Init does on a mobile platform; the sales reply then initialises the store.
+            MobileInAppPurchaser purchaser = VBankClerk.Instance.gameObject.AddComponent<MobileInAppPurchaser>();
+            typeof(VBankClerk).GetField("_mobilePurchaser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(VBankClerk.Instance, purchaser);
+            VBankClerk.Instance.StartUp();
+            Assert.True(Boot.Until(() => VBankClerk.Instance.IsPurchaserInitialized() || purchaser.IsInitialized()));
+            Assert.NotNull(purchaser.GetProduct("SALE_STARTER"));
+            int gems = Res(ResType.GEMS);
+
+            // The server does not approve: the store never opens.
+            VBankClerk.Instance.TryToPurchase("SALE_STARTER");
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 1));
+            Boot.Steps(5);
+            // Approved, but the store answers unpaid: nothing reaches the server.
+            server.MarkNextPurchasePaid("SALE_STARTER");
+            VBankClerk.Instance.TryToPurchase("SALE_STARTER");
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 2));
+            Boot.Steps(5);
+            Assert.Empty(server.RequestsOf(OperationCode.BuyShopEntry));
+            Assert.Empty(purchaser.PendingProductsList);
+
+            // Paid in the store while the game server is away: kept pending, sent after the reconnect.
+            List<KeyValuePair<string, bool>> bought = RecordBought();
+            EngineLoop.Pause(true);
+            EngineLoop.Pause(false);
+            server.DropConnection();
+            Assert.True(Boot.Until(() => VServer.Instance.State != VServer.ConnectionState.CONNECTED_TO_GAME_SERVER));
+            UnityPurchasing.ApprovePurchaseForTests("SALE_STARTER");
+            purchaser.BuyProduct("SALE_STARTER");
+            Assert.Single(purchaser.PendingProductsList);
+            Assert.Empty(server.RequestsOf(OperationCode.BuyShopEntry));
+
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.BuyShopEntry).Count == 1));
+            Boot.Steps(5);
+            Dictionary<byte, object> request = server.RequestsOf(OperationCode.BuyShopEntry)[0];
+            Assert.Equal("TestStore", request[(byte)ParameterCode.STORE_NAME]);
+            Assert.Equal(gems + 100, Res(ResType.GEMS));
+            Assert.Empty(purchaser.PendingProductsList);
+            Assert.Equal(new KeyValuePair<string, bool>("SALE_STARTER", true), Assert.Single(bought));
+        }
+    }
+}

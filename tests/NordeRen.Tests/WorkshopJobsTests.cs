@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using ExitGames.Client.Photon;
+using GameServer;
+using TypeDefs.Boosts;
+using TypeDefs.Character;
+using TypeDefs.Codes;
+using TypeDefs.Craft;
+using TypeDefs.Resources;
+using TypeDefs.Utils;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace NordeRen.Tests
+{
+    public class WorkshopJobsTests
+    {
+        const string WEARER = "GUARD";
+
+        /// <summary>The world's one gear, worn by the first character (the inventory and the character hold copies).</summary>
+        static StandInServer ToMainWearingTheGear(out Guid guid, int durability = 10, float craftBoost = 0)
+        {
+            StandInServer server = Boot.Prepare();
+            if (craftBoost > 0) server.World.Profile.Boosts.boosts.Add(new BoostInfo { ID = BoostID.CRAFT_MACHINE_COST, boostCoef = craftBoost, durationSec = 3600 });
+            Gear gear = server.World.Profile.Inventory.GetAllGearsList()[0];
+            gear.equipedOnChar = WEARER;
+            gear.durability.count = durability;
+            foreach (Character c in server.World.Characters.Values)
+            {
+                if (c.UID == WEARER) c.SetGears(new List<Gear> { Gear.FromByteArray(gear.ToByteArray()) });
+            }
+            guid = gear.guid;
+            return Boot.ToMain(server);
+        }
+
+        static User User { get { return NordeRen.Instance.User; } }
+
+        static Gear Worn(Guid guid)
+        {
+            return User.GetMyCharacter(WEARER).Gears.Find(g => g.guid == guid);
+        }
+
+        static void SetWorldGold(StandInServer server, int gold)
+        {
+            server.World.Profile.Inventory.SetRes(new Resource(ResType.GOLD, gold, -1));
+        }
+
+        /// <summary>What CraftMachine.OnCraftResponse does with the reply, and the AddCraftedGear its reels end in.</summary>
+        static List<Gear> Craft(bool useGems)
+        {
+            List<Gear> crafted = new List<Gear>();
+            VServer.Instance.OPS.Craft(useGems, (response, error) => OnCraftResponse(response, error, crafted));
+            return crafted;
+        }
+
+        static void OnCraftResponse(OperationResponse response, bool error, List<Gear> crafted)
+        {
+            if (error) return;
+            if (response.Parameters.ContainsKey(14) && response.Parameters.ContainsKey(31))
+            {
+                Gear gear = Serializable<Gear>.FromByteArray((byte[])response.Parameters[14]);
+                Assert.NotEmpty(Serializable<ModifierList>.FromByteArray((byte[])response.Parameters[31]).collection);
+                User.Inventory.AddGear(gear);
+                crafted.Add(gear);
+            }
+            if (response.Parameters.ContainsKey(24))
+            {
+                User.SetResourceList(Serializable<ResourceList>.FromByteArray((byte[])response.Parameters[24]).ress);
+            }
+        }
+
+        [Fact]
+        public void CraftAddsAGearOfTheGearsConfigAndTheRepliedResources()
+        {
+            StandInServer server = Boot.ToMain();
+            SetWorldGold(server, 321);
+
+            List<Gear> crafted = Craft(false);
+            Assert.True(Boot.Until(() => crafted.Count == 1));
+
+            Gear gear = crafted[0];
+            Assert.Equal(Seed.GEARS[0], gear.name);
+            Assert.Same(gear, User.Inventory.GetGearByID(gear.guid));
+            Assert.NotNull(server.World.Profile.Inventory.GetGearByID(gear.guid));
+            Assert.Equal(321, User.GetResCount(ResType.GOLD));
+            Assert.Equal(false, server.RequestsOf(OperationCode.Craft)[0][(byte)ParameterCode.MOD]);
+        }
+
+        [Fact]
+        public void SellRemovesTheGearFromInventoryAndWearerAndTakesTheRepliedResources()
+        {
+            StandInServer server = ToMainWearingTheGear(out Guid guid);
+            Assert.NotNull(Worn(guid));
+            SetWorldGold(server, 777);
+            bool? sold = null;
+            User.onGearSellEvent += (ok, g) => sold = ok;
+
+            User.SellGear(guid, WEARER);
+            Assert.True(Boot.Until(() => sold.HasValue));
+
+            Assert.True(sold.Value);
+            Assert.Null(User.Inventory.GetGearByID(guid));
+            Assert.Null(Worn(guid));
+            Assert.Equal(777, User.GetResCount(ResType.GOLD));
+            Assert.Null(server.World.Profile.Inventory.GetGearByID(guid));
+            Dictionary<byte, object> request = server.RequestsOf(OperationCode.SellGear)[0];
+            Assert.Equal(guid.ToString(), request[(byte)ParameterCode.GEAR_ID]);
+            Assert.Equal((int)SellGearType.SELL, request[(byte)ParameterCode.LEVEL_INDEX]);
+        }
+
+        [Fact]
+        public void ASellReplyWithoutTheGearGuidSellsNothing()
+        {
+            StandInServer server = ToMainWearingTheGear(out Guid guid);
+            SetWorldGold(server, 777);
+            server.Handlers[OperationCode.SellGear] = request => new Dictionary<byte, object>
+            {
+                { (byte)ParameterCode.RESOURCE_LIST, new ResourceList { ress = server.World.Profile.Inventory.GetAllRess() }.ToByteArray() },
+            };
+            int gold = User.GetResCount(ResType.GOLD);
+            bool? sold = null;
+            User.onGearSellEvent += (ok, g) => sold = ok;
+
+            User.SellGear(guid, WEARER);
+            Assert.True(Boot.Until(() => sold.HasValue));
+
+            Assert.False(sold.Value);
+            Assert.NotNull(User.Inventory.GetGearByID(guid));
+            Assert.NotNull(Worn(guid));
+            Assert.Equal(gold, User.GetResCount(ResType.GOLD));
+        }
+
+        [Fact]
+        public void RepairRestoresDurabilityAndPaysTheRepairCostScaledByTheCraftBoost()
+        {
+            StandInServer server = ToMainWearingTheGear(out Guid guid, 4, 0.5f);
+            int gold = User.GetResCount(ResType.GOLD);
+            Gear repaired = null;
+            int durability = -1;
+
+            User.RepairGear(guid.ToString(), (ok, gear, dur) => { repaired = gear; durability = dur; });
+            Assert.True(Boot.Until(() => repaired != null));
+
+            // repair cost of the gear's rarity (20 gold) x 6 missing points x coefficient 0.5
+            Assert.Equal(gold - 60, User.GetResCount(ResType.GOLD));
+            Assert.Equal(10, durability);
+            Assert.Equal(10, User.Inventory.GetGearByID(guid).durability.count);
+            Assert.Equal(10, Worn(guid).durability.count);
+            Assert.Equal((int)SellGearType.REPAIR, server.RequestsOf(OperationCode.SellGear)[0][(byte)ParameterCode.LEVEL_INDEX]);
+        }
+        [Fact]
+        public void UpgradePutsTheRepliedGearInInventoryAndOnTheWearerAndPaysTheUpgradeCost()
+        {
+            StandInServer server = ToMainWearingTheGear(out Guid guid);
+            int gems = User.GetResCount(ResType.GEMS);
+            Assert.NotSame(User.Inventory.GetGearByID(guid), Worn(guid));
+            Gear upgraded = null;
+
+            User.UpgradeGear(guid.ToString(), (gear, maxDurability) => upgraded = gear);
+            Assert.True(Boot.Until(() => upgraded != null));
+
+            Assert.Same(upgraded, User.Inventory.GetGearByID(guid));
+            Assert.Same(upgraded, Worn(guid));
+            Assert.Equal(gems - 10, User.GetResCount(ResType.GEMS));   // the upgrade cost of the gear's rarity
+            Assert.Equal((int)SellGearType.UPGRADE, server.RequestsOf(OperationCode.SellGear)[0][(byte)ParameterCode.LEVEL_INDEX]);
+        }
+
+        /// <summary>A craft page without its prefab (kept inactive, so its views are never built): only the parts its handlers touch.</summary>
+        static CraftPage BareCraftPage()
+        {
+            GameObject go = new GameObject("CraftPage");
+            go.SetActive(false);
+            CraftPage page = go.AddComponent<CraftPage>();
+            page.craftMachine = go.AddComponent<CraftMachine>();
+            Field("_myGear").SetValue(page, new Dictionary<Guid, CharItemsIcon>());
+            page.Init(null);
+            return page;
+        }
+
+        static FieldInfo Field(string name)
+        {
+            return typeof(CraftPage).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+        }
+
+        [Fact]
+        public void GearBreakInTheCraftPageTakesTheGearOffItsWearer()
+        {
+            StandInServer server = ToMainWearingTheGear(out Guid guid);
+            CraftPage page = BareCraftPage();
+
+            server.BreakGear(guid);
+            Assert.True(Boot.Until(() => Worn(guid) == null));
+
+            Assert.Equal(guid, page.craftMachine.brokenGear.guid);
+            Assert.Equal(0, page.craftMachine.brokenGear.durability.count);
+        }
+
+        [Fact]
+        public void GearBreakInAFightUpdatesTheGearWhenMainLoads()
+        {
+            StandInServer server = ToMainWearingTheGear(out Guid guid);
+            SceneManager.LoadScene(Constants.Scenes.COMBAT);
+            Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == Constants.Scenes.COMBAT));
+            int inventories = server.RequestsOf(OperationCode.GetInventory).Count;
+
+            server.BreakGear(guid);
+            Boot.Steps(5);
+            SceneManager.LoadScene(Constants.Scenes.MAIN);
+
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.GetInventory).Count > inventories));
+            Assert.True(Boot.Until(() => User.Inventory.GetGearByID(guid).durability.count == 0));
+        }
+
+        [Fact]
+        public void NotEnoughResourcesBuysForGemsByRepeatingTheLastOperationWithMod()
+        {
+            StandInServer server = Boot.ToMain();
+            List<Gear> crafted = Craft(false);
+            Assert.True(Boot.Until(() => crafted.Count == 1));
+
+            server.PushEvent(EventCode.NotEnoughRess, new Dictionary<byte, object>
+            {
+                { (byte)ParameterCode.TOTAL_LACKING_RES_COST, new ResourceList { ress = new List<Resource> { new Resource(ResType.GOLD, 100) } }.ToByteArray() },
+                { (byte)ParameterCode.RESOURCE, new Resource(ResType.GEMS, 5).ToByteArray() },
+            });
+            Boot.Steps(2);
+            VServer.Instance.OPS.RepeatLastBuy();   // the no-resources panel's "buy for gems"
+            Assert.True(Boot.Until(() => crafted.Count == 2));
+
+            List<Dictionary<byte, object>> crafts = server.RequestsOf(OperationCode.Craft);
+            Assert.Equal(2, crafts.Count);
+            Assert.Equal(false, crafts[0][(byte)ParameterCode.MOD]);
+            Assert.Equal(true, crafts[1][(byte)ParameterCode.MOD]);
+            Assert.NotNull(User.Inventory.GetGearByID(crafted[1].guid));
+        }
+
+        [Fact]
+        public void TheCraftPageRunsOneGearActionAtATime()
+        {
+            StandInServer server = ToMainWearingTheGear(out Guid guid);
+            CraftPage page = BareCraftPage();
+            Field("_selectedGear").SetValue(page, User.Inventory.GetGearByID(guid));
+
+            page.SellSelectedGear();
+            page.RepairSelectedGear();
+            page.UpgradeSelectedGear();
+            page.SellSelectedGear();
+            Boot.Steps(5);
+
+            Assert.Single(server.RequestsOf(OperationCode.SellGear));
+            Assert.Null(User.Inventory.GetGearByID(guid));
+
+            // the reply frees the page again (here the sold gear has no icon on it: a failed sale, as far as the page knows)
+            page.SellSelectedGear();
+            Boot.Steps(5);
+            Assert.Equal(2, server.RequestsOf(OperationCode.SellGear).Count);
+        }
+    }
+}
