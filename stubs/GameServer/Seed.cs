@@ -226,11 +226,15 @@ namespace GameServer
             {
                 availableCharacters = new List<string> { CHARACTERS[0], CHARACTERS[1] },
                 userSpecials = new List<string> { SPECIALS[0] },
-                combatsData = new List<TutorialCombatData>(),
+                combatsData = new List<TutorialCombatData>
+                {
+                    new TutorialCombatData { UID = "TUT_COMBAT_1", tutorialTurns = new List<TutorialTurn> { new TutorialTurn { playerMove = SPECIALS[0], aiMove = SPECIALS[0] } } },
+                    new TutorialCombatData { UID = "TUT_COMBAT_2", tutorialTurns = new List<TutorialTurn> { new TutorialTurn { playerMove = SPECIALS[1], aiMove = SPECIALS[0] } } },
+                },
                 chestContent = new ChestContent { type = ChestType.A },
                 upgradeAndDrag = new List<string>(),
-                hints = new List<string>(),
-                tutEndPrize = new Reward(),
+                hints = new List<string> { "SID_TUTOR_HINT_1", "SID_TUTOR_HINT_2" },
+                tutEndPrize = GoldReward(100),
             };
         }
 

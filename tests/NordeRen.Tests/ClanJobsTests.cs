@@ -360,6 +360,8 @@ namespace NordeRen.Tests
             page.Init(Seed.CLAN_UIDS[0]);
             MethodInfo sureToLeave = typeof(ClanInfoPage).GetMethod("OnNoticeClickYes", BindingFlags.NonPublic | BindingFlags.Instance);
 
+            // The Main scene's canvas, as the scene would hold it.
+            new GameObject("OverlayCanvas") { tag = "OverlayCanvas" }.AddComponent<Canvas>();
             ClanData clan = server.World.PlayerClan;
             clan.currentEvent.type = ClanEventData.EventType.ATTACK;
             server.PushEvent(EventCode.ClanEventUpdate, new Dictionary<byte, object> { { (byte)ParameterCode.CLAN_DATA, clan.ToByteArray() } });

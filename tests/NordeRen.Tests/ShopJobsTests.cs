@@ -163,7 +163,7 @@ namespace NordeRen.Tests
             MobileInAppPurchaser purchaser = VBankClerk.Instance.gameObject.AddComponent<MobileInAppPurchaser>();
             typeof(VBankClerk).GetField("_mobilePurchaser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(VBankClerk.Instance, purchaser);
             VBankClerk.Instance.StartUp();
-            Assert.True(Boot.Until(() => VBankClerk.Instance.IsPurchaserInitialized() || purchaser.IsInitialized()));
+            Assert.True(Boot.Until(() => purchaser.IsInitialized()));
             Assert.NotNull(purchaser.GetProduct("SALE_STARTER"));
             int gems = Res(ResType.GEMS);
 
