@@ -44,7 +44,7 @@ namespace NordeRen.Tests
                 if (type == typeof(Transform)) { field.SetValue(owner, child.transform); continue; }
                 Component component = child.AddComponent(type);
                 if (type == typeof(Button)) { child.AddComponent<ButtonAnimation>(); child.AddComponent<ButtonClickSound>(); }
-                if (depth > 1 && type.Namespace == typeof(StoryJobsTests).Namespace) Wire(component, depth - 1);
+                if (depth > 1 && type.Namespace == typeof(NordeRen).Namespace) Wire(component, depth - 1);
                 field.SetValue(owner, component);
             }
         }
