@@ -86,7 +86,7 @@ namespace NordeRen
         }
 
         /// <summary>
-        /// Finished keeps the pending info for the claim request. Skipped and Failed drop it, so
+        /// Finished claims the view and keeps the pending info until the claim is answered. Skipped and Failed drop it, so
         /// CheckUnclaimedAd sends nothing for that view.
         /// </summary>
         private void AdCallbackhandler(ShowResult result)
