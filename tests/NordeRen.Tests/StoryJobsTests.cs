@@ -18,7 +18,7 @@ namespace NordeRen.Tests
     {
         /// <summary>
         /// A panel the way its prefab would give it: every unset public object field gets a child object
-        /// carrying that component (the project's own components wired the same way, one level down).
+        /// carrying that component (the project's own components wired the same way, two levels down).
         /// The root stays inactive until the wiring is done, so OnEnable sees a whole panel.
         /// </summary>
         static T Panel<T>(Action<T> prefab = null) where T : MonoBehaviour
@@ -116,6 +116,8 @@ namespace NordeRen.Tests
             Assert.True(NordeRen.Instance.MM.storyCombat);
             Assert.Equal(quest.arenaProps.environment, NordeRen.Instance.MM.ArenaProps.environment);
             Assert.Equal(quest.arenaProps.combatType, NordeRen.Instance.MM.MatchInfo.combatType);
+            Boot.Steps(10);   // the battle is there: loading completes without sending the client back to Main
+            Assert.Equal("Combat", SceneManager.GetActiveScene().name);
         }
 
         [Fact]
