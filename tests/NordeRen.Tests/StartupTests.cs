@@ -20,6 +20,8 @@ namespace NordeRen.Tests
             Assert.Equal(server.World.Profile.ID, NordeRen.Instance.User.Profile.ID);
             Assert.Equal(server.World.Profile.Name, NordeRen.Instance.User.Profile.Name);
             Assert.NotNull(VConfigs.Instance.GetClansGeneralInfo());
+            // GET_CONFIG goes out under TypeDefs' operation number with CONFIG_NAME, and the reply is read from keys 9 and 10.
+            Assert.Equal(server.World.Configs.Keys.OrderBy(k => k), server.RequestsOf(OperationCode.GetConfig).Select(r => (string)r[(byte)ParameterCode.CONFIG_NAME]).OrderBy(k => k));
             string data = Application.persistentDataPath;
             foreach (string name in server.World.Configs.Keys)
             {
