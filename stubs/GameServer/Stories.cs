@@ -98,7 +98,7 @@ namespace GameServer
             // The battle is set up the way the combat handlers (Combat.cs) set up a found match.
             World.Arena = quest.arenaProps;
             World.Match = NewMatch(World.Arena.combatType, World.Arena.combatSubType);
-            //World.Combat = NewCombat();
+            World.Combat = NewCombat();
             PushEvent(EventCode.MatchFound, new Dictionary<byte, object>
             {
                 { (byte)ParameterCode.ARENA_PROPS, World.Arena.ToByteArray() },
