@@ -53,6 +53,8 @@ namespace GameServer
         /// <summary>The peer of the last connect.</summary>
         public PhotonPeer Peer { get; private set; }
 
+        private List<EventData> _afterReply;
+
         public StandInServer()
         {
             AddStartupHandlers();
@@ -93,7 +95,10 @@ namespace GameServer
         /// <summary>Queues a server event for the client's next Service().</summary>
         public void PushEvent(EventCode code, Dictionary<byte, object> parameters)
         {
-            Peer.QueueEvent(new EventData { Code = (byte)code, Parameters = parameters ?? new Dictionary<byte, object>() });
+            EventData eventData = new EventData { Code = (byte)code, Parameters = parameters ?? new Dictionary<byte, object>() };
+            // Events a handler pushes follow its reply.
+            if (_afterReply != null) _afterReply.Add(eventData);
+            else Peer.QueueEvent(eventData);
         }
 
         /// <summary>The server drops the connection: the client gets a Disconnect status.</summary>
@@ -122,11 +127,14 @@ namespace GameServer
 
             Dictionary<byte, object> reply = null;
             Func<Dictionary<byte, object>, Dictionary<byte, object>> handler;
+            _afterReply = new List<EventData>();
             if (Handlers.TryGetValue(code, out handler))
             {
                 reply = handler(request);
             }
             peer.QueueResponse(new OperationResponse { OperationCode = operationCode, Parameters = reply ?? new Dictionary<byte, object>() });
+            _afterReply.ForEach(peer.QueueEvent);
+            _afterReply = null;
             Console.WriteLine("GameServer: answered " + code + (reply == null ? " (empty)" : ""));
         }
 
