@@ -40,7 +40,10 @@ namespace UnityEngine.SceneManagement
             active = new Scene(name);
             Debug.Log("Scene loaded: " + name);
             sceneUnloaded?.Invoke(old);
-            sceneLoaded?.Invoke(active, LoadSceneMode.Single);
+            // As in Unity, a handler that throws is logged and the others still run.
+            if (sceneLoaded != null)
+                foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded.GetInvocationList())
+                    try { handler(active, LoadSceneMode.Single); } catch (Exception e) { Debug.LogException(e); }
         }
 
         internal static void ResetScenes()
