@@ -29,11 +29,6 @@ namespace GameServer
         }
 
         /// <summary>The player's resources as they are: the stand-in charges nothing.</summary>
-        byte[] Resources()
-        {
-            return new ResourceList { ress = World.Profile.Inventory.GetAllRess() }.ToByteArray();
-        }
-
         Character OwnCharacter(Dictionary<byte, object> request)
         {
             object id;
@@ -65,7 +60,7 @@ namespace GameServer
         {
             string id = request[(byte)ParameterCode.CHARACTER_ID].ToString();
             CharInfo info;
-            CharactersInfo.FromByteArray(World.Configs[ConfigNames.CHARS_INFO]).characters.TryGetValue(id, out info);
+            World.Config<CharactersInfo>(ConfigNames.CHARS_INFO).characters.TryGetValue(id, out info);
             if (info == null || World.Characters.Contains(id)) return Error("Unknown character");
             Character character = new Character(id, Constants.DefaultCharacterNames.GetDefaultForCharacterUID(id), 1, info.levels[0].mfs, info.sms);
             character.ownerID = World.Profile.ID;
@@ -187,7 +182,7 @@ namespace GameServer
             }
             else
             {
-                ConsumablesCollection configs = ConsumablesCollection.FromByteArray(World.Configs[ConfigNames.CONSUM_INFO]);
+                ConsumablesCollection configs = World.Config<ConsumablesCollection>(ConfigNames.CONSUM_INFO);
                 foreach (string id in World.Profile.ActiveConsumables)
                 {
                     World.Profile.Inventory.AddConsumable(new Consumable(configs.Get(id).data, 1));

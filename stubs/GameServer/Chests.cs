@@ -11,15 +11,6 @@ using TypeDefs.Utils.Config;
 
 namespace GameServer
 {
-    public partial class World
-    {
-        /// <summary>The chest config as served (GET_CONFIG).</summary>
-        public ChestInfoCollection ChestConfig
-        {
-            get { return Serializable<ChestInfoCollection>.FromByteArray(Configs[ConfigNames.CHEST_INFO]); }
-        }
-    }
-
     public partial class StandInServer
     {
         /// <summary>The reply key the client reads a ChestSlot from (no ResponseParameterCode name means it).</summary>
@@ -39,7 +30,7 @@ namespace GameServer
             ChestSlot slot = RequestedSlot(request);
             if (slot == null || slot.free) return Error("No chest in this slot.");
 
-            ChestTypeIntPair timer = World.ChestConfig.GetTimerForType(slot.cType);
+            ChestTypeIntPair timer = World.Config<ChestInfoCollection>(ConfigNames.CHEST_INFO).GetTimerForType(slot.cType);
             slot.remainedTime = timer == null ? 0 : timer.data;
             slot.startTime = DateTime.UtcNow;
             slot.endTime = slot.startTime.AddSeconds(slot.remainedTime);
@@ -67,7 +58,6 @@ namespace GameServer
         /// </summary>
         Dictionary<byte, object> SpeedUpChest(Dictionary<byte, object> request)
         {
-            ResourceList ress = new ResourceList { ress = World.Profile.Inventory.GetAllRess() };
             if (request.ContainsKey((byte)ParameterCode.MOD))
             {
                 foreach (ChestSlot each in World.Profile.Inventory.ChestSlots)
@@ -77,7 +67,7 @@ namespace GameServer
                 return new Dictionary<byte, object>
                 {
                     { (byte)ResponseParameterCode.BoolData, true },
-                    { (byte)ResponseParameterCode.ResourceList, ress.ToByteArray() },
+                    { (byte)ResponseParameterCode.ResourceList, Resources() },
                     { (byte)ResponseParameterCode.IntData, 0 },
                 };
             }
@@ -90,7 +80,7 @@ namespace GameServer
                 { (byte)ResponseParameterCode.ChestContent, content.ToByteArray() },
                 { (byte)ResponseParameterCode.IntData, 0 },
                 { CHEST_SLOT_KEY, World.Profile.Inventory.ChestSlots[slot.num].ToByteArray() },
-                { (byte)ResponseParameterCode.ResourceList, new ResourceList { ress = World.Profile.Inventory.GetAllRess() }.ToByteArray() },
+                { (byte)ResponseParameterCode.ResourceList, Resources() },
             };
         }
 
@@ -137,13 +127,13 @@ namespace GameServer
         /// <summary>The slot's chest is unboxed into the world's inventory and the slot emptied.</summary>
         ChestContent Unbox(ChestSlot slot)
         {
-            ChestContent content = World.ChestConfig.GetInfoLeagueType(World.Profile.LeagueUID, slot.cType).Unbox();
+            ChestContent content = World.Config<ChestInfoCollection>(ConfigNames.CHEST_INFO).GetInfoLeagueType(World.Profile.LeagueUID, slot.cType).Unbox();
             UserInventory inventory = World.Profile.Inventory;
             inventory.AddRess(content.reward.ress);
             if (content.reward.sms != null) inventory.AddSMS(content.reward.sms);
             if (content.reward.consums != null)
             {
-                ConsumablesCollection consumables = Serializable<ConsumablesCollection>.FromByteArray(World.Configs[ConfigNames.CONSUM_INFO]);
+                ConsumablesCollection consumables = World.Config<ConsumablesCollection>(ConfigNames.CONSUM_INFO);
                 foreach (StringINTPair pair in content.reward.consums)
                 {
                     if (pair.weight > 0) inventory.AddConsumable(new Consumable(consumables.Get(pair.uid).data, pair.weight));

@@ -210,7 +210,7 @@ namespace GameServer
                 World.Clans.Add(clan);
                 World.ClanChats[b.uid] = new ClanChat();
                 World.Profile.clanUID = b.uid;
-                ev[(byte)ParameterCode.RESOURCES_LIST] = new ResourceList { ress = World.Profile.Inventory.GetAllRess() }.ToByteArray();
+                ev[(byte)ParameterCode.RESOURCES_LIST] = Resources();
             }
             else
             {

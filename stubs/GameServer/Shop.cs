@@ -75,7 +75,7 @@ namespace GameServer
                 { (byte)ParameterCode.SUCCESS, true },
                 { (byte)ParameterCode.COLLECTION_LIST, World.Characters.ToByteArray() },
                 { (byte)ParameterCode.REWARD, reward.ToByteArray() },
-                { (byte)ParameterCode.RESOURCE_LIST, new ResourceList { ress = inv.GetAllRess() }.ToByteArray() },
+                { (byte)ParameterCode.RESOURCE_LIST, Resources() },
             };
             if (chests.collection.Count > 0) reply[(byte)ParameterCode.CHEST_LIST] = chests.ToByteArray();
             if (entry != null && entry.type == ShopEntry.ShopEntryType.SUBSCRIPTION)

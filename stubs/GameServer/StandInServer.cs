@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using TypeDefs.Codes;
+using TypeDefs.Resources;
 
 namespace GameServer
 {
@@ -105,6 +106,12 @@ namespace GameServer
         public void DropConnection()
         {
             Peer.QueueStatus(StatusCode.Disconnect);
+        }
+
+        /// <summary>The player's resources as a reply carries them (RESOURCE_LIST).</summary>
+        byte[] Resources()
+        {
+            return new ResourceList { ress = World.Profile.Inventory.GetAllRess() }.ToByteArray();
         }
 
         /// <summary>An error reply: the one with the DebugMessage key.</summary>

@@ -23,14 +23,14 @@ namespace GameServer
         /// </summary>
         Dictionary<byte, object> Craft(Dictionary<byte, object> request)
         {
-            GearDictionary gears = GearDictionary.FromByteArray(World.Configs[ConfigNames.GEARS_INFO]);
+            GearDictionary gears = World.Config<GearDictionary>(ConfigNames.GEARS_INFO);
             Gear gear = new Gear(gears.Get(Seed.GEARS[0]));
             World.Profile.Inventory.AddGear(gear);
             return new Dictionary<byte, object>
             {
                 { (byte)ResponseParameterCode.Gear, gear.ToByteArray() },
                 { (byte)ResponseParameterCode.ModifierList, new ModifierList(gear.boost).ToByteArray() },
-                { (byte)ResponseParameterCode.ResourceList, WorldResources().ToByteArray() },
+                { (byte)ResponseParameterCode.ResourceList, Resources() },
             };
         }
 
@@ -54,7 +54,7 @@ namespace GameServer
                 }
                 return new Dictionary<byte, object>
                 {
-                    { (byte)ParameterCode.RESOURCE_LIST, WorldResources().ToByteArray() },
+                    { (byte)ParameterCode.RESOURCE_LIST, Resources() },
                     { (byte)ParameterCode.GEAR_GUID, (gear == null ? Guid.Empty : guid).ToByteArray() },
                 };
             }
@@ -91,11 +91,6 @@ namespace GameServer
             Unequip(guid);
             PushEvent(EventCode.GearBreak, new Dictionary<byte, object> { { (byte)ParameterCode.GEAR, gear.ToByteArray() } });
             return gear;
-        }
-
-        ResourceList WorldResources()
-        {
-            return new ResourceList { ress = World.Profile.Inventory.GetAllRess() };
         }
 
         /// <summary>The copies of the gear in the gear lists of the world's characters.</summary>

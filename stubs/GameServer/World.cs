@@ -7,6 +7,7 @@ using TypeDefs.General;
 using TypeDefs.Shop;
 using TypeDefs.Social;
 using TypeDefs.Stories;
+using TypeDefs.Utils;
 using TypeDefs.Utils.Config;
 
 namespace GameServer
@@ -28,6 +29,12 @@ namespace GameServer
         public SaleCollection Sales = Seed.Sales();
         public UserAchievements Achievements = Seed.UserAchievements();
         public PersonalMessageCollection Messages = Seed.Messages();
+
+        /// <summary>A config file as served, read back into its TypeDefs class.</summary>
+        public T Config<T>(string name) where T : class
+        {
+            return Serializable<T>.FromByteArray(Configs[name]);
+        }
 
         public World()
         {
