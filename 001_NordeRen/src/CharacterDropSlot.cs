@@ -45,7 +45,7 @@ namespace NordeRen
             if (!isLeader)
             {
                 emptyTextLabel.enabled = false;
-                if (NordeRen.Instance.Clan.ClanData.currentEvent.type == ClanEventData.EventType.WAR)
+                if (NordeRen.Instance.Clan.ClanData.currentEvent.type == ClanEventData.EventType.CLAN_WAR_AVAILABLE_MATCHMAKING)
                 {
                     plusButton.onClick.AddListener(ShowOnlyLeaderCanPanel);
                 }

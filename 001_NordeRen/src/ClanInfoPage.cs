@@ -351,7 +351,7 @@ namespace NordeRen
 					requredResContainer.Init(new Resource(ResType.RATING, clanData.baseData.reqRating));
 					joinContainer.SetActive(true);
 
-					bool isReqOnly = clanData.baseData.type == ClansGeneralInfo.ClanType.REQUEST;
+					bool isReqOnly = clanData.baseData.type == ClansGeneralInfo.ClanType.BY_REQUEST;
 					// With too little rating the button stays visible but greyed, and touches go
 					// through it.
 					if (!AMonoSingleton<NordeRen>.Instance.User.HasRes(new Resource(ResType.RATING, clanData.baseData.reqRating)))
@@ -383,7 +383,7 @@ namespace NordeRen
 			AMonoSingleton<NordeRen>.Instance.Clan.JoinLeaveClan(true, _clanUID);
 			AMonoSingleton<VUI>.Instance.CloseTopPanel();
 
-			if (_clanData.baseData.type == ClansGeneralInfo.ClanType.REQUEST)
+			if (_clanData.baseData.type == ClansGeneralInfo.ClanType.BY_REQUEST)
 			{
 				string text2 = AMonoSingleton<VLocale>.Instance.Text("SID_JOIN_REQ_SENT") + " " + _clanData.baseData.name;
 				AMonoSingleton<VUI>.Instance.ShowInfoPanel(AMonoSingleton<VLocale>.Instance.Text("SID_CONGRATS"), text2, 31);

@@ -128,7 +128,7 @@ namespace NordeRen
 
 			// Only the clan leader during a war event can drag characters between slots. Assumes
 			// every placed point has characterShort set, which the caller checks.
-			if (AMonoSingleton<NordeRen>.Instance.Clan.ClanData.currentEvent.type == TypeDefs.Clans.ClanData.ClanEventData.EventType.WAR && AMonoSingleton<NordeRen>.Instance.Clan.IsLeader()) {
+			if (AMonoSingleton<NordeRen>.Instance.Clan.ClanData.currentEvent.type == TypeDefs.Clans.ClanData.ClanEventData.EventType.CLAN_WAR_AVAILABLE_MATCHMAKING && AMonoSingleton<NordeRen>.Instance.Clan.IsLeader()) {
 				warCharElem.InitDragIcon (towerPointData.characterShort.characterUID, charDropSlot, -1);
 			}
 

@@ -61,7 +61,7 @@ namespace GameServer
             for (int i = 0; i < CLAN_UIDS.Length; i++)
             {
                 ClanBaseData b = new ClanBaseData { uid = CLAN_UIDS[i], name = CLAN_NAMES[i], description = "A clan.", icon = new StringPair(info.availableIcons[0], info.availableIcons[0]) };
-                b.type = i == 0 ? ClansGeneralInfo.ClanType.OPEN : ClansGeneralInfo.ClanType.REQUEST;
+                b.type = i == 0 ? ClansGeneralInfo.ClanType.OPEN : ClansGeneralInfo.ClanType.BY_REQUEST;
                 ClanData clan = NewClan(b, info);
                 clan.currentEvent.type = ClanEventData.EventType.CLAN_WAR_INPROGRESS;
                 clan.members.AddMember(new ClanMember { userID = CLAN_LEADERS[i], clanUID = b.uid, role = ClanMember.Role.LEADER });
@@ -279,7 +279,7 @@ namespace GameServer
             {
                 RemoveMember(clan, World.Profile.ID);
             }
-            else if (clan.baseData.type == ClansGeneralInfo.ClanType.REQUEST)
+            else if (clan.baseData.type == ClansGeneralInfo.ClanType.BY_REQUEST)
             {
                 if (!clan.requests.Contains(World.Profile.ID)) clan.requests.Add(World.Profile.ID);
             }

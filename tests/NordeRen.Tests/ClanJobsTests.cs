@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using GameServer;
@@ -349,6 +350,32 @@ namespace NordeRen.Tests
             Steps();
             Assert.Single(server.RequestsOf(OperationCode.CreateClan));
             Assert.Equal(new string('n', 32), Clan.ClanData.baseData.name);
+
+            // The type arrows step through the four types once each.
+            panel = (CreateClanPanel)Panel(typeof(CreateClanPanel));
+            panel.Init(false);
+            int steps = 0;
+            for (; panel.clanTypeRightButton.gameObject.activeSelf; steps++) panel.clanTypeRightButton.onClick.Invoke();
+            Assert.Equal(3, steps);
+        }
+
+        [Fact]
+        public void AskingToJoinAByRequestClanRecordsARequestOnly()
+        {
+            StandInServer server = Boot.ToMain();
+            ClanInfoPage page = (ClanInfoPage)Panel(typeof(ClanInfoPage));
+            // As ClanAllInfoPanel fills its page.
+            page.Init(Seed.CLAN_UIDS[1]);
+            Clan.onGetClanDataEvent += r => page.SetData(r.clanData, r.clanUserInfoCollection);
+            Clan.GetClanData(Seed.CLAN_UIDS[1], false, new[] { 1, 2 });
+            Steps();
+
+            page.gameObject.SetActive(true);
+            page.joinButton.onClick.Invoke();
+            Steps();
+            Assert.Contains(User.Profile.ID, server.World.GetClan(Seed.CLAN_UIDS[1]).requests);
+            Assert.Equal(0, User.Profile.clanUID);
+            Assert.Equal(0, server.World.Profile.clanUID);
         }
 
         [Fact]
@@ -383,7 +410,7 @@ namespace NordeRen.Tests
         [Fact]
         public void OnlyALeaderMayFillATowerPoint()
         {
-            Boot.ToMain();
+            StandInServer server = Boot.ToMain();
             int asked = 0;
             CreateClan("Test Clan");
             CharacterDropSlot slot = (CharacterDropSlot)Panel(typeof(CharacterDropSlot));
@@ -393,10 +420,28 @@ namespace NordeRen.Tests
 
             Clan.JoinLeaveClan(false, User.Profile.clanUID);
             JoinAndLoad(Seed.CLAN_UIDS[0]);
+            // The tower screen opens while the war is in matchmaking.
+            new GameObject("OverlayCanvas") { tag = "OverlayCanvas" }.AddComponent<Canvas>();
+            ClanData clan = server.World.PlayerClan;
+            clan.currentEvent.type = ClanEventData.EventType.CLAN_WAR_AVAILABLE_MATCHMAKING;
+            server.PushEvent(EventCode.ClanEventUpdate, new Dictionary<byte, object> { { (byte)ParameterCode.CLAN_DATA, clan.ToByteArray() } });
+            Steps();
             slot = (CharacterDropSlot)Panel(typeof(CharacterDropSlot));
             slot.InitCharDropSlot(0, 0, (line, point) => asked++);
-            slot.plusButton.onClick.Invoke();
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                slot.plusButton.onClick.Invoke();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
             Assert.Equal(1, asked);
+            // The member is told that only the leader can (the notice's prefab does not exist here).
+            Assert.Contains("Info panel prefab is null", log.ToString());
         }
     }
 }

@@ -21,8 +21,7 @@ namespace TypeDefs.Clans.InfoSettings
             OPEN,
             CLOSED,
             BY_REQUEST,
-            INVITATIONAL,
-            REQUEST
+            INVITATIONAL
         }
 
         /// <summary>
