@@ -345,6 +345,22 @@ namespace GameServer
         }
 
         /// <summary>
+        /// The clan's chest event ends (the server's own happening, no request causes it): the clan goes on to
+        /// the config's next scheduled event, each member may claim the event's chest once, and a member
+        /// player is told (ClanEventUpdate with the clan's data).
+        /// </summary>
+        public void EndClanChestEvent(long clanUID)
+        {
+            ClanData clan = World.GetClan(clanUID);
+            clan.currentEvent = ClanEventData.GetNextOrCurrentEvent(Seed.Clans().warEventInfo);
+            clan.rewardData.usersToReward = new List<long>(clan.members.allMembers.Keys);
+            if (clanUID == World.Profile.clanUID)
+            {
+                PushEvent(EventCode.ClanEventUpdate, new Dictionary<byte, object> { { (byte)ParameterCode.CLAN_DATA, clan.ToByteArray() } });
+            }
+        }
+
+        /// <summary>
         /// A player the clan's reward data names gets its chest: the league's chest of that type,
         /// each resource at its lowest count.
         /// </summary>

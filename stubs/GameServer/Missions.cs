@@ -270,7 +270,10 @@ namespace GameServer
             return new Dictionary<byte, object> { { (byte)ParameterCode.USER_ID, World.Profile.ID } };
         }
 
-        /// <summary>The profile summary of the player or of a known other player; nothing for anyone else.</summary>
+        /// <summary>
+        /// The profile summary of the player or of a known other player (stats, characters and clan from the
+        /// world); nothing for anyone else.
+        /// </summary>
         Dictionary<byte, object> GetPlayerInfo(Dictionary<byte, object> request)
         {
             long id = Convert.ToInt64(request[(byte)ParameterCode.USER_ID]);
@@ -282,11 +285,24 @@ namespace GameServer
             UserInfo player = World.Players.Find(p => p.UserID == id);
             if (player != null)
             {
-                info = new MigrateUserInfo { ID = player.UserID, name = player.Name, league = player.League, rating = player.Rating };
+                CharactersCollection chars;
+                World.MembersCharacters.TryGetValue(id, out chars);
+                info = new MigrateUserInfo { ID = player.UserID, name = player.Name, league = player.League, rating = player.Rating, hasSubscription = player.HasSubscription, stats = World.PlayersStats[id] };
+                if (chars != null)
+                {
+                    foreach (Character ch in chars.Values) info.characters.Add(new MigrateCharacterInfo(ch));
+                }
             }
             if (info == null)
             {
                 return null;
+            }
+            ClanData clan = World.Clans.Find(c => c.members.GetMember(id) != null);
+            if (clan != null)
+            {
+                info.clanUID = clan.baseData.uid;
+                info.clanName = clan.baseData.name;
+                info.clanIcon = clan.baseData.icon;
             }
             return new Dictionary<byte, object> { { (byte)ParameterCode.MIGRATION_INFO, info.ToByteArray() } };
         }

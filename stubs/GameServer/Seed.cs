@@ -202,7 +202,8 @@ namespace GameServer
                 charNameChangeCost = new Resource(ResType.GEMS, 10),
                 facebookConnectReward = new Resource(ResType.GEMS, 10),
                 adSettings = new GeneralSettingsInfo.AdSettings { chestSpeedUpPerViewMin = 10, maxViewsPerDay = 5 },
-                pageURLs = new List<string>(),
+                // The pages OpenBrowserBtn opens, by its pageNUm; the first is also what a link without a page of its own (a news row) opens.
+                pageURLs = new List<string> { "https://example.com/news", "https://example.com/help" },
             };
         }
 
@@ -388,9 +389,10 @@ namespace GameServer
             return a;
         }
 
+        /// <summary>One message to the player from the social seed's Rival.</summary>
         public static PersonalMessageCollection Messages()
         {
-            return new PersonalMessageCollection(new List<PersonalMessage>());
+            return new PersonalMessageCollection(new List<PersonalMessage> { new PersonalMessage("Good fight yesterday!", 2001, "Rival", DateTime.UtcNow, 1) });
         }
 
         // ---- parts ----

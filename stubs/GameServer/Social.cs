@@ -17,9 +17,22 @@ namespace GameServer
             new UserInfo(2002, "Buddy", null, 1, 20, false, DateTime.UtcNow, false),
         };
         public readonly List<UserInfo> Friends = new List<UserInfo>();
+        /// <summary>Friend requests to the player not yet confirmed or refused (LOGIN sends them).</summary>
+        public readonly List<UserInfo> FriendInvites = new List<UserInfo>
+        {
+            new UserInfo(2002, "Buddy", null, 1, 20, false, DateTime.UtcNow, false),
+        };
+        /// <summary>The other players' PvP stats, by user id (their profiles show them).</summary>
+        public readonly Dictionary<long, UserStats> PlayersStats = new Dictionary<long, UserStats>
+        {
+            { 2001, new UserStats { wins = 3, defeats = 1 } },
+            { 2002, new UserStats() },
+        };
         /// <summary>League uid to its chat room's messages.</summary>
         public readonly Dictionary<int, LeagueMessageCollection> ChatRooms = new Dictionary<int, LeagueMessageCollection>();
-        public readonly List<PersonalMessage> SentMessages = new List<PersonalMessage>();
+        /// <summary>The other players' mailboxes, by user id (the player's is Messages).</summary>
+        public readonly Dictionary<long, List<PersonalMessage>> Mailboxes = new Dictionary<long, List<PersonalMessage>>();
+        public long NextMessageID = 2;
     }
 
     public partial class StandInServer
@@ -31,7 +44,7 @@ namespace GameServer
             Handlers[OperationCode.GetFriendList] = request => new Dictionary<byte, object> { { 23, new UserInfoCollection { collection = World.Friends }.ToByteArray() } };
             Handlers[OperationCode.AddFriend] = request => BoolResult(AddFriend(FriendID(request)) != null);
             Handlers[OperationCode.RemoveFriend] = request => BoolResult(World.Friends.RemoveAll(f => f.UserID == FriendID(request)) > 0);
-            Handlers[OperationCode.RejectFriendInvite] = request => BoolResult(true);
+            Handlers[OperationCode.RejectFriendInvite] = request => BoolResult(World.FriendInvites.RemoveAll(f => f.UserID == FriendID(request)) > 0);
             Handlers[OperationCode.ConfirmFriendInvite] = ConfirmFriendInvite;
             Handlers[OperationCode.ConnectToChatRoom] = ConnectToChatRoom;
             Handlers[OperationCode.SendMessageToChatRoom] = SendMessageToChatRoom;
@@ -65,6 +78,7 @@ namespace GameServer
 
         Dictionary<byte, object> ConfirmFriendInvite(Dictionary<byte, object> request)
         {
+            World.FriendInvites.RemoveAll(f => f.UserID == FriendID(request));
             UserInfo friend = AddFriend(FriendID(request));
             return friend == null ? null : new Dictionary<byte, object> { { 48, friend.ToByteArray() } };
         }
@@ -88,10 +102,14 @@ namespace GameServer
             return null;
         }
 
+        /// <summary>The message lands in the target's mailbox (the player's own is the one GET_MAIL answers).</summary>
         Dictionary<byte, object> SendPersonalMessage(Dictionary<byte, object> request)
         {
             long target = Convert.ToInt64(request[(byte)ParameterCode.TARGET_USER_ID]);
-            World.SentMessages.Add(new PersonalMessage((string)request[(byte)ParameterCode.SKIN_ID], World.Profile.ID, World.Profile.Name, DateTime.UtcNow, target));
+            List<PersonalMessage> mailbox;
+            if (target == World.Profile.ID) mailbox = World.Messages.collection;
+            else if (!World.Mailboxes.TryGetValue(target, out mailbox)) World.Mailboxes[target] = mailbox = new List<PersonalMessage>();
+            mailbox.Add(new PersonalMessage((string)request[(byte)ParameterCode.SKIN_ID], World.Profile.ID, World.Profile.Name, DateTime.UtcNow, World.NextMessageID++));
             return null;
         }
     }

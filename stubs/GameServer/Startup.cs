@@ -1,6 +1,7 @@
 // Plain stand-in for the game's server (not a rebuild: no game rules): the replies on the client's startup path.
 using System.Collections.Generic;
 using TypeDefs.Codes;
+using TypeDefs.General;
 
 namespace GameServer
 {
@@ -43,13 +44,14 @@ namespace GameServer
             };
         }
 
-        /// <summary>Whoever logs in (any USER_ID or device) is the world's one player.</summary>
+        /// <summary>Whoever logs in (any USER_ID or device) is the world's one player; the friend requests waiting for it come along.</summary>
         Dictionary<byte, object> Login(Dictionary<byte, object> request)
         {
             return new Dictionary<byte, object>
             {
                 { (byte)ParameterCode.USER_PROFILE, World.Profile.ToByteArray() },
                 { (byte)ParameterCode.COLLECTION_LIST, World.Characters.ToByteArray() },
+                { (byte)ParameterCode.USER_INFO, new UserInfoCollection { collection = World.FriendInvites }.ToByteArray() },
             };
         }
 

@@ -206,15 +206,41 @@ namespace NordeRen.Tests
             Assert.Equal(1, rivals.recd);
             Assert.Equal(1, rivals.donators[User.Profile.ID].amount);
 
-            int gold = User.GetResCount(ResType.GOLD);
-            bool claimed = false;
-            Clan.onClanRewardClaimedEvent += () => claimed = true;
-            server.World.PlayerClan.rewardData.usersToReward.Add(User.Profile.ID);
-            Clan.ClaimClanReward();
+            // The clan's chest event ends; the page's reward button claims the chest once, a second claim is refused.
+            new GameObject("OverlayCanvas") { tag = "OverlayCanvas" }.AddComponent<Canvas>();
+            server.EndClanChestEvent(Seed.CLAN_UIDS[0]);
             Steps();
-            Assert.True(claimed);
+            Assert.True(Clan.ClanData.rewardData.CanClaimReward(User.Profile.ID));
+            int gold = User.GetResCount(ResType.GOLD);
+            MyClanPage page = (MyClanPage)Panel(typeof(MyClanPage));
+            page.OnChestRewardButtonClick();
+            Steps();
+            page.OnChestRewardButtonClick();
+            Steps();
             Assert.Equal(gold + 50, User.GetResCount(ResType.GOLD));
             Assert.Equal(server.World.Profile.Inventory.GetResCount(ResType.GOLD), User.GetResCount(ResType.GOLD));
+            Assert.False(Clan.ClanData.rewardData.CanClaimReward(User.Profile.ID));
+            Assert.Equal(2, server.RequestsOf(OperationCode.ClaimClanReward).Count);
+        }
+
+        [Fact]
+        public void AClanMatesProfileOpensWithTheirStatsCharactersAndClan()
+        {
+            Boot.ToMain();
+            JoinAndLoad(Seed.CLAN_UIDS[0]);
+            PlayerProfilePanel profile = (PlayerProfilePanel)Panel(typeof(PlayerProfilePanel));
+            TabView tab = (TabView)Panel(typeof(TabView));
+            tab.gameObject.AddComponent<Image>();
+            tab.gameObject.AddComponent<Button>();
+            profile.tabsList = new[] { tab };
+            profile.charScrollView.gameObject.AddComponent<LayoutElement>();
+
+            profile.Init(Seed.CLAN_LEADERS[0], (ModalPanel)Panel(typeof(ModalPanel)), ClanMember.Role.LEADER);
+            Assert.True(Boot.Until(() => profile.winsLabel.text == "3"));
+
+            Assert.Equal("75%", profile.winrateLabel.text);
+            Assert.Equal(2, profile.charactersContainer.childCount);
+            Assert.Equal(Seed.CLAN_NAMES[0], profile.clanNameLabel.text);
         }
 
         [Fact]

@@ -30,6 +30,11 @@ namespace NordeRen.Tests
             return target.GetType().GetMethod(method, Private).Invoke(target, args);
         }
 
+        static T Part<T>(string name) where T : Component
+        {
+            return new GameObject(name).AddComponent<T>();
+        }
+
         /// <summary>The missions panel's chest part (its prefab does not exist here), inactive as before it opens.</summary>
         static MissionsPanel ChestPanel()
         {
@@ -205,10 +210,34 @@ namespace NordeRen.Tests
             UserGift gift = Assert.Single(gifts.collection);
 
             NordeRen.Instance.ReadNews(entry.ID);
-            NordeRen.Instance.User.ClaimNews(entry.ID);
+            // The news row as its prefab wires it (with its rewards view); Collect claims, opens the page link and removes the row.
+            NewsEntryView row = new GameObject("NewsEntry").AddComponent<NewsEntryView>();
+            row.mainPartButton = Part<Button>("Main");
+            row.closeButton = Part<Button>("Close");
+            row.button1 = Part<Button>("Collect");
+            row.button1Label = Part<Text>("CollectLabel");
+            row.dateLabel = Part<Text>("Date");
+            row.shortDescrTitleLabel = Part<Text>("Title");
+            row.shortDescr1Label = Part<Text>("Short");
+            row.rewardsParentContainer = new GameObject("Rewards").transform;
+            RewardsView rewards = Part<RewardsView>("RewardsView");
+            rewards.allOtherContainer = new GameObject("Other").transform;
+            rewards.resourcesContainer = new GameObject("Ress").transform;
+            rewards.chestsContainer = new GameObject("Chests").transform;
+            rewards.resViewPrefab = Part<ResRect2>("Res");
+            rewards.resViewPrefab.bcgrImage = rewards.resViewPrefab.borderImage = rewards.resViewPrefab.resImage = Part<Image>("Back");
+            rewards.resViewPrefab.bcgrSpritesArray = rewards.resViewPrefab.borderSpritesArray = new Sprite[3];
+            rewards.resViewPrefab.numLabel = Part<Text>("Count");
+            row.rewardsPrefab = rewards.gameObject;
+            bool removed = false;
+            row.Init(entry, 400, null, (view, isNews) => removed = isNews, null);
+            string log = Logged(row.button1.onClick.Invoke);
             NordeRen.Instance.User.ClaimUserGift(gift.ID);
             Assert.True(Boot.Until(() => Res(ResType.GOLD) == gold + 50));
 
+            Assert.Contains("Application.OpenURL: https://example.com/news", log);
+            Assert.True(removed);
+            Assert.True(row == null);
             Assert.Equal(gems + 5, Res(ResType.GEMS));
             Assert.False(server.World.News.newsCollection[0].isNew);
             Assert.Null(server.World.News.newsCollection[0].reward);

@@ -1,10 +1,13 @@
 using System.Collections.Generic;
+using System.Reflection;
 using GameServer;
 using TypeDefs.Codes;
 using TypeDefs.General;
 using TypeDefs.League;
 using TypeDefs.Social;
 using TypeDefs.Utils;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace NordeRen.Tests
@@ -20,12 +23,17 @@ namespace NordeRen.Tests
             social.getFriendListServEvent += friends => listed = friends;
             bool? added = null, removed = null;
             UserInfo confirmed = null;
+            social.friendAddedEvent += friend => confirmed = friend;
+            // The request LOGIN brought waits for its accept panel (no prefab here).
+            PropertyInfo invites = typeof(SocialManager).GetProperty("NewFriendshipInvites");
+            Assert.Equal(2002, Assert.Single((List<UserInfo>)invites.GetValue(social)).UserID);
 
             social.AddFriendServ(2001, result => added = result);
             Boot.Until(() => added != null);
             social.GetFriendListServ();
             Boot.Until(() => listed != null);
-            social.ConfirmFriendInviteServ(2002, (response, error) => confirmed = Serializable<UserInfo>.FromByteArray((byte[])response[48]));
+            // The panel's Yes button.
+            typeof(SocialManager).GetMethod("OnFriendshipRequestPanelClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(social, new object[] { 2002L, true });
             Boot.Until(() => confirmed != null);
             social.RemoveFriendServ(2001, result => removed = result);
             Boot.Until(() => removed != null);
@@ -35,6 +43,8 @@ namespace NordeRen.Tests
             Assert.Equal(2002, confirmed.UserID);
             Assert.True(removed);
             Assert.Equal(new long[] { 2002 }, server.World.Friends.ConvertAll(f => f.UserID));
+            Assert.Empty(server.World.FriendInvites);
+            Assert.Null(invites.GetValue(social));
         }
 
         [Fact]
@@ -74,23 +84,56 @@ namespace NordeRen.Tests
             Assert.Single(server.RequestsOf(OperationCode.DisconnectFromChatRoom));
         }
 
+        static T Part<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
         [Fact]
-        public void MailIsFetchedSentAndDeleted()
+        public void MailToThePlayerIsReadOnItsPageRepliedToAndDeleted()
         {
             StandInServer server = Boot.ToMain();
-            server.World.Messages.collection.Add(new PersonalMessage("hi", 2001, "Rival", System.DateTime.UtcNow, 77));
-            PersonalMessageCollection mail = null;
-            SocialManager.Instance.onGetPersonalMessagesEvent += messages => mail = messages;
+            SocialManager.Instance.SendPersonalMessage(Seed.PLAYER_ID, "note to self");
 
-            SocialManager.Instance.GetPersonalMessages();
-            Boot.Until(() => mail != null);
-            SocialManager.Instance.SendPersonalMessage(2001, "reply");
-            SocialManager.Instance.DeletePersonalMessage(77);
+            // The mail page and its message row as their prefabs wire them.
+            GameObject go = new GameObject("MailPage");
+            go.SetActive(false);
+            MailPage page = go.AddComponent<MailPage>();
+            page.innerPart = new GameObject("Inner");
+            page.loaderPart = new GameObject("LoaderPart");
+            page.loader = new GameObject("Loader").AddComponent<Loader>();
+            page.noMailsLabel = new GameObject("NoMails");
+            page.messagesContainer = new GameObject("Messages").transform;
+            page.backButton = new GameObject("Back").AddComponent<Button>();
+            GameObject row = new GameObject("MailMessageView");
+            MailMessageView view = page.mailMessageViewPrefab = row.AddComponent<MailMessageView>();
+            view.playerLabel = Part<Text>(row, "Player");
+            view.messageLabel = Part<Text>(row, "Message");
+            view.mainButton = Part<Button>(row, "Main");
+            view.deleteButton = Part<Button>(row, "Delete");
+            view.replyButton = Part<Button>(row, "Reply");
+            view.replyInputField = Part<InputField>(row, "ReplyText");
+
+            page.Open();
+            Assert.True(Boot.Until(() => page.messagesContainer.childCount == 2));
+            MailMessageView seeded = page.messagesContainer.GetChild(0).GetComponent<MailMessageView>();
+            MailMessageView note = page.messagesContainer.GetChild(1).GetComponent<MailMessageView>();
+            Assert.EndsWith("Rival #2001", seeded.playerLabel.text);
+            Assert.Equal("Good fight yesterday!", seeded.messageLabel.text);
+            Assert.Equal("note to self", note.messageLabel.text);
+
+            seeded.replyInputField.text = "thanks";
+            seeded.replyButton.onClick.Invoke();
+            note.deleteButton.onClick.Invoke();
             Boot.Steps(3);
 
-            Assert.Contains(mail.collection, m => m.ID == 77);
-            Assert.Equal("reply", Assert.Single(server.World.SentMessages).text);
-            Assert.DoesNotContain(server.World.Messages.collection, m => m.ID == 77);
+            Assert.Empty(server.World.Messages.collection);
+            PersonalMessage reply = Assert.Single(server.World.Mailboxes[2001]);
+            Assert.Equal("thanks", reply.text);
+            Assert.Equal(Seed.PLAYER_ID, reply.senderID);
+            Assert.Equal(0, page.messagesContainer.childCount);
         }
 
         [Fact]
