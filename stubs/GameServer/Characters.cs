@@ -5,6 +5,7 @@ using TypeDefs.Character;
 using TypeDefs.Codes;
 using TypeDefs.Consumables;
 using TypeDefs.Craft;
+using TypeDefs.General;
 using TypeDefs.Resources;
 using TypeDefs.Utils;
 using TypeDefs.Utils.Config;
@@ -28,7 +29,7 @@ namespace GameServer
             Handlers[OperationCode.SetActiveConsumables] = SetActiveConsumables;
         }
 
-        /// <summary>The player's resources as they are: the stand-in charges nothing.</summary>
+        /// <summary>The player's character named by CHARACTER_ID (null if none).</summary>
         Character OwnCharacter(Dictionary<byte, object> request)
         {
             object id;
@@ -62,6 +63,7 @@ namespace GameServer
             CharInfo info;
             World.Config<CharactersInfo>(ConfigNames.CHARS_INFO).characters.TryGetValue(id, out info);
             if (info == null || World.Characters.Contains(id)) return Error("Unknown character");
+            if (Pay(request, info.cost) is Dictionary<byte, object> unpaid) return unpaid;
             Character character = new Character(id, Constants.DefaultCharacterNames.GetDefaultForCharacterUID(id), 1, info.levels[0].mfs, info.sms);
             character.ownerID = World.Profile.ID;
             character.ActiveSkinID = request[(byte)ParameterCode.SKIN_ID].ToString();
@@ -77,12 +79,16 @@ namespace GameServer
         {
             Character character = OwnCharacter(request);
             if (character == null) return Error("Unknown character");
+            if (Pay(request, World.Config<CharactersInfo>(ConfigNames.CHARS_INFO).characters[character.UID].skinCost) is Dictionary<byte, object> unpaid) return unpaid;
             character.Base.skins.Add(request[(byte)ParameterCode.SKIN_ID].ToString());
             return new Dictionary<byte, object> { { (byte)ParameterCode.SUCCESS, true } };
         }
 
+        /// <summary>The first rename of a default "Player" name is free (UserProfile.IsFreeNameChange).</summary>
         Dictionary<byte, object> ChangeName(Dictionary<byte, object> request)
         {
+            Resource price = World.Profile.IsFreeNameChange() ? null : World.Config<GeneralSettingsInfo>(ConfigNames.GENERAL_SETTINGS).userNameChangeCost;
+            if (Pay(request, price) is Dictionary<byte, object> unpaid) return unpaid;
             World.Profile.Name = request[(byte)ParameterCode.NICK_NAME].ToString();
             return new Dictionary<byte, object>
             {
@@ -96,6 +102,7 @@ namespace GameServer
         {
             Character character = OwnCharacter(request);
             if (character == null) return Error("Unknown character");
+            if (Pay(request, World.Config<GeneralSettingsInfo>(ConfigNames.GENERAL_SETTINGS).charNameChangeCost) is Dictionary<byte, object> unpaid) return unpaid;
             character.SetName(request[(byte)ParameterCode.CHARACTER_NAME].ToString());
             return new Dictionary<byte, object>
             {
@@ -127,13 +134,14 @@ namespace GameServer
             return new Dictionary<byte, object> { { (byte)ParameterCode.SUCCESS, true } };
         }
 
-        /// <summary>The special (its UID under GENDER) goes one level up; its cards stay as they are.</summary>
+        /// <summary>The special (its UID under GENDER) goes one level up for the cards its level's nextLevel names.</summary>
         Dictionary<byte, object> UpgradeSpecial(Dictionary<byte, object> request)
         {
             string uid = request[(byte)ParameterCode.GENDER].ToString();
             Dictionary<string, IntIntPair> sms = World.Profile.Inventory.GetUserSMSCollection().CollectedSMS;
             if (sms == null || !sms.ContainsKey(uid)) return Error("Unknown special move");
-            sms[uid].second += 1;
+            int cards = World.Config<SMCollection>(ConfigNames.SPECS_INFO).Get(uid).levels[sms[uid].second - 1].nextLevel;
+            if (World.Profile.Inventory.UpgradeSM(uid, cards) < 0) return Error("Not enough cards");
             return new Dictionary<byte, object>
             {
                 { (byte)ParameterCode.SUCCESS, true },

@@ -54,7 +54,7 @@ namespace GameServer
 
         /// <summary>
         /// One slot (no MOD): opened at once, as OPEN_CHEST_SLOT. All (MOD true): every chest's timer is over.
-        /// No cost is taken: the resource list is the player's own, the amount spent 0.
+        /// One slot takes the gems its speed-up button shows (SpeedUpPrice); all takes none, the amount spent 0.
         /// </summary>
         Dictionary<byte, object> SpeedUpChest(Dictionary<byte, object> request)
         {
@@ -74,11 +74,13 @@ namespace GameServer
 
             ChestSlot slot = RequestedSlot(request);
             if (slot == null || slot.free) return Error("No chest in this slot.");
+            Resource gems = SpeedUpPrice(slot);
+            if (Pay(request, gems) is Dictionary<byte, object> unpaid) return unpaid;
             ChestContent content = Unbox(slot);
             return new Dictionary<byte, object>
             {
                 { (byte)ResponseParameterCode.ChestContent, content.ToByteArray() },
-                { (byte)ResponseParameterCode.IntData, 0 },
+                { (byte)ResponseParameterCode.IntData, gems.count },
                 { CHEST_SLOT_KEY, World.Profile.Inventory.ChestSlots[slot.num].ToByteArray() },
                 { (byte)ResponseParameterCode.ResourceList, Resources() },
             };

@@ -196,7 +196,7 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>uid 0 makes a new clan led by the player; another uid edits that clan's base data.</summary>
+        /// <summary>uid 0 makes a new clan led by the player, for the clan creation cost; another uid edits that clan's base data.</summary>
         Dictionary<byte, object> CreateClan(Dictionary<byte, object> request)
         {
             ClanBaseData b = ClanBaseData.FromByteArray((byte[])request[(byte)ParameterCode.USER_INFO]);
@@ -204,6 +204,7 @@ namespace GameServer
             ClanData clan;
             if (b.uid == 0)
             {
+                if (Pay(request, Seed.Clans().createRequirements.cost) is Dictionary<byte, object> unpaid) return unpaid;
                 b.uid = World.NextClanUID++;
                 clan = Seed.NewClan(b, Seed.Clans());
                 clan.members.AddMember(new ClanMember { userID = World.Profile.ID, clanUID = b.uid, role = ClanMember.Role.LEADER });

@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules): shop purchases (check and buy, unpaid unless a test marks one paid), and the daily bonus list.
+// Plain stand-in for the game's server (not a rebuild: no game rules): shop purchases (check and buy; an entry priced in game resources takes its price, others are unpaid unless a test marks one paid), and the daily bonus list.
 using System;
 using System.Collections.Generic;
 using TypeDefs.Character;
@@ -35,17 +35,22 @@ namespace GameServer
             return new Dictionary<byte, object> { { (byte)ParameterCode.RESULT, _paidPurchases.Contains(sku) } };
         }
 
-        /// <summary>An unpaid purchase answers SUCCESS false; a paid one grants the entry's (or sale's) reward.</summary>
+        /// <summary>
+        /// An entry priced in game resources (which the client buys without the store) takes its price; any other
+        /// purchase answers SUCCESS false unless paid. A purchase grants the entry's (or sale's) reward.
+        /// </summary>
         Dictionary<byte, object> BuyShopEntry(Dictionary<byte, object> request)
         {
             string sku = (string)request[(byte)ParameterCode.SHOP_ENTRY_UID];
-            if (!_paidPurchases.Remove(sku))
+            ShopEntry entry = World.Profile.DailyOffer == null ? null : World.Profile.DailyOffer.GetOffer(sku);
+            if (entry == null) entry = Seed.Shop().GetEntry(sku);
+            Resource price = entry != null && entry.cost != null && entry.cost.count > 0 ? entry.cost : null;
+            if (price == null && !_paidPurchases.Remove(sku))
             {
                 return new Dictionary<byte, object> { { (byte)ParameterCode.SUCCESS, false } };
             }
+            if (Pay(request, price) is Dictionary<byte, object> unpaid) return unpaid;
 
-            ShopEntry entry = World.Profile.DailyOffer == null ? null : World.Profile.DailyOffer.GetOffer(sku);
-            if (entry == null) entry = Seed.Shop().GetEntry(sku);
             Sale sale = entry == null ? World.Sales.collection.Find(s => s.uid == sku) : null;
             if (entry == null && sale == null)
             {

@@ -19,10 +19,11 @@ namespace GameServer
 
         /// <summary>
         /// The crafted gear is a new copy of the first gear of the world's GearsInfo config, added to the inventory.
-        /// No cost is taken, so MOD (use gems) changes nothing: the reply carries the resources as they are.
+        /// It costs the first craft cost of the player's league's CraftInfo, craft-boosted, as the craft machine shows it.
         /// </summary>
         Dictionary<byte, object> Craft(Dictionary<byte, object> request)
         {
+            if (Pay(request, CraftBoosted(World.Config<CraftInfoCollection>(ConfigNames.CRAFT_INFO).Get(World.Profile.LeagueUID).craftCost[0])) is Dictionary<byte, object> unpaid) return unpaid;
             GearDictionary gears = World.Config<GearDictionary>(ConfigNames.GEARS_INFO);
             Gear gear = new Gear(gears.Get(Seed.GEARS[0]));
             World.Profile.Inventory.AddGear(gear);
@@ -37,7 +38,7 @@ namespace GameServer
         /// <summary>
         /// LEVEL_INDEX tells what is done with the gear GEAR_ID. Sell: the gear leaves the inventory and the character
         /// wearing it (an unknown gear answers the empty guid: not sold). Repair: durability back to its maximum.
-        /// Upgrade: the gear as it is. No price is paid or taken here.
+        /// Upgrade: the gear as it is. Repair and upgrade take the price the client pays for them; a sale pays nothing.
         /// </summary>
         Dictionary<byte, object> SellGear(Dictionary<byte, object> request)
         {
@@ -63,6 +64,7 @@ namespace GameServer
 
             if (type == SellGearType.REPAIR)
             {
+                if (Pay(request, RepairPrice(gear)) is Dictionary<byte, object> unpaid) return unpaid;
                 gear.durability.count = gear.durability.maxCount;
                 foreach (Gear copy in EquippedCopies(guid)) copy.durability.count = copy.durability.maxCount;
                 return new Dictionary<byte, object>
@@ -73,6 +75,7 @@ namespace GameServer
                 };
             }
 
+            if (Pay(request, CraftBoosted(World.Config<CraftInfoCollection>(ConfigNames.CRAFT_INFO).upgradeInfo.GetUpgradeCostByRarity(gear.rarity))) is Dictionary<byte, object> unpaidUpgrade) return unpaidUpgrade;
             return new Dictionary<byte, object>
             {
                 { (byte)ParameterCode.GEAR_GUID, gear.ToByteArray() },

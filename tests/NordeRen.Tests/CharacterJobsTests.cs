@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GameServer;
 using TypeDefs.Character;
 using TypeDefs.Codes;
 using TypeDefs.Craft;
+using TypeDefs.Resources;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -43,7 +45,9 @@ namespace NordeRen.Tests
         [Fact]
         public void BuyCharacterAndSkinThenGetCollectionRefreshes()
         {
-            StandInServer server = Boot.ToMain();
+            StandInServer server = Boot.Prepare();
+            server.World.Profile.Inventory.AddRes(new Resource(ResType.GOLD, 500));   // NIGHTMARE costs 1000 gold
+            Boot.ToMain(server);
             Character bought = null;
             bool? skin = null;
 
@@ -52,11 +56,14 @@ namespace NordeRen.Tests
             Assert.Equal("NIGHTMARE", bought.UID);
             Assert.True(Player.Characters.Contains("NIGHTMARE"));
             Assert.True(server.World.Characters.Contains("NIGHTMARE"));
+            Assert.Equal(0, Player.Inventory.GetResCount(ResType.GOLD));
 
             Player.BuyCharSkin("NIGHTMARE", "gold", ok => skin = ok);
             Assert.True(Boot.Until(() => skin != null));
             Assert.True(skin);
             Assert.Contains("gold", Player.GetMyCharacter("NIGHTMARE").Base.skins);
+            // The skin's 50 gems: paid by the collection panel on the client, taken by the stand-in.
+            Assert.Equal(100, server.World.Profile.Inventory.GetResCount(ResType.GEMS));
 
             CharactersCollection before = Player.Characters;
             bool refreshed = false;
@@ -66,6 +73,48 @@ namespace NordeRen.Tests
             Assert.NotSame(before, Player.Characters);
             Assert.Equal(3, Player.Characters.Count);
             Assert.Contains("gold", Player.GetMyCharacter("NIGHTMARE").Base.skins);
+        }
+
+        [Fact]
+        public void BuyingACharacterShortOfGoldChangesNothingUntilBuyForGemsPaysTheLack()
+        {
+            StandInServer server = Boot.ToMain();
+            // The event as the client gets it, seen ahead of User.OnNotEnoughRess (whose panel has no prefab here).
+            Dictionary<byte, object> notEnough = null;
+            Dictionary<byte, List<VServer.OnGameEvent>> callbacks = (Dictionary<byte, List<VServer.OnGameEvent>>)typeof(VServer)
+                .GetField("_eventCallbacks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(VServer.Instance);
+            callbacks[(byte)EventCode.NotEnoughRess].Insert(0, (code, parameters) => notEnough = parameters);
+            Character bought = null;
+
+            // NIGHTMARE costs 1000 gold; the new player has 500 gold and 150 gems.
+            Player.BuyCharacter("NIGHTMARE", "default", ch => bought = ch);
+            Assert.True(Boot.Until(() => notEnough != null));
+            Boot.Steps(5);
+            Assert.Null(bought);
+            Assert.False(server.World.Characters.Contains("NIGHTMARE"));
+            Assert.Equal(500, server.World.Profile.Inventory.GetResCount(ResType.GOLD));
+            Assert.Equal(500, Player.Inventory.GetResCount(ResType.GOLD));
+            Resource price = Assert.Single(ResourceList.FromByteArray((byte[])notEnough[(byte)ParameterCode.TOTAL_LACKING_RES_COST]).ress);
+            Assert.Equal(ResType.GOLD, price.type);
+            Assert.Equal(1000, price.count);
+            // The gems NoResPanel shows for "buy for gems" and checks the player holds: 500 gold at 10 gold a gem.
+            Resource gems = Resource.FromByteArray((byte[])notEnough[(byte)ParameterCode.RESOURCE]);
+            Assert.Equal(ResType.GEMS, gems.type);
+            Assert.Equal(50, gems.count);
+            Assert.True(Player.HasRes(gems));
+
+            // The panel's "buy for gems" handler (its Init stops at a missing prefab here): the last operation again, with MOD true.
+            typeof(NoResPanel).GetMethod("OnBuyForGemsClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new GameObject("NoResPanel").AddComponent<NoResPanel>(), null);
+            Assert.True(Boot.Until(() => bought != null));
+
+            Assert.True(Player.Characters.Contains("NIGHTMARE"));
+            Assert.Equal(0, Player.Inventory.GetResCount(ResType.GOLD));
+            Assert.Equal(100, Player.Inventory.GetResCount(ResType.GEMS));
+            List<Dictionary<byte, object>> buys = server.RequestsOf(OperationCode.BuyCharacter);
+            Assert.Equal(2, buys.Count);
+            Assert.Equal(false, buys[0][(byte)ParameterCode.MOD]);
+            Assert.Equal(true, buys[1][(byte)ParameterCode.MOD]);
         }
 
         [Fact]
@@ -119,6 +168,7 @@ namespace NordeRen.Tests
             Assert.Equal("Zed", nameAtEvent);
             Assert.Equal("Zed", server.World.Profile.Name);
             Assert.True(panel.button.interactable);
+            Assert.Equal(140, Player.Inventory.GetResCount(ResType.GEMS));   // userNameChangeCost: "Hero" is no free default name
 
             string charNameAtEvent = null;
             Player.onChangeCharacterNameEvent += ok => charNameAtEvent = ok ? Player.GetMyCharacter("GUARD").Name : "failed";
@@ -126,6 +176,7 @@ namespace NordeRen.Tests
             Assert.True(Boot.Until(() => charNameAtEvent != null));
             Assert.Equal("Rex", charNameAtEvent);
             Assert.Equal("Rex", server.World.Characters.Get("GUARD").Name);
+            Assert.Equal(130, Player.Inventory.GetResCount(ResType.GEMS));   // charNameChangeCost
         }
 
         [Fact]
@@ -181,7 +232,7 @@ namespace NordeRen.Tests
             Assert.True(Boot.Until(() => upgraded != null));
             Assert.Equal("SM_PUNCH", upgraded);
             Assert.Equal(2, Player.GetSMLevel("SM_PUNCH"));
-            Assert.Equal(7, Player.GetSMCurrentCardsCount("SM_PUNCH"));
+            Assert.Equal(2, Player.GetSMCurrentCardsCount("SM_PUNCH"));   // level 1's nextLevel: 5 cards
 
             // Level 2 is the last configured one: no further upgrade is sent.
             Player.UpgradeSpecial("SM_PUNCH");

@@ -129,6 +129,7 @@ namespace NordeRen.Tests
             Assert.InRange(User.GetResCount(ResType.GOLD), gold + 10, gold + 20);
             Assert.Equal(-1, controller.openingPaidChestNum);
             Assert.True(server.World.Profile.Inventory.ChestSlots[0].free);
+            Assert.Equal(144, User.GetResCount(ResType.GEMS));   // the stand-in took the 6 gems of its 150
         }
 
         [Fact]

@@ -25,8 +25,10 @@ namespace NordeRen.Tests
             Boot.Steps(5);
         }
 
+        /// <summary>A new clan costs 1000 gold: the world's player gets the 500 it lacks first.</summary>
         static void CreateClan(string name)
         {
+            StandInServer.Current.World.Profile.Inventory.AddRes(new Resource(ResType.GOLD, 500));
             Clan.CreateClan(new ClanBaseData { name = name, description = "Ours.", icon = new StringPair("black", "axe") });
             Steps();
         }
@@ -91,6 +93,7 @@ namespace NordeRen.Tests
             CreateClan("Test Clan");
             long uid = User.Profile.clanUID;
             Assert.NotNull(created);
+            Assert.Equal(0, User.Inventory.GetResCount(ResType.GOLD));
             Assert.Equal(uid, server.World.Profile.clanUID);
             Assert.Equal("Test Clan", Clan.ClanData.baseData.name);
             Assert.True(Clan.IsLeader());
@@ -332,6 +335,7 @@ namespace NordeRen.Tests
         public void CreatePanelSendsOnlyANameOf3To32AndADescriptionOf1To255()
         {
             StandInServer server = Boot.ToMain();
+            server.World.Profile.Inventory.AddRes(new Resource(ResType.GOLD, 500));   // a new clan costs 1000 gold
             CreateClanPanel panel = (CreateClanPanel)Panel(typeof(CreateClanPanel));
             panel.Init(false);
             string[][] bad = { new[] { "ab", "d" }, new[] { new string('n', 33), "d" }, new[] { "abc", "" }, new[] { "abc", new string('d', 256) } };

@@ -42,18 +42,18 @@ namespace NordeRen.Tests
             List<KeyValuePair<string, bool>> bought = RecordBought();
             int gold = Res(ResType.GOLD), gems = Res(ResType.GEMS);
 
-            Buy(server, "SHOP_GOLD_100", 1);
+            Buy(server, "SHOP_VIP_WEEK", 1);
             Buy(server, "SALE_STARTER", 2);
             VBankClerk.Instance.TryToPurchase("NO_SUCH_SKU");
             Boot.Steps(10);
 
             Dictionary<byte, object> request = server.RequestsOf(OperationCode.BuyShopEntry)[0];
-            Assert.Equal("SHOP_GOLD_100", request[(byte)ParameterCode.SHOP_ENTRY_UID]);
+            Assert.Equal("SHOP_VIP_WEEK", request[(byte)ParameterCode.SHOP_ENTRY_UID]);
             Assert.Equal("QWE", request[(byte)ParameterCode.STORE_NAME]);
             Assert.Equal("ASD", request[(byte)ParameterCode.TRANSACTION_ID]);
             Assert.Equal("ZXC", request[(byte)ParameterCode.PURCHASE_THROUGH_GOOGLE]);
             Assert.Equal("123", request[(byte)ParameterCode.DEVELOPER_PAYLOAD]);
-            Assert.Equal(ShopEntry.ShopEntryType.RES, request[(byte)ParameterCode.SHOP_ENTRY_TYPE]);
+            Assert.Equal(ShopEntry.ShopEntryType.SUBSCRIPTION, request[(byte)ParameterCode.SHOP_ENTRY_TYPE]);
             Assert.Equal(ShopEntry.ShopEntryType.SALE, server.RequestsOf(OperationCode.BuyShopEntry)[1][(byte)ParameterCode.SHOP_ENTRY_TYPE]);
             Assert.Equal(2, server.RequestsOf(OperationCode.BuyShopEntry).Count);
             Assert.Empty(server.RequestsOf(OperationCode.CheckShopEntry));
@@ -70,18 +70,19 @@ namespace NordeRen.Tests
             List<KeyValuePair<string, bool>> bought = RecordBought();
             int gold = Res(ResType.GOLD), gems = Res(ResType.GEMS);
 
-            server.MarkNextPurchasePaid("SHOP_GOLD_100");
+            // Entries priced in gems need no store payment: the stand-in takes their price.
             Buy(server, "SHOP_GOLD_100", 1);
             Assert.Equal(gold + 100, Res(ResType.GOLD));
+            Assert.Equal(gems - 10, Res(ResType.GEMS));
 
             // A chest entry: the chest opens through CHEST_LIST (its content's gold).
-            server.MarkNextPurchasePaid("SHOP_CHEST_A");
             Buy(server, "SHOP_CHEST_A", 2);
             Assert.Equal(gold + 110, Res(ResType.GOLD));
+            Assert.Equal(gems - 30, Res(ResType.GEMS));
 
             server.MarkNextPurchasePaid("SALE_STARTER");
             Buy(server, "SALE_STARTER", 3);
-            Assert.Equal(gems + 100, Res(ResType.GEMS));
+            Assert.Equal(gems + 70, Res(ResType.GEMS));
             Assert.Null(VBankClerk.Instance.GetSale("SALE_STARTER"));
             Assert.Empty(server.World.Sales.collection);
 

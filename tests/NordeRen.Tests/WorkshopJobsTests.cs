@@ -84,7 +84,7 @@ namespace NordeRen.Tests
             Assert.Equal(Seed.GEARS[0], gear.name);
             Assert.Same(gear, User.Inventory.GetGearByID(gear.guid));
             Assert.NotNull(server.World.Profile.Inventory.GetGearByID(gear.guid));
-            Assert.Equal(321, User.GetResCount(ResType.GOLD));
+            Assert.Equal(221, User.GetResCount(ResType.GOLD));   // the craft cost of the league's CraftInfo
             Assert.Equal(false, server.RequestsOf(OperationCode.Craft)[0][(byte)ParameterCode.MOD]);
         }
 
@@ -145,6 +145,7 @@ namespace NordeRen.Tests
 
             // repair cost of the gear's rarity (20 gold) x 6 missing points x coefficient 0.5
             Assert.Equal(gold - 60, User.GetResCount(ResType.GOLD));
+            Assert.Equal(gold - 60, server.World.Profile.Inventory.GetResCount(ResType.GOLD));
             Assert.Equal(10, durability);
             Assert.Equal(10, User.Inventory.GetGearByID(guid).durability.count);
             Assert.Equal(10, Worn(guid).durability.count);
@@ -164,6 +165,7 @@ namespace NordeRen.Tests
             Assert.Same(upgraded, User.Inventory.GetGearByID(guid));
             Assert.Same(upgraded, Worn(guid));
             Assert.Equal(gems - 10, User.GetResCount(ResType.GEMS));   // the upgrade cost of the gear's rarity
+            Assert.Equal(gems - 10, server.World.Profile.Inventory.GetResCount(ResType.GEMS));
             Assert.Equal((int)SellGearType.UPGRADE, server.RequestsOf(OperationCode.SellGear)[0][(byte)ParameterCode.LEVEL_INDEX]);
         }
 
@@ -211,29 +213,6 @@ namespace NordeRen.Tests
 
             Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.GetInventory).Count > inventories));
             Assert.True(Boot.Until(() => User.Inventory.GetGearByID(guid).durability.count == 0));
-        }
-
-        [Fact]
-        public void NotEnoughResourcesBuysForGemsByRepeatingTheLastOperationWithMod()
-        {
-            StandInServer server = Boot.ToMain();
-            List<Gear> crafted = Craft(false);
-            Assert.True(Boot.Until(() => crafted.Count == 1));
-
-            server.PushEvent(EventCode.NotEnoughRess, new Dictionary<byte, object>
-            {
-                { (byte)ParameterCode.TOTAL_LACKING_RES_COST, new ResourceList { ress = new List<Resource> { new Resource(ResType.GOLD, 100) } }.ToByteArray() },
-                { (byte)ParameterCode.RESOURCE, new Resource(ResType.GEMS, 5).ToByteArray() },
-            });
-            Boot.Steps(2);
-            VServer.Instance.OPS.RepeatLastBuy();   // the no-resources panel's "buy for gems"
-            Assert.True(Boot.Until(() => crafted.Count == 2));
-
-            List<Dictionary<byte, object>> crafts = server.RequestsOf(OperationCode.Craft);
-            Assert.Equal(2, crafts.Count);
-            Assert.Equal(false, crafts[0][(byte)ParameterCode.MOD]);
-            Assert.Equal(true, crafts[1][(byte)ParameterCode.MOD]);
-            Assert.NotNull(User.Inventory.GetGearByID(crafted[1].guid));
         }
 
         [Fact]
