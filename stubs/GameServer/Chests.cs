@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules): the chest slots (start, collect, speed up one or all), the rewarded ad view, and the end of a boost.
+// Plain stand-in for the game's server (not a rebuild: no game rules): the chest slots (start, end of the timer, collect, speed up one or all), the rewarded ad view, and the end of a boost.
 using System;
 using System.Collections.Generic;
 using TypeDefs.Boosts;
@@ -38,11 +38,15 @@ namespace GameServer
             return new Dictionary<byte, object>();
         }
 
-        /// <summary>The chest is opened: its content (ChestInfo.Unbox of the player's league) goes to the inventory, the slot is emptied.</summary>
+        /// <summary>
+        /// The chest is opened once its timer has run out (or was ended by a speed-up): its content (ChestInfo.Unbox
+        /// of the player's league) goes to the inventory, the slot is emptied.
+        /// </summary>
         Dictionary<byte, object> OpenChestSlot(Dictionary<byte, object> request)
         {
             ChestSlot slot = RequestedSlot(request);
             if (slot == null || slot.free) return Error("No chest in this slot.");
+            if (slot.startTime == default(DateTime) || slot.endTime > DateTime.UtcNow) return Error("The chest's timer has not run out.");
 
             return new Dictionary<byte, object>
             {
@@ -106,6 +110,17 @@ namespace GameServer
         {
             World.Profile.Boosts.boosts.RemoveAll(b => b.ID == id);
             PushEvent(EventCode.BoostTimerElapsed, new Dictionary<byte, object> { { (byte)ParameterCode.FIRST, (int)id } });
+        }
+
+        /// <summary>Each started slot whose end time has passed (in real time) is over: CHEST_SLOT_CHANGED tells it.</summary>
+        void EndElapsedChestTimers()
+        {
+            foreach (ChestSlot slot in World.Profile.Inventory.ChestSlots)
+            {
+                if (slot.free || slot.remainedTime <= 0 || slot.endTime > DateTime.UtcNow) continue;
+                slot.remainedTime = 0;
+                PushEvent(EventCode.ChestTimerElapsed, new Dictionary<byte, object> { { (byte)ParameterCode.ChestSlot, slot.ToByteArray() } });
+            }
         }
 
         ChestSlot RequestedSlot(Dictionary<byte, object> request)

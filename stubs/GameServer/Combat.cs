@@ -9,6 +9,7 @@ using TypeDefs.Combat.Effects;
 using TypeDefs.Combat.Logic;
 using TypeDefs.Consumables;
 using TypeDefs.General.Matchmaking;
+using TypeDefs.Utils.Config;
 
 namespace GameServer
 {
@@ -261,13 +262,18 @@ namespace GameServer
             return state;
         }
 
+        /// <summary>The player's fighter carries the profile's active consumables (SET_ACTIVE_CONSUMABLES), as the config gives them; the opponent none.</summary>
         CombatCharacter Fighter(int id, int teamID, Character character)
         {
             SMCollection specials = Seed.Specials();
             List<SMBase> deck = new List<SMBase>();
             foreach (string uid in character.ActiveSpecials) deck.Add(specials.GetSM(uid, 1));
+            ConsumablesCollection configs = World.Config<ConsumablesCollection>(ConfigNames.CONSUM_INFO);
             List<Consumable> consumables = new List<Consumable>();
-            foreach (string uid in character.Consumables) consumables.Add(new Consumable(new ConsumableData { uid = uid, effects = new List<TypeDefs.Character.EVals>() }));
+            if (id == World.CombatPlayerID)
+            {
+                foreach (string uid in World.Profile.ActiveConsumables) consumables.Add(new Consumable(configs.Get(uid).data));
+            }
             CombatCharacter cc = new CombatCharacter(id, teamID, character.Base, deck, consumables, new Modifiers(), new List<string>());
             cc.RefreshHand(deck.Count);
             return cc;
@@ -416,11 +422,13 @@ namespace GameServer
             return new Dictionary<byte, object> { { (byte)ResponseParameterCode.BoolData, true } };
         }
 
+        /// <summary>A consumable the fighter carries is used up: it leaves the fighter and, for the player, the profile's active ones.</summary>
         Dictionary<byte, object> UseConsumable(Dictionary<byte, object> request)
         {
             UseMove move = UseMove.FromByteArray((byte[])request[(byte)ParameterCode.MATCH_MOVE_INFO]);
             CombatCharacter owner = World.Combat.GetCharacterByID(move.owner);
             move.result = owner.RemoveConsumable(move.moveID);
+            if (move.result && owner.ID == World.CombatPlayerID) World.Profile.ActiveConsumables.Remove(move.moveID);
             Dictionary<byte, object> used = StateEvent();
             used[(byte)EventParameterCode.UseMove] = move.ToByteArray();
             PushEvent(EventCode.OnUseConsumable, used);

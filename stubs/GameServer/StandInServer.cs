@@ -148,5 +148,12 @@ namespace GameServer
         public void OnDisconnect(PhotonPeer peer)
         {
         }
+
+        /// <summary>The connected peer services: what the world's clock makes due is pushed now.</summary>
+        public void OnService(PhotonPeer peer)
+        {
+            if (peer != Peer || peer.PeerState != PeerStateValue.Connected) return;
+            EndElapsedChestTimers();
+        }
     }
 }

@@ -17,14 +17,27 @@ namespace GameServer
             Handlers[OperationCode.SellGear] = SellGear;
         }
 
+        /// <summary>The craft machine's modifier reels: the reply names one modifier for each.</summary>
+        const int CRAFT_MODIFIER_REELS = 4;
+
         /// <summary>
-        /// The crafted gear is a new copy of the first gear of the world's GearsInfo config, added to the inventory.
-        /// No cost is taken, so MOD (use gems) changes nothing: the reply carries the resources as they are.
+        /// The crafted gear is a new copy of the first gear of the world's GearsInfo config, added to the inventory, with
+        /// the durability of the player's league's CraftInfo and one modifier per reel: reel n takes the info entry
+        /// n (cycling through the entries). No cost is taken, so MOD (use gems) changes nothing: the reply carries the
+        /// resources as they are.
         /// </summary>
         Dictionary<byte, object> Craft(Dictionary<byte, object> request)
         {
+            CraftInfo craft = World.Config<CraftInfoCollection>(ConfigNames.CRAFT_INFO).Get(World.Profile.LeagueUID);
             GearDictionary gears = World.Config<GearDictionary>(ConfigNames.GEARS_INFO);
             Gear gear = new Gear(gears.Get(Seed.GEARS[0]));
+            gear.durability = new Resource(craft.durability);
+            gear.boost = new List<Modifier>();
+            for (int i = 0; i < CRAFT_MODIFIER_REELS; i++)
+            {
+                CraftMFInfo info = craft.info[i % craft.info.Count];
+                gear.boost.Add(new Modifier(info.type, info.val));
+            }
             World.Profile.Inventory.AddGear(gear);
             return new Dictionary<byte, object>
             {

@@ -43,6 +43,9 @@ namespace ExitGames.Client.Photon
 
         /// <summary>The peer called Disconnect; its Disconnect status is already queued.</summary>
         void OnDisconnect(PhotonPeer peer);
+
+        /// <summary>The peer services (at the start of each Service()): what the endpoint queues now is delivered in this call.</summary>
+        void OnService(PhotonPeer peer);
     }
 
     public class OperationResponse
@@ -151,11 +154,12 @@ namespace ExitGames.Client.Photon
         }
 
         /// <summary>
-        /// Delivers what was queued before this call, in order. What the listener causes to be queued
-        /// meanwhile waits for the next call, as a reply over a network would.
+        /// Lets the endpoint queue what is due, then delivers what was queued, in order. What the listener
+        /// causes to be queued meanwhile waits for the next call, as a reply over a network would.
         /// </summary>
         public void Service()
         {
+            Endpoint?.OnService(this);
             int count = _incoming.Count;
             int disconnects = _disconnects;
             // A Disconnect during delivery drops the rest; its own status comes with the next call.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using GameServer;
 using TypeDefs.Boosts;
 using TypeDefs.Codes;
@@ -68,12 +69,22 @@ namespace NordeRen.Tests
             slot.remainedTime = 0;
         }
 
+        /// <summary>The element of slot 0 as the controller's own (the controller builds its elements from a prefab).</summary>
+        static ChestSlotElement ControlledElement(ChestController controller)
+        {
+            ChestSlotElement element = Element(User.Inventory.ChestSlots[0]);
+            typeof(ChestController).GetField("_chestSlotElementsList", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(controller, new List<ChestSlotElement> { element });
+            return element;
+        }
+
         [Fact]
-        public void StartingAChestRunsItsTimerFromTheConfig()
+        public void AStartedChestRunsItsTimerFromTheConfigAndIsCollectedOnlyOnceItRunsOut()
         {
             StandInServer server = Boot.ToMain();
             ChestController controller = Controller();
-            ChestSlotElement element = Element(User.Inventory.ChestSlots[0]);
+            ChestSlotElement element = ControlledElement(controller);
+            int gold = User.GetResCount(ResType.GOLD);
 
             PanelButton(element, "OnUnlockBtnClick");
             Assert.True(Boot.Until(() => User.Inventory.ChestSlots[0].remainedTime > 0));
@@ -82,6 +93,25 @@ namespace NordeRen.Tests
             Assert.Equal(60, User.Inventory.ChestSlots[0].remainedTime);
             Assert.Equal(0, controller.openingPaidChestNum);
             Assert.Equal(60, server.World.Profile.Inventory.ChestSlots[0].remainedTime);
+
+            // While the timer runs, the slot's collect handler is answered with an error: nothing is collected.
+            Invoke(element, "OnCollectButtonClick");
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.GetChestContent).Count == 1));
+            Boot.Steps(5);
+            Assert.False(User.Inventory.ChestSlots[0].free);
+            Assert.False(server.World.Profile.Inventory.ChestSlots[0].free);
+            Assert.Equal(gold, User.GetResCount(ResType.GOLD));
+
+            // The seeded timer is 60 s: the world's end time is brought to 1 s from now, and that real second passes.
+            server.World.Profile.Inventory.ChestSlots[0].endTime = DateTime.UtcNow.AddSeconds(1);
+            Assert.True(Boot.Until(() => { Thread.Sleep(20); return controller.openingPaidChestNum == -1; }));
+            Assert.Equal(0, server.World.Profile.Inventory.ChestSlots[0].remainedTime);
+
+            element.button.onClick.Invoke();   // the slot now shows "open": a tap collects it
+            Assert.True(Boot.Until(() => User.Inventory.ChestSlots[0].free));
+            Assert.Equal(2, server.RequestsOf(OperationCode.GetChestContent).Count);
+            Assert.InRange(User.GetResCount(ResType.GOLD), gold + 10, gold + 20);
+            Assert.True(server.World.Profile.Inventory.ChestSlots[0].free);
         }
 
         [Fact]

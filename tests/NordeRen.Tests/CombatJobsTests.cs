@@ -59,9 +59,10 @@ namespace NordeRen.Tests
             typeof(Matchmaking).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(MM, args);
         }
 
-        static StandInServer ToBattle()
+        /// <summary>From Main (a new start unless a server at Main is given) into a PvP battle.</summary>
+        static StandInServer ToBattle(StandInServer server = null)
         {
-            StandInServer server = Boot.ToMain();
+            server = server ?? Boot.ToMain();
             PlaceCombatController();
             MM.CreateParty(ArenaProperties.CombatType.PVP, ArenaProperties.CombatSubType.NONE);
             MM.FindPartyMatch();
@@ -256,6 +257,29 @@ namespace NordeRen.Tests
             NordeRen.Instance.LoadMainScene();   // the result panel's OK
             Assert.True(Boot.Until(() => Scene == "Main"));
             Assert.Equal(2, NordeRen.Instance.User.Profile.LeagueUID);
+        }
+
+        [Fact]
+        public void AConsumableOfTheLoadoutIsUsedInAFightAndIsUsedUp()
+        {
+            StandInServer server = Boot.ToMain();
+            NordeRen.Instance.User.SetActiveConsumables(Seed.CONSUMABLE);
+            Assert.True(Boot.Until(() => NordeRen.Instance.User.Profile.ActiveConsumables.Count == 1));
+            ToBattle(server);
+            Assert.Equal(Seed.CONSUMABLE, Assert.Single(MyFighter().Consumables).data.uid);
+            List<Dictionary<byte, object>> used = Received(EventCode.OnUseConsumable);
+
+            CombatStateCTR state = UnityEngine.Object.FindObjectOfType<CombatStateCTR>();
+            typeof(CombatStateCTR).GetMethod("OnConsumableClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(state, new object[] { Seed.CONSUMABLE });
+            Assert.True(Boot.Until(() => used.Count == 1));
+
+            TypeDefs.Character.Specials.UseMove move = TypeDefs.Character.Specials.UseMove.FromByteArray((byte[])used[0][(byte)EventParameterCode.UseMove]);
+            Assert.True(move.result);
+            Assert.Equal(Seed.CONSUMABLE, move.moveID);
+            Assert.Equal(2, move.aim);
+            CombatStateInfo after = CombatStateInfo.FromByteArray((byte[])used[0][(byte)EventParameterCode.CombatState]);
+            Assert.Empty(after.GetCharacterByID(1).Consumables);
+            Assert.Empty(server.World.Profile.ActiveConsumables);
         }
 
         [Fact]

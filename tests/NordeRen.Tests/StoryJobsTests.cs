@@ -32,7 +32,7 @@ namespace NordeRen.Tests
             return panel;
         }
 
-        static void Wire(Component owner, int depth)
+        internal static void Wire(Component owner, int depth)
         {
             foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
             {

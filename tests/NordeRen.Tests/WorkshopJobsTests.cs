@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using ExitGames.Client.Photon;
 using GameServer;
 using TypeDefs.Boosts;
 using TypeDefs.Character;
@@ -11,6 +10,7 @@ using TypeDefs.Resources;
 using TypeDefs.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace NordeRen.Tests
@@ -47,45 +47,91 @@ namespace NordeRen.Tests
             server.World.Profile.Inventory.SetRes(new Resource(ResType.GOLD, gold, -1));
         }
 
-        /// <summary>What CraftMachine.OnCraftResponse does with the reply, and the AddCraftedGear its reels end in.</summary>
-        static List<Gear> Craft(bool useGems)
+        /// <summary>
+        /// The craft page as its prefab would give it (StoryJobsTests.Wire), under a canvas group: the machine with its
+        /// ten reels of 8 rows and its three league locks, and a gear icon for the page's list and the description.
+        /// Activated, it builds itself (OnEnable) as in the program; the steps let its gear list fill.
+        /// </summary>
+        static CraftPage OpenCraftPage()
         {
-            List<Gear> crafted = new List<Gear>();
-            VServer.Instance.OPS.Craft(useGems, (response, error) => OnCraftResponse(response, error, crafted));
-            return crafted;
+            GameObject canvas = new GameObject("Canvas");
+            canvas.AddComponent<CanvasGroup>();
+            GameObject go = new GameObject("CraftPage");
+            go.SetActive(false);
+            go.transform.SetParent(canvas.transform, false);
+            CraftPage page = go.AddComponent<CraftPage>();
+            CraftMachine machine = new GameObject("CraftMachine").AddComponent<CraftMachine>();
+            machine.transform.SetParent(go.transform, false);
+            machine.craftPage = page;
+            machine.slots = new GameObject("Slots", typeof(RectTransform)).transform;
+            machine.reel = new GameObject[10];
+            for (int i = 0; i < machine.reel.Length; i++)
+            {
+                machine.reel[i] = new GameObject("Reel" + i);
+                for (int row = 0; row < 8; row++) new GameObject("Row" + row).transform.SetParent(machine.reel[i].transform, false);
+            }
+            machine.closedSlots = new GameObject[3];
+            for (int i = 0; i < machine.closedSlots.Length; i++) machine.closedSlots[i] = new GameObject("Closed" + i, typeof(Text));
+            machine.gearDescriptionPanel = new GameObject("GearDescription").AddComponent<GearDescriptionPanel>();
+            machine.gearDescriptionPanel.gearViewPrefab = GearIcon();
+            StoryJobsTests.Wire(machine.gearDescriptionPanel, 1);
+            StoryJobsTests.Wire(machine, 2);
+            page.craftMachine = machine;
+            page.gearElementPrefab = GearIcon().gameObject;
+            StoryJobsTests.Wire(page, 2);
+            page.scrollHorizontalPanel.gameObject.SetActive(false);   // its arrows need canvas groups the wiring does not give
+            go.SetActive(true);
+            Boot.Steps(5);
+            return page;
         }
 
-        static void OnCraftResponse(OperationResponse response, bool error, List<Gear> crafted)
+        static CharItemsIcon GearIcon()
         {
-            if (error) return;
-            if (response.Parameters.ContainsKey(14) && response.Parameters.ContainsKey(31))
-            {
-                Gear gear = Serializable<Gear>.FromByteArray((byte[])response.Parameters[14]);
-                Assert.NotEmpty(Serializable<ModifierList>.FromByteArray((byte[])response.Parameters[31]).collection);
-                User.Inventory.AddGear(gear);
-                crafted.Add(gear);
-            }
-            if (response.Parameters.ContainsKey(24))
-            {
-                User.SetResourceList(Serializable<ResourceList>.FromByteArray((byte[])response.Parameters[24]).ress);
-            }
+            CharItemsIcon icon = new GameObject("GearIcon").AddComponent<CharItemsIcon>();
+            StoryJobsTests.Wire(icon, 2);
+            icon.gearRarityColors = new Color[4];
+            return icon;
+        }
+
+        /// <summary>The gears of the client's inventory that are not among the given ones.</summary>
+        static List<Gear> GearsBut(HashSet<Guid> before)
+        {
+            return User.Inventory.GetAllGearsList().FindAll(g => !before.Contains(g.guid));
+        }
+
+        static HashSet<Guid> GearGuids()
+        {
+            return new HashSet<Guid>(User.Inventory.GetAllGearsList().ConvertAll(g => g.guid));
         }
 
         [Fact]
-        public void CraftAddsAGearOfTheGearsConfigAndTheRepliedResources()
+        public void TwoCraftsFromTheCraftButtonSpinTheReelsAndPutBothGearsInTheInventory()
         {
             StandInServer server = Boot.ToMain();
             SetWorldGold(server, 321);
+            CraftPage page = OpenCraftPage();
+            CraftMachine machine = page.craftMachine;
+            HashSet<Guid> before = GearGuids();
 
-            List<Gear> crafted = Craft(false);
-            Assert.True(Boot.Until(() => crafted.Count == 1));
+            machine.craftButton.onClick.Invoke();
+            Assert.True(Boot.Until(() => GearsBut(before).Count == 1 && !machine.IsSlotsPanelMoving && machine.craftButton.enabled));
+            page.craftPageButton.onClick.Invoke();   // from the crafted gear back to the machine
+            Assert.True(Boot.Until(() => machine.craftButton.gameObject.activeSelf));
+            machine.craftButton.onClick.Invoke();
+            Assert.True(Boot.Until(() => GearsBut(before).Count == 2 && !machine.IsSlotsPanelMoving && machine.craftButton.enabled));
 
-            Gear gear = crafted[0];
-            Assert.Equal(Seed.GEARS[0], gear.name);
-            Assert.Same(gear, User.Inventory.GetGearByID(gear.guid));
-            Assert.NotNull(server.World.Profile.Inventory.GetGearByID(gear.guid));
+            List<Dictionary<byte, object>> crafts = server.RequestsOf(OperationCode.Craft);
+            Assert.Equal(2, crafts.Count);
+            Assert.Equal(false, crafts[0][(byte)ParameterCode.MOD]);
+            CraftMFInfo info = VConfigs.Instance.GetCraftInfo().info[0];
+            foreach (Gear gear in GearsBut(before))
+            {
+                Assert.Equal(Seed.GEARS[0], gear.name);
+                Assert.Equal(4, gear.boost.Count);   // one modifier per modifier reel, as the reply's ModifierList
+                Assert.All(gear.boost, m => Assert.Equal((info.type, info.val), (m.type, m.amount)));
+                Assert.NotNull(server.World.Profile.Inventory.GetGearByID(gear.guid));
+            }
             Assert.Equal(321, User.GetResCount(ResType.GOLD));
-            Assert.Equal(false, server.RequestsOf(OperationCode.Craft)[0][(byte)ParameterCode.MOD]);
         }
 
         [Fact]
@@ -217,23 +263,33 @@ namespace NordeRen.Tests
         public void NotEnoughResourcesBuysForGemsByRepeatingTheLastOperationWithMod()
         {
             StandInServer server = Boot.ToMain();
-            List<Gear> crafted = Craft(false);
-            Assert.True(Boot.Until(() => crafted.Count == 1));
-
-            server.PushEvent(EventCode.NotEnoughRess, new Dictionary<byte, object>
+            CraftPage page = OpenCraftPage();
+            HashSet<Guid> before = GearGuids();
+            // The first craft lacks gold: the server answers an error and tells what is missing.
+            Func<Dictionary<byte, object>, Dictionary<byte, object>> craft = server.Handlers[OperationCode.Craft];
+            server.Handlers[OperationCode.Craft] = request =>
             {
-                { (byte)ParameterCode.TOTAL_LACKING_RES_COST, new ResourceList { ress = new List<Resource> { new Resource(ResType.GOLD, 100) } }.ToByteArray() },
-                { (byte)ParameterCode.RESOURCE, new Resource(ResType.GEMS, 5).ToByteArray() },
-            });
+                server.Handlers[OperationCode.Craft] = craft;
+                server.PushEvent(EventCode.NotEnoughRess, new Dictionary<byte, object>
+                {
+                    { (byte)ParameterCode.TOTAL_LACKING_RES_COST, new ResourceList { ress = new List<Resource> { new Resource(ResType.GOLD, 100) } }.ToByteArray() },
+                    { (byte)ParameterCode.RESOURCE, new Resource(ResType.GEMS, 5).ToByteArray() },
+                });
+                return StandInServer.Error("Not enough resources");
+            };
+
+            page.craftMachine.craftButton.onClick.Invoke();
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.Craft).Count == 1));
             Boot.Steps(2);
+            Assert.Empty(GearsBut(before));
             VServer.Instance.OPS.RepeatLastBuy();   // the no-resources panel's "buy for gems"
-            Assert.True(Boot.Until(() => crafted.Count == 2));
+            Assert.True(Boot.Until(() => GearsBut(before).Count == 1));
 
             List<Dictionary<byte, object>> crafts = server.RequestsOf(OperationCode.Craft);
             Assert.Equal(2, crafts.Count);
             Assert.Equal(false, crafts[0][(byte)ParameterCode.MOD]);
             Assert.Equal(true, crafts[1][(byte)ParameterCode.MOD]);
-            Assert.NotNull(User.Inventory.GetGearByID(crafted[1].guid));
+            Assert.NotNull(server.World.Profile.Inventory.GetGearByID(GearsBut(before)[0].guid));
         }
 
         [Fact]
