@@ -17,15 +17,27 @@ namespace GameServer
             Handlers[OperationCode.SellGear] = SellGear;
         }
 
+        /// <summary>The craft machine's modifier reels: the reply names one modifier for each.</summary>
+        const int CRAFT_MODIFIER_REELS = 4;
+
         /// <summary>
-        /// The crafted gear is a new copy of the first gear of the world's GearsInfo config, added to the inventory.
-        /// It costs the first craft cost of the player's league's CraftInfo, craft-boosted, as the craft machine shows it.
+        /// The crafted gear is a new copy of the first gear of the world's GearsInfo config, added to the inventory, with
+        /// the durability of the player's league's CraftInfo and one modifier per reel: reel n takes the info entry
+        /// n (cycling through the entries). It costs the CraftInfo's first craft cost, craft-boosted, as the craft machine shows it.
         /// </summary>
         Dictionary<byte, object> Craft(Dictionary<byte, object> request)
         {
-            if (Pay(request, CraftBoosted(World.Config<CraftInfoCollection>(ConfigNames.CRAFT_INFO).Get(World.Profile.LeagueUID).craftCost[0])) is Dictionary<byte, object> unpaid) return unpaid;
+            CraftInfo craft = World.Config<CraftInfoCollection>(ConfigNames.CRAFT_INFO).Get(World.Profile.LeagueUID);
+            if (Pay(request, CraftBoosted(craft.craftCost[0])) is Dictionary<byte, object> unpaid) return unpaid;
             GearDictionary gears = World.Config<GearDictionary>(ConfigNames.GEARS_INFO);
             Gear gear = new Gear(gears.Get(Seed.GEARS[0]));
+            gear.durability = new Resource(craft.durability);
+            gear.boost = new List<Modifier>();
+            for (int i = 0; i < CRAFT_MODIFIER_REELS; i++)
+            {
+                CraftMFInfo info = craft.info[i % craft.info.Count];
+                gear.boost.Add(new Modifier(info.type, info.val));
+            }
             World.Profile.Inventory.AddGear(gear);
             return new Dictionary<byte, object>
             {
