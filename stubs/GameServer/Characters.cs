@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules): the character collection, names, special-move decks, gear and consumable loadouts.
+// Plain stand-in for the game's server (not a rebuild: no game rules but the prices of Prices.cs): the character collection, names, special-move decks, gear and consumable loadouts.
 using System;
 using System.Collections.Generic;
 using TypeDefs.Character;

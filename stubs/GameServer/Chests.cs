@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules): the chest slots (start, end of the timer, collect, speed up one or all), the rewarded ad view, and the end of a boost.
+// Plain stand-in for the game's server (not a rebuild: no game rules but the prices of Prices.cs and the chest timers): the chest slots (start, end of the timer, collect, speed up one or all), the rewarded ad view, and the end of a boost.
 using System;
 using System.Collections.Generic;
 using TypeDefs.Boosts;

@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules): clans, their chat, card requests, rewards and war towers.
+// Plain stand-in for the game's server (not a rebuild: no game rules but the prices of Prices.cs): clans, their chat, card requests, rewards and war towers.
 using System;
 using System.Collections.Generic;
 using TypeDefs.Character;

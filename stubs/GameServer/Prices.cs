@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild): its one game rule, prices taken from the player's resources, and the prices the client computes.
+// Plain stand-in for the game's server (not a rebuild): its price rule: prices taken from the player's resources, and the prices the client computes.
 using System;
 using System.Collections.Generic;
 using System.Linq;

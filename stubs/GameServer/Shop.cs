@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules): shop purchases (check and buy; an entry priced in game resources takes its price, others are unpaid unless a test marks one paid), and the daily bonus list.
+// Plain stand-in for the game's server (not a rebuild: no game rules but the prices of Prices.cs): shop purchases (check and buy; an entry priced in game resources takes its price, others are unpaid unless a test marks one paid), and the daily bonus list.
 using System;
 using System.Collections.Generic;
 using TypeDefs.Character;

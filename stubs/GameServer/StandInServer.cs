@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules but the price rule of Prices.cs): the endpoint the in-process Photon peer talks to.
+// Plain stand-in for the game's server (not a rebuild: no game rules but the prices of Prices.cs and the chest timers of Chests.cs): the endpoint the in-process Photon peer talks to.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;

@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules): crafting, and selling, repairing and upgrading gear (SELL_EQUIPMENT); a gear break.
+// Plain stand-in for the game's server (not a rebuild: no game rules but the prices of Prices.cs): crafting, and selling, repairing and upgrading gear (SELL_EQUIPMENT); a gear break.
 using System;
 using System.Collections.Generic;
 using TypeDefs.Character;
