@@ -54,5 +54,16 @@ namespace NordeRen.Tests
         {
             for (int i = 0; i < frames; i++) EngineLoop.Step(FRAME);
         }
+
+        /// <summary>What an action (and the frames it steps) wrote to the console: the engine's log, e.g. which panel the client tried to open.</summary>
+        public static string Logged(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try { action(); }
+            finally { Console.SetOut(console); }
+            return log.ToString();
+        }
     }
 }

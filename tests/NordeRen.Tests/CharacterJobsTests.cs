@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using GameServer;
@@ -334,37 +333,33 @@ namespace NordeRen.Tests
         {
             StandInServer server = Boot.ToMain();
             Dictionary<byte, object> levelUp = new Dictionary<byte, object> { { 4, server.World.Characters.Get("GUARD").ToByteArray() } };
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
+            // Outside combat the event is dropped.
+            Assert.DoesNotContain("No CharacterLvlUp panel!", Boot.Logged(() =>
             {
-                // Outside combat the event is dropped.
                 server.PushEvent(EventCode.CharacterLevelUp, levelUp);
                 Boot.Steps(5);
                 SceneManager.LoadScene(Constants.Scenes.MAIN);
                 Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == "Main"));
                 Boot.Steps(5);
-                Assert.DoesNotContain("No CharacterLvlUp panel!", log.ToString());
+            }));
 
-                // No battle is going on: the loading-complete reply only lets the client stay in the Combat scene.
+            // No battle is going on: the loading-complete reply only lets the client stay in the Combat scene.
+            Assert.DoesNotContain("No CharacterLvlUp panel!", Boot.Logged(() =>
+            {
                 server.Handlers[OperationCode.BattleLoadingComplete] = request => null;
                 SceneManager.LoadScene(Constants.Scenes.COMBAT);
                 Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == "Combat"));
                 server.PushEvent(EventCode.CharacterLevelUp, levelUp);
                 Boot.Steps(5);
-                Assert.DoesNotContain("No CharacterLvlUp panel!", log.ToString());
+            }));
 
+            // ShowCharacterLevelUp was reached with the character; the panel's prefab does not exist here.
+            Assert.Contains("No CharacterLvlUp panel!", Boot.Logged(() =>
+            {
                 SceneManager.LoadScene(Constants.Scenes.MAIN);
                 Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == "Main"));
                 Boot.Steps(5);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            // ShowCharacterLevelUp was reached with the character; the panel's prefab does not exist here.
-            Assert.Contains("No CharacterLvlUp panel!", log.ToString());
+            }));
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using GameServer;
@@ -458,20 +457,10 @@ namespace NordeRen.Tests
             Steps();
             slot = (CharacterDropSlot)Panel(typeof(CharacterDropSlot));
             slot.InitCharDropSlot(0, 0, (line, point) => asked++);
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                slot.plusButton.onClick.Invoke();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            string log = Boot.Logged(slot.plusButton.onClick.Invoke);
             Assert.Equal(1, asked);
             // The member is told that only the leader can (the notice's prefab does not exist here).
-            Assert.Contains("Info panel prefab is null", log.ToString());
+            Assert.Contains("Info panel prefab is null", log);
         }
     }
 }

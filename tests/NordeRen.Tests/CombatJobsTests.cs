@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using GameServer;
 using TypeDefs.Codes;
@@ -151,26 +150,22 @@ namespace NordeRen.Tests
         {
             StandInServer server = Boot.ToMain();
             Dictionary<byte, object> invite = new Dictionary<byte, object> { { (byte)ParameterCode.USER_ID, FRIEND }, { (byte)ParameterCode.NAME, "Friend" } };
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
+            // Main: the invite reaches the accept panel (its prefab is not written, so it fails there).
+            Assert.Contains("ShowAcceptRequestPanel", Boot.Logged(() =>
             {
-                // Main: the invite reaches the accept panel (its prefab is not written, so it fails there).
                 server.PushEvent(EventCode.InviteToParty, invite);
                 Boot.Steps(2);
-                Assert.Contains("ShowAcceptRequestPanel", log.ToString());
+            }));
 
-                PlaceCombatController();
-                MM.CreateParty(ArenaProperties.CombatType.PVP, ArenaProperties.CombatSubType.NONE);
-                MM.FindPartyMatch();
-                Assert.True(Boot.Until(() => Scene == "Combat"));
-                log.GetStringBuilder().Clear();
+            PlaceCombatController();
+            MM.CreateParty(ArenaProperties.CombatType.PVP, ArenaProperties.CombatSubType.NONE);
+            MM.FindPartyMatch();
+            Assert.True(Boot.Until(() => Scene == "Combat"));
+            Assert.DoesNotContain("ShowAcceptRequestPanel", Boot.Logged(() =>
+            {
                 server.PushEvent(EventCode.InviteToParty, invite);
                 Boot.Steps(2);
-                Assert.DoesNotContain("ShowAcceptRequestPanel", log.ToString());
-            }
-            finally { Console.SetOut(console); }
+            }));
         }
 
         [Fact]

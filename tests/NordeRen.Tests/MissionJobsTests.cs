@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using GameServer;
 using TypeDefs.Activities.Achievs;
@@ -107,7 +106,7 @@ namespace NordeRen.Tests
             StandInServer server = Boot.ToMain();
 
             // Outside combat the event is dropped.
-            string onMain = Logged(() =>
+            string onMain = Boot.Logged(() =>
             {
                 server.CompleteMission("MISSION_4");
                 Boot.Steps(2);
@@ -115,7 +114,7 @@ namespace NordeRen.Tests
             Assert.DoesNotContain("MissionUpdatePopUp", onMain);
 
             // In combat it is kept, and its popup asked for when Main loads again (no battle runs here, so at once).
-            string afterCombat = Logged(() =>
+            string afterCombat = Boot.Logged(() =>
             {
                 SceneManager.LoadScene(Constants.Scenes.COMBAT);
                 Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == Constants.Scenes.COMBAT));
@@ -231,7 +230,7 @@ namespace NordeRen.Tests
             row.rewardsPrefab = rewards.gameObject;
             bool removed = false;
             row.Init(entry, 400, null, (view, isNews) => removed = isNews, null);
-            string log = Logged(row.button1.onClick.Invoke);
+            string log = Boot.Logged(row.button1.onClick.Invoke);
             NordeRen.Instance.User.ClaimUserGift(gift.ID);
             Assert.True(Boot.Until(() => Res(ResType.GOLD) == gold + 50));
 
@@ -263,17 +262,6 @@ namespace NordeRen.Tests
             Assert.Equal(Seed.PLAYER_NAME, me.name);
         }
 
-        /// <summary>Runs with the console captured, to see which panel the client tried to open.</summary>
-        static string Logged(Action run)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try { run(); }
-            finally { Console.SetOut(console); }
-            return log.ToString();
-        }
-
         [Fact]
         public void AFacebookLoginWithASecondProfileMigratesToItAndLogsInWithIt()
         {
@@ -289,7 +277,7 @@ namespace NordeRen.Tests
                 social.StartUp(null);
                 Assert.True(social.IsLoggedIn);
 
-                string log = Logged(() =>
+                string log = Boot.Logged(() =>
                 {
                     NordeRen.Instance.LoadMainScene(0);
                     Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.SetFacebookID).Count == 1));
@@ -328,7 +316,7 @@ namespace NordeRen.Tests
                 return new Dictionary<byte, object> { { (byte)ParameterCode.MIGRATION_INFO, info.ToByteArray() } };
             };
 
-            string log = Logged(() =>
+            string log = Boot.Logged(() =>
             {
                 NordeRen.Instance.SetFacebookID(Seed.FB_ACCOUNT, "token");
                 Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.SetFacebookID).Count == 1));

@@ -114,22 +114,11 @@ namespace NordeRen.Tests
             Assert.Equal(new[] { 0, 1, 2, 3, 4 }, server.RequestsOf(OperationCode.GetTutorialStep).ConvertAll(r => (int)r[(byte)ParameterCode.TUTORIAL_STEP_NUM]));
         }
 
-        /// <summary>What the frames of an action wrote to the console (the engine's log).</summary>
-        static string Logged(Action action)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try { action(); }
-            finally { Console.SetOut(console); }
-            return log.ToString();
-        }
-
         /// <summary>The notifications handed to the device on pause: id to the time they are set for.</summary>
         static Dictionary<NotificationType, DateTime> ScheduledOnPause()
         {
             DateTime now = DateTime.Now;
-            string log = Logged(() => EngineLoop.Pause(true));
+            string log = Boot.Logged(() => EngineLoop.Pause(true));
             Dictionary<NotificationType, DateTime> set = new Dictionary<NotificationType, DateTime>();
             foreach (Match m in Regex.Matches(log, @"AndroidLocalNotification Set id=(\d+) delaySec=(-?\d+)"))
             {
@@ -228,7 +217,7 @@ namespace NordeRen.Tests
         public void RateUsIsAskedInLeagueOneUntilRatedAndTheFifthStarOpensTheStore()
         {
             Boot.ToMain();
-            Func<string> page = () => Logged(() => { new GameObject("MainPage").AddComponent<MainPage>(); Boot.Steps(1); });
+            Func<string> page = () => Boot.Logged(() => { new GameObject("MainPage").AddComponent<MainPage>(); Boot.Steps(1); });
 
             Assert.Contains("RateUsPanel", page());   // the panel is asked for (its prefab is not written)
             NordeRen.Instance.User.Profile.LeagueUID = 2;
@@ -244,7 +233,7 @@ namespace NordeRen.Tests
             panel.okButton = new GameObject("OK").AddComponent<Button>();
             panel.Init();
             panel.starContainer.GetChild(4).GetComponent<Button>().onClick.Invoke();
-            string log = Logged(() => panel.okButton.onClick.Invoke());
+            string log = Boot.Logged(() => panel.okButton.onClick.Invoke());
 
             Assert.Contains("Application.OpenURL: market://details?id=", log);
             Assert.Equal(1, VConfigs.Instance.RatedApp);
@@ -253,7 +242,7 @@ namespace NordeRen.Tests
             // Links open in the system browser off the device; the quit dialog's Yes quits.
             OpenBrowserBtn link = new GameObject("Link").AddComponent<OpenBrowserBtn>();
             link.forcePageUrl = "https://example.org/help";
-            Assert.Contains("Application.OpenURL: https://example.org/help", Logged(link.OnClick));
+            Assert.Contains("Application.OpenURL: https://example.org/help", Boot.Logged(link.OnClick));
             new GameObject("Page").AddComponent<MainPage>().OnYesBtnClick();
             Assert.True(Application.quitRequested);
         }
