@@ -55,11 +55,17 @@ namespace GameServer
             return Error("Not enough resources.");
         }
 
-        /// <summary>The cost times the player's craft boost, truncated, as User.GetCraftBoostCoeff scales it (1 without the boost).</summary>
+        /// <summary>The coefficient of the player's boost of this kind; 1 without it.</summary>
+        float BoostCoef(BoostID id)
+        {
+            BoostInfo boost = World.Profile.Boosts.boosts.Find(b => b.ID == id);
+            return boost == null ? 1f : boost.boostCoef;
+        }
+
+        /// <summary>The cost times the player's craft boost, truncated, as User.GetCraftBoostCoeff scales it.</summary>
         Resource CraftBoosted(Resource cost)
         {
-            BoostInfo boost = World.Profile.Boosts.boosts.Find(b => b.ID == BoostID.CRAFT_MACHINE_COST);
-            return cost == null ? null : new Resource(cost.type, (int)(cost.count * (boost == null ? 1f : boost.boostCoef)));
+            return cost == null ? null : new Resource(cost.type, (int)(cost.count * BoostCoef(BoostID.CRAFT_MACHINE_COST)));
         }
 
         /// <summary>The repair price as the client pays it: the rarity's repair cost per missing durability point, craft-boosted.</summary>
@@ -79,8 +85,7 @@ namespace GameServer
             float seconds = (int)(slot.endTime.ToLocalTime() - DateTime.Now).TotalSeconds;
             if (seconds <= 0)
             {
-                BoostInfo boost = World.Profile.Boosts.boosts.Find(b => b.ID == BoostID.CHEST_TIME);
-                seconds = World.Config<ChestInfoCollection>(ConfigNames.CHEST_INFO).GetTimerForType(slot.cType).data * (boost == null ? 1f : boost.boostCoef);
+                seconds = World.Config<ChestInfoCollection>(ConfigNames.CHEST_INFO).GetTimerForType(slot.cType).data * BoostCoef(BoostID.CHEST_TIME);
             }
             int rate = World.Config<ShopCollection>(ConfigNames.SHOP_INFO).GetExchangeRate(ResType.GOLD);
             return new Resource(ResType.GEMS, (int)Math.Ceiling(seconds / rate));
