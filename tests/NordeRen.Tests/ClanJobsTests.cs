@@ -41,6 +41,15 @@ namespace NordeRen.Tests
             Steps();
         }
 
+        /// <summary>The world's player clan goes into another event, and the client is told (ClanEventUpdate).</summary>
+        static void SwitchClanEvent(StandInServer server, ClanEventData.EventType type)
+        {
+            ClanData clan = server.World.PlayerClan;
+            clan.currentEvent.type = type;
+            server.PushEvent(EventCode.ClanEventUpdate, new Dictionary<byte, object> { { (byte)ParameterCode.CLAN_DATA, clan.ToByteArray() } });
+            Steps();
+        }
+
         /// <summary>A screen without its prefab: every public object field filled with a plain object, left inactive.</summary>
         static Component Panel(Type type, int depth = 2)
         {
@@ -418,19 +427,14 @@ namespace NordeRen.Tests
 
             // The Main scene's canvas, as the scene would hold it.
             new GameObject("OverlayCanvas") { tag = "OverlayCanvas" }.AddComponent<Canvas>();
-            ClanData clan = server.World.PlayerClan;
-            clan.currentEvent.type = ClanEventData.EventType.ATTACK;
-            server.PushEvent(EventCode.ClanEventUpdate, new Dictionary<byte, object> { { (byte)ParameterCode.CLAN_DATA, clan.ToByteArray() } });
-            Steps();
+            SwitchClanEvent(server, ClanEventData.EventType.ATTACK);
             Assert.Equal(ClanEventData.EventType.ATTACK, Clan.ClanData.currentEvent.type);
             sureToLeave.Invoke(page, null);
             Steps();
             Assert.DoesNotContain(server.RequestsOf(OperationCode.JoinLeaveClan), r => !(bool)r[(byte)ParameterCode.MOD]);
             Assert.Equal(Seed.CLAN_UIDS[0], User.Profile.clanUID);
 
-            clan.currentEvent.type = ClanEventData.EventType.CLAN_WAR_INPROGRESS;
-            server.PushEvent(EventCode.ClanEventUpdate, new Dictionary<byte, object> { { (byte)ParameterCode.CLAN_DATA, clan.ToByteArray() } });
-            Steps();
+            SwitchClanEvent(server, ClanEventData.EventType.CLAN_WAR_INPROGRESS);
             sureToLeave.Invoke(page, null);
             Steps();
             Assert.Equal(0, User.Profile.clanUID);
@@ -451,10 +455,7 @@ namespace NordeRen.Tests
             JoinAndLoad(Seed.CLAN_UIDS[0]);
             // The tower screen opens while the war is in matchmaking.
             new GameObject("OverlayCanvas") { tag = "OverlayCanvas" }.AddComponent<Canvas>();
-            ClanData clan = server.World.PlayerClan;
-            clan.currentEvent.type = ClanEventData.EventType.CLAN_WAR_AVAILABLE_MATCHMAKING;
-            server.PushEvent(EventCode.ClanEventUpdate, new Dictionary<byte, object> { { (byte)ParameterCode.CLAN_DATA, clan.ToByteArray() } });
-            Steps();
+            SwitchClanEvent(server, ClanEventData.EventType.CLAN_WAR_AVAILABLE_MATCHMAKING);
             slot = (CharacterDropSlot)Panel(typeof(CharacterDropSlot));
             slot.InitCharDropSlot(0, 0, (line, point) => asked++);
             string log = Boot.Logged(slot.plusButton.onClick.Invoke);
