@@ -217,7 +217,8 @@ namespace GameServer
             chest.reward.chests.Add(ChestType.A);
             c.AddEntry(gold);
             c.AddEntry(chest);
-            c.AddEntry(new ShopEntry { uid = "SHOP_VIP_WEEK", type = ShopEntry.ShopEntryType.SUBSCRIPTION, costString = "-" });
+            // The VIP entry: the store's weekly subscription, under the sku the client knows (VBankClerk.SUB_ID_WEEK).
+            c.AddEntry(new ShopEntry { uid = "com.elmevex.vrss.subs_week", type = ShopEntry.ShopEntryType.SUBSCRIPTION, costString = "-" });
             return c;
         }
 

@@ -1,4 +1,4 @@
-// Plain stand-in for the game's server (not a rebuild: no game rules but the prices of Prices.cs): shop purchases (check and buy; an entry priced in game resources takes its price, others are unpaid unless a test marks one paid), and the daily bonus list.
+// Plain stand-in for the game's server (not a rebuild: no game rules but the prices of Prices.cs): shop purchases (check and buy; an entry priced in game resources takes its price, the daily bonus is free once, others are unpaid unless a test marks one paid; a paid subscription is kept on the profile), and the daily bonus list.
 using System;
 using System.Collections.Generic;
 using TypeDefs.Character;
@@ -36,8 +36,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// An entry priced in game resources (which the client buys without the store) takes its price; any other
-        /// purchase answers SUCCESS false unless paid. A purchase grants the entry's (or sale's) reward.
+        /// An entry priced in game resources (which the client buys without the store) takes its price; the daily
+        /// bonus is free until consumed; any other purchase answers SUCCESS false unless paid. A purchase grants the
+        /// entry's (or sale's) reward, and a subscription's type (LEVEL_INDEX) becomes the profile's.
         /// </summary>
         Dictionary<byte, object> BuyShopEntry(Dictionary<byte, object> request)
         {
@@ -45,7 +46,7 @@ namespace GameServer
             ShopEntry entry = World.Profile.DailyOffer == null ? null : World.Profile.DailyOffer.GetOffer(sku);
             if (entry == null) entry = Seed.Shop().GetEntry(sku);
             Resource price = entry != null && entry.cost != null && entry.cost.count > 0 ? entry.cost : null;
-            if (price == null && !_paidPurchases.Remove(sku))
+            if (sku == "DailyBonus" ? World.Profile.DailyBonus.isConsumed : price == null && !_paidPurchases.Remove(sku))
             {
                 return new Dictionary<byte, object> { { (byte)ParameterCode.SUCCESS, false } };
             }
@@ -89,6 +90,10 @@ namespace GameServer
                 World.Profile.Boosts.boosts.Add(Seed.Boosts().boosts[0]);
                 reply[(byte)ParameterCode.TRIAL_STATUS] = 1;
                 reply[(byte)ParameterCode.BOOST] = World.Profile.Boosts.ToByteArray();
+                if (request.TryGetValue((byte)ParameterCode.LEVEL_INDEX, out object subscription))
+                {
+                    World.Profile.Subscription = (ShopEntry.SubscriptionType)(int)subscription;
+                }
             }
             return reply;
         }

@@ -1,4 +1,4 @@
-// Stands in for the PermissionPlease Android permission plugin: off the device nothing needs granting, so the answer is yes at once.
+// Stands in for the PermissionPlease Android permission plugin: there is no player here to ask, so the permission is granted at once.
 using System;
 
 namespace Plugins.Android.PermissionPlease

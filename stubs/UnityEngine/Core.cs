@@ -1,5 +1,6 @@
 // Stands in for the Unity engine's platform services: Application, Debug, PlayerPrefs, Screen, Input,
 // TouchScreenKeyboard, SystemInfo, JsonUtility, Physics (a plain stand-in that lets the scripts run off the engine).
+// It reports the platform the game is built for: Android, a mobile platform, not the editor.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -23,8 +24,8 @@ namespace UnityEngine
         /// <summary>Set by Quit(); the host reads it and stops stepping frames.</summary>
         public static bool quitRequested;
 
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isMobilePlatform { get { return false; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+        public static bool isMobilePlatform { get { return true; } }
         public static bool isEditor { get { return false; } }
         public static string version { get { return "1.0"; } }
         public static string identifier { get { return "norderen.client"; } }

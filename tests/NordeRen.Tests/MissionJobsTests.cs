@@ -234,7 +234,7 @@ namespace NordeRen.Tests
             NordeRen.Instance.User.ClaimUserGift(gift.ID);
             Assert.True(Boot.Until(() => Res(ResType.GOLD) == gold + 50));
 
-            Assert.Contains("Application.OpenURL: https://example.com/news", log);
+            Assert.Contains("[InAppBrowser] https://example.com/news", log);
             Assert.True(removed);
             Assert.True(row == null);
             Assert.Equal(gems + 5, Res(ResType.GEMS));
@@ -269,11 +269,8 @@ namespace NordeRen.Tests
             try
             {
                 StandInServer server = Boot.ToMain();
-                // The device's part: off the device SocialManager makes no Facebook component itself.
+                // The start made and initialised the Facebook component; signing in is FBButton's StartUp.
                 SocialManager social = SocialManager.Instance;
-                MobileFBManager fb = social.gameObject.AddComponent<MobileFBManager>();
-                typeof(SocialManager).GetField("_socialNetwork", Private).SetValue(social, fb);
-                fb.Init(null);
                 social.StartUp(null);
                 Assert.True(social.IsLoggedIn);
 

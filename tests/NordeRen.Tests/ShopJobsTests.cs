@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using GameServer;
 using TypeDefs.Codes;
 using TypeDefs.DailyBonus;
@@ -8,6 +7,7 @@ using TypeDefs.Resources;
 using TypeDefs.Shop;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -35,28 +35,37 @@ namespace NordeRen.Tests
             Boot.Steps(3);
         }
 
+        /// <summary>A test's own payment of sku: the game server approves and accepts it, and the store takes the money.</summary>
+        static void MarkPaid(StandInServer server, string sku)
+        {
+            server.MarkNextPurchasePaid(sku);
+            UnityPurchasing.ApprovePurchaseForTests(sku);
+        }
+
         [Fact]
-        public void UnpaidPurchaseGrantsNothingAndAnUnknownSkuOnlyLogs()
+        public void UnpaidStorePurchasesGrantNothingAndAnUnknownSkuOnlyLogs()
         {
             StandInServer server = Boot.ToMain();
             List<KeyValuePair<string, bool>> bought = RecordBought();
             int gold = Res(ResType.GOLD), gems = Res(ResType.GEMS);
 
-            Buy(server, "SHOP_VIP_WEEK", 1);
-            Buy(server, "SALE_STARTER", 2);
+            // The server does not approve: the store never opens.
+            VBankClerk.Instance.TryToPurchase(VBankClerk.SUB_ID_WEEK);
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 1));
+            Boot.Steps(3);
+            VBankClerk.Instance.TryToPurchase("SALE_STARTER");
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 2));
+            Boot.Steps(3);
+            // Approved, but the store answers unpaid.
+            server.MarkNextPurchasePaid("SALE_STARTER");
+            VBankClerk.Instance.TryToPurchase("SALE_STARTER");
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 3));
             VBankClerk.Instance.TryToPurchase("NO_SUCH_SKU");
             Boot.Steps(10);
 
-            Dictionary<byte, object> request = server.RequestsOf(OperationCode.BuyShopEntry)[0];
-            Assert.Equal("SHOP_VIP_WEEK", request[(byte)ParameterCode.SHOP_ENTRY_UID]);
-            Assert.Equal("QWE", request[(byte)ParameterCode.STORE_NAME]);
-            Assert.Equal("ASD", request[(byte)ParameterCode.TRANSACTION_ID]);
-            Assert.Equal("ZXC", request[(byte)ParameterCode.PURCHASE_THROUGH_GOOGLE]);
-            Assert.Equal("123", request[(byte)ParameterCode.DEVELOPER_PAYLOAD]);
-            Assert.Equal(ShopEntry.ShopEntryType.SUBSCRIPTION, request[(byte)ParameterCode.SHOP_ENTRY_TYPE]);
-            Assert.Equal(ShopEntry.ShopEntryType.SALE, server.RequestsOf(OperationCode.BuyShopEntry)[1][(byte)ParameterCode.SHOP_ENTRY_TYPE]);
-            Assert.Equal(2, server.RequestsOf(OperationCode.BuyShopEntry).Count);
-            Assert.Empty(server.RequestsOf(OperationCode.CheckShopEntry));
+            Assert.Equal(VBankClerk.SUB_ID_WEEK, server.RequestsOf(OperationCode.CheckShopEntry)[0][(byte)ParameterCode.SHOP_ENTRY_UID]);
+            Assert.Equal(3, server.RequestsOf(OperationCode.CheckShopEntry).Count);
+            Assert.Empty(server.RequestsOf(OperationCode.BuyShopEntry));
             Assert.Empty(bought);
             Assert.Equal(gold, Res(ResType.GOLD));
             Assert.Equal(gems, Res(ResType.GEMS));
@@ -70,7 +79,7 @@ namespace NordeRen.Tests
             List<KeyValuePair<string, bool>> bought = RecordBought();
             int gold = Res(ResType.GOLD), gems = Res(ResType.GEMS);
 
-            // Entries priced in gems need no store payment: the stand-in takes their price.
+            // Entries priced in gems skip the store: the stand-in takes their price.
             Buy(server, "SHOP_GOLD_100", 1);
             Assert.Equal(gold + 100, Res(ResType.GOLD));
             Assert.Equal(gems - 10, Res(ResType.GEMS));
@@ -79,22 +88,34 @@ namespace NordeRen.Tests
             Buy(server, "SHOP_CHEST_A", 2);
             Assert.Equal(gold + 110, Res(ResType.GOLD));
             Assert.Equal(gems - 30, Res(ResType.GEMS));
+            Assert.Empty(server.RequestsOf(OperationCode.CheckShopEntry));
 
-            server.MarkNextPurchasePaid("SALE_STARTER");
+            MarkPaid(server, "SALE_STARTER");
             Buy(server, "SALE_STARTER", 3);
+            Assert.Equal("TestStore", server.RequestsOf(OperationCode.BuyShopEntry)[2][(byte)ParameterCode.STORE_NAME]);
             Assert.Equal(gems + 70, Res(ResType.GEMS));
             Assert.Null(VBankClerk.Instance.GetSale("SALE_STARTER"));
             Assert.Empty(server.World.Sales.collection);
 
-            // A subscription sets the boosts from the reply.
+            // A subscription sets the boosts from the reply, and the next login brings it.
             Assert.Empty(Player.Profile.Boosts.boosts);
-            server.MarkNextPurchasePaid("SHOP_VIP_WEEK");
-            Buy(server, "SHOP_VIP_WEEK", 4);
+            MarkPaid(server, VBankClerk.SUB_ID_WEEK);
+            Buy(server, VBankClerk.SUB_ID_WEEK, 4);
+            Dictionary<byte, object> request = server.RequestsOf(OperationCode.BuyShopEntry)[3];
+            Assert.Equal(ShopEntry.ShopEntryType.SUBSCRIPTION, request[(byte)ParameterCode.SHOP_ENTRY_TYPE]);
+            Assert.Equal((int)ShopEntry.SubscriptionType.WEEK, request[(byte)ParameterCode.LEVEL_INDEX]);
             Assert.Equal(server.World.Profile.Boosts.boosts[0].ID, Assert.Single(Player.Profile.Boosts.boosts).ID);
 
             Assert.Equal(new[] { new KeyValuePair<string, bool>("SHOP_GOLD_100", false), new KeyValuePair<string, bool>("SHOP_CHEST_A", false),
-                new KeyValuePair<string, bool>("SALE_STARTER", true), new KeyValuePair<string, bool>("SHOP_VIP_WEEK", false) }, bought);
+                new KeyValuePair<string, bool>("SALE_STARTER", true), new KeyValuePair<string, bool>(VBankClerk.SUB_ID_WEEK, false) }, bought);
             Assert.Equal(server.World.Profile.Inventory.GetResCount(ResType.GOLD), Res(ResType.GOLD));
+
+            Assert.False(Player.HasSubscription());
+            int logins = server.RequestsOf(OperationCode.Login).Count;
+            NordeRen.Instance.Restart();
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.Login).Count > logins));
+            Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == "Main" && NordeRen.Instance.User != null));
+            Assert.True(Player.HasSubscription());
         }
 
         [Fact]
@@ -117,7 +138,6 @@ namespace NordeRen.Tests
             int gold = Res(ResType.GOLD);
             Assert.False(Player.Profile.DailyBonus.isConsumed);
 
-            server.MarkNextPurchasePaid("DailyBonus");
             panel.dailyOfferContainer.GetChild(0).GetComponent<ResRect3_DailyOffer>().btn.onClick.Invoke();
             Assert.True(Boot.Until(() => Player.Profile.DailyBonus.isConsumed));
 
@@ -125,6 +145,10 @@ namespace NordeRen.Tests
             Assert.Equal("X", Player.Profile.DailyOffer.GetOffer("DailyBonus").sticker);
             Assert.Empty(server.RequestsOf(OperationCode.CheckShopEntry));
             Assert.True(server.World.Profile.DailyBonus.isConsumed);
+
+            // A second claim, sent anyway, is refused.
+            Buy(server, "DailyBonus", 2);
+            Assert.Equal(gold + 50, Res(ResType.GOLD));
 
             // With no cached list, CheckDailyBonus asks the server for it.
             Player.Profile.DailyBonus.bonuses.Clear();
@@ -157,28 +181,14 @@ namespace NordeRen.Tests
         }
 
         [Fact]
-        public void MobileStorePurchasesNeedTheServersCheckAndArePendingUntilConnected()
+        public void AStorePaymentWhileTheServerIsAwayIsPendingUntilTheReconnect()
         {
             StandInServer server = Boot.ToMain();
-            // As VBankClerk.Init does on a mobile platform; the sales reply then initialises the store.
-            MobileInAppPurchaser purchaser = VBankClerk.Instance.gameObject.AddComponent<MobileInAppPurchaser>();
-            typeof(VBankClerk).GetField("_mobilePurchaser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(VBankClerk.Instance, purchaser);
-            VBankClerk.Instance.StartUp();
-            Assert.True(Boot.Until(() => purchaser.IsInitialized()));
+            // The store VBankClerk made at the start, initialised by the sales reply.
+            MobileInAppPurchaser purchaser = VBankClerk.Instance.GetComponent<MobileInAppPurchaser>();
+            Assert.True(purchaser.IsInitialized());
             Assert.NotNull(purchaser.GetProduct("SALE_STARTER"));
             int gems = Res(ResType.GEMS);
-
-            // The server does not approve: the store never opens.
-            VBankClerk.Instance.TryToPurchase("SALE_STARTER");
-            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 1));
-            Boot.Steps(5);
-            // Approved, but the store answers unpaid: nothing reaches the server.
-            server.MarkNextPurchasePaid("SALE_STARTER");
-            VBankClerk.Instance.TryToPurchase("SALE_STARTER");
-            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 2));
-            Boot.Steps(5);
-            Assert.Empty(server.RequestsOf(OperationCode.BuyShopEntry));
-            Assert.Empty(purchaser.PendingProductsList);
 
             // Paid in the store while the game server is away: kept pending, sent after the reconnect.
             List<KeyValuePair<string, bool>> bought = RecordBought();
@@ -186,7 +196,7 @@ namespace NordeRen.Tests
             EngineLoop.Pause(false);
             server.DropConnection();
             Assert.True(Boot.Until(() => VServer.Instance.State != VServer.ConnectionState.CONNECTED_TO_GAME_SERVER));
-            UnityPurchasing.ApprovePurchaseForTests("SALE_STARTER");
+            MarkPaid(server, "SALE_STARTER");
             purchaser.BuyProduct("SALE_STARTER");
             Assert.Single(purchaser.PendingProductsList);
             Assert.Empty(server.RequestsOf(OperationCode.BuyShopEntry));

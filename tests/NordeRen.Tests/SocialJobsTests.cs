@@ -137,19 +137,41 @@ namespace NordeRen.Tests
         }
 
         [Fact]
-        public void FacebookDoesNothingOffTheDeviceWhenNotLoggedIn()
+        public void FacebookSignInFromItsButtonIsCancelledWithoutAnAccountAndLinksANewOneWithItsReward()
         {
             StandInServer server = Boot.ToMain();
-            bool called = false;
+            // The button as its prefab builds it: a label and the connect reward's container.
+            GameObject go = new GameObject("FBButton");
+            go.AddComponent<Button>();
+            new GameObject("Label").AddComponent<Text>().transform.SetParent(go.transform);
+            ResourceContainer offer = new GameObject("ResourceContainer").AddComponent<ResourceContainer>();
+            offer.iconImage = offer.gameObject.AddComponent<Image>();
+            offer.countLabel = new GameObject("Count").AddComponent<Text>();
+            offer.transform.SetParent(go.transform);
+            go.AddComponent<FBButton>();
+            Boot.Steps(1);
+            Assert.True(offer.gameObject.activeSelf);
+            int gems = NordeRen.Instance.User.Inventory.GetResCount(TypeDefs.Resources.ResType.GEMS);
 
-            Assert.False(SocialManager.Instance.InitSocNetwork(ok => called = true));
-            SocialManager.Instance.Login(ok => called = true);
-            SocialManager.Instance.Logout();
+            go.GetComponent<Button>().onClick.Invoke();
             Boot.Steps(5);
-
-            Assert.False(called);
             Assert.False(SocialManager.Instance.IsLoggedIn);
             Assert.Empty(server.RequestsOf(OperationCode.SetFacebookID));
+
+            System.Environment.SetEnvironmentVariable("NORDEREN_FB_ACCOUNT", "fb-new");
+            try
+            {
+                go.GetComponent<Button>().onClick.Invoke();
+                Assert.True(Boot.Until(() => NordeRen.Instance.User.Profile.FacebookID == "fb-new"));
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("NORDEREN_FB_ACCOUNT", null);
+                Facebook.Unity.FB.LogOut();
+            }
+            Assert.Equal("fb-new", Assert.Single(server.RequestsOf(OperationCode.SetFacebookID))[(byte)ParameterCode.FB_USER_ID]);
+            Assert.Equal(gems + 10, NordeRen.Instance.User.Inventory.GetResCount(TypeDefs.Resources.ResType.GEMS));
+            Assert.False(offer.gameObject.activeSelf);
         }
     }
 }

@@ -239,10 +239,10 @@ namespace NordeRen.Tests
             Assert.Equal(1, VConfigs.Instance.RatedApp);
             Assert.DoesNotContain("RateUsPanel", page());
 
-            // Links open in the system browser off the device; the quit dialog's Yes quits.
+            // Links open in the in-app browser on the phone; the quit dialog's Yes quits.
             OpenBrowserBtn link = new GameObject("Link").AddComponent<OpenBrowserBtn>();
             link.forcePageUrl = "https://example.org/help";
-            Assert.Contains("Application.OpenURL: https://example.org/help", Boot.Logged(link.OnClick));
+            Assert.Contains("[InAppBrowser] https://example.org/help", Boot.Logged(link.OnClick));
             new GameObject("Page").AddComponent<MainPage>().OnYesBtnClick();
             Assert.True(Application.quitRequested);
         }
