@@ -46,7 +46,8 @@ namespace GameServer
             ShopEntry entry = World.Profile.DailyOffer == null ? null : World.Profile.DailyOffer.GetOffer(sku);
             if (entry == null) entry = Seed.Shop().GetEntry(sku);
             Resource price = entry != null && entry.cost != null && entry.cost.count > 0 ? entry.cost : null;
-            if (sku == "DailyBonus" ? World.Profile.DailyBonus.isConsumed : price == null && !_paidPurchases.Remove(sku))
+            bool dailyBonus = sku == "DailyBonus";
+            if (dailyBonus ? World.Profile.DailyBonus.isConsumed : price == null && !_paidPurchases.Remove(sku))
             {
                 return new Dictionary<byte, object> { { (byte)ParameterCode.SUCCESS, false } };
             }
@@ -59,7 +60,7 @@ namespace GameServer
             }
             Reward reward = entry != null ? entry.reward : sale.reward;
             if (sale != null) World.Sales.collection.Remove(sale);
-            if (sku == "DailyBonus") World.Profile.DailyBonus.isConsumed = true;
+            if (dailyBonus) World.Profile.DailyBonus.isConsumed = true;
 
             UserInventory inv = World.Profile.Inventory;
             inv.AddRess(reward.ress);

@@ -55,6 +55,18 @@ namespace NordeRen.Tests
             for (int i = 0; i < frames; i++) EngineLoop.Step(FRAME);
         }
 
+        /// <summary>Runs action with the Facebook stand-in signing in as account; afterwards no account is named and nobody is signed in.</summary>
+        public static void WithFacebookAccount(string account, Action action)
+        {
+            Environment.SetEnvironmentVariable("NORDEREN_FB_ACCOUNT", account);
+            try { action(); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NORDEREN_FB_ACCOUNT", null);
+                Facebook.Unity.FB.LogOut();
+            }
+        }
+
         /// <summary>What an action (and the frames it steps) wrote to the console: the engine's log, e.g. which panel the client tried to open.</summary>
         public static string Logged(Action action)
         {

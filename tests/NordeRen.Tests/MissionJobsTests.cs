@@ -265,8 +265,7 @@ namespace NordeRen.Tests
         [Fact]
         public void AFacebookLoginWithASecondProfileMigratesToItAndLogsInWithIt()
         {
-            Environment.SetEnvironmentVariable("NORDEREN_FB_ACCOUNT", Seed.FB_ACCOUNT);
-            try
+            Boot.WithFacebookAccount(Seed.FB_ACCOUNT, () =>
             {
                 StandInServer server = Boot.ToMain();
                 // The start made and initialised the Facebook component; signing in is FBButton's StartUp.
@@ -294,12 +293,7 @@ namespace NordeRen.Tests
                 Assert.Equal(Seed.FB_PROFILE_ID, Convert.ToInt64(server.RequestsOf(OperationCode.Login)[logins][(byte)ParameterCode.USER_ID]));
                 Assert.Equal(Seed.FB_PROFILE_ID, NordeRen.Instance.User.Profile.ID);
                 Assert.Equal((int)Seed.FB_PROFILE_ID, VConfigs.Instance.UserID);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("NORDEREN_FB_ACCOUNT", null);
-                Facebook.Unity.FB.LogOut();
-            }
+            });
         }
 
         [Fact]

@@ -27,11 +27,11 @@ namespace NordeRen.Tests
             return bought;
         }
 
-        /// <summary>TryToPurchase, then steps until the stand-in has answered the count-th BUY_SHOP_ENTRY.</summary>
-        static void Buy(StandInServer server, string sku, int count)
+        /// <summary>TryToPurchase, then steps until the stand-in has answered the count-th BUY_SHOP_ENTRY (or the given operation).</summary>
+        static void Buy(StandInServer server, string sku, int count, OperationCode answered = OperationCode.BuyShopEntry)
         {
             VBankClerk.Instance.TryToPurchase(sku);
-            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.BuyShopEntry).Count == count));
+            Assert.True(Boot.Until(() => server.RequestsOf(answered).Count == count));
             Boot.Steps(3);
         }
 
@@ -50,16 +50,11 @@ namespace NordeRen.Tests
             int gold = Res(ResType.GOLD), gems = Res(ResType.GEMS);
 
             // The server does not approve: the store never opens.
-            VBankClerk.Instance.TryToPurchase(VBankClerk.SUB_ID_WEEK);
-            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 1));
-            Boot.Steps(3);
-            VBankClerk.Instance.TryToPurchase("SALE_STARTER");
-            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 2));
-            Boot.Steps(3);
+            Buy(server, VBankClerk.SUB_ID_WEEK, 1, OperationCode.CheckShopEntry);
+            Buy(server, "SALE_STARTER", 2, OperationCode.CheckShopEntry);
             // Approved, but the store answers unpaid.
             server.MarkNextPurchasePaid("SALE_STARTER");
-            VBankClerk.Instance.TryToPurchase("SALE_STARTER");
-            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.CheckShopEntry).Count == 3));
+            Buy(server, "SALE_STARTER", 3, OperationCode.CheckShopEntry);
             VBankClerk.Instance.TryToPurchase("NO_SUCH_SKU");
             Boot.Steps(10);
 

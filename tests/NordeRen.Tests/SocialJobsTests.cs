@@ -158,17 +158,11 @@ namespace NordeRen.Tests
             Assert.False(SocialManager.Instance.IsLoggedIn);
             Assert.Empty(server.RequestsOf(OperationCode.SetFacebookID));
 
-            System.Environment.SetEnvironmentVariable("NORDEREN_FB_ACCOUNT", "fb-new");
-            try
+            Boot.WithFacebookAccount("fb-new", () =>
             {
                 go.GetComponent<Button>().onClick.Invoke();
                 Assert.True(Boot.Until(() => NordeRen.Instance.User.Profile.FacebookID == "fb-new"));
-            }
-            finally
-            {
-                System.Environment.SetEnvironmentVariable("NORDEREN_FB_ACCOUNT", null);
-                Facebook.Unity.FB.LogOut();
-            }
+            });
             Assert.Equal("fb-new", Assert.Single(server.RequestsOf(OperationCode.SetFacebookID))[(byte)ParameterCode.FB_USER_ID]);
             Assert.Equal(gems + 10, NordeRen.Instance.User.Inventory.GetResCount(TypeDefs.Resources.ResType.GEMS));
             Assert.False(offer.gameObject.activeSelf);
