@@ -80,7 +80,9 @@ namespace NordeRen {
 		}
 
 		void OnDestroy(){
-			instance = null;
+			if (instance == this) {
+				instance = null;
+			}
 		}
 
 		/// <summary>
