@@ -23,7 +23,7 @@ namespace NordeRen
             if (worldPointer == null) return;
             Vector3 viewportPosition = Camera.main.WorldToViewportPoint(rend.transform.position);
             // Viewport edges count as off screen, so the arrow shows there too.
-            if (viewportPosition.x < 1 && viewportPosition.x > 0 && viewportPosition.y < 1 && viewportPosition.y > 0)
+            if (viewportPosition.z > 0 && viewportPosition.x < 1 && viewportPosition.x > 0 && viewportPosition.y < 1 && viewportPosition.y > 0)
             {
                 worldPointer.gameObject.SetActive(false);
             }
