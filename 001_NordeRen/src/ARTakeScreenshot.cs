@@ -47,6 +47,7 @@ namespace NordeRen
             screenTexture.Apply();
 
             byte[] dataToSave = screenTexture.EncodeToPNG();
+            Destroy(screenTexture);
 
             // Named by local time to the second, so two captures within the same second write to
             // the same file.
