@@ -29,8 +29,8 @@ namespace NordeRen
         private UnityEngine.Events.UnityAction<int> _setActiveHandCallback;
         private UnityEngine.Events.UnityAction<int> _buttonClickedCallback;
         /// <summary>
-        /// Cleared on a click that changes the set and restored only on a successful reply, so a
-        /// failed reply leaves all buttons locked.
+        /// Cleared on a click that changes the set and restored when the reply arrives, whether or
+        /// not it succeeds, and also after an error reply.
         /// </summary>
         bool isCanClick = true;
         
@@ -97,12 +97,11 @@ namespace NordeRen
         
         private void OnSetActiveHandIDCallback(bool isSuccess)
         {
-            if(!isSuccess)
-                return;            
-            
             isCanClick = true;
-            UpdateSelectedHandNumber();
-            // Receives the new index after _currentHandIndex has been updated.
+            if(isSuccess)
+                UpdateSelectedHandNumber();
+            // Receives the new index after _currentHandIndex has been updated, or the unchanged
+            // one after a failure, so the caller's loader is hidden either way.
             if (this._setActiveHandCallback != null)
                 this._setActiveHandCallback(_currentHandIndex);
         }

@@ -1596,6 +1596,10 @@ namespace NordeRen
 		{
 			if (error)
 			{
+				if (callback != null)
+				{
+					callback(false);
+				}
 				return;
 			}
 
