@@ -78,11 +78,12 @@ namespace NordeRen
                 resultCallback = AdCallbackhandler
             };
 
-            // This checks the default placement, while the show uses the rewarded key. If the
-            // default placement is not ready, nothing is shown and no callback runs, so the info
-            // stays pending.
-            if (Advertisement.IsReady())
+            // This checks the rewarded placement that the show uses. If it is not ready, nothing
+            // is shown and no callback runs, so the pending info is dropped.
+            if (Advertisement.IsReady(_rewardedVideoKey))
                 Advertisement.Show(_rewardedVideoKey, options);
+            else
+                _currentWatchedInfo = null;
         }
 
         /// <summary>
@@ -174,7 +175,7 @@ namespace NordeRen
                     }
                 }
 
-                if (chest != null)
+                if (_currentWatchedInfo != null && chest != null)
                 {
                     chest.UpdateAfterAdWatched(_currentWatchedInfo.slotNum, isAnimationPlayed);
                 }
