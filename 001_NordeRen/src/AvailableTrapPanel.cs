@@ -129,6 +129,10 @@ namespace NordeRen
 
         private void OnAddTrapClick()
         {
+            if (_currentIcon == null)
+            {
+                return;
+            }
             if (CheckActiveTraps(_currentIcon.GetUID(), _levelNum))
             {
                 // The button is disabled before the request so a second click cannot send it twice
