@@ -167,7 +167,7 @@ namespace NordeRen
                 {
                     // Refresh skipped SetBlindIcon when animating, so the final icon is set here,
                     // after the effect has covered the swap.
-                    SetBlindIcon(isBlind, false);
+                    SetBlindIcon(isBlind, _isAvailable);
                     Destroy(smTransform.gameObject);
                 });
             }
