@@ -56,7 +56,7 @@ namespace NordeRen
                         {
                             continue;
                         }
-                        if (userBoosts.boosts[i].endTime < earlierDateEnd)
+                        if (earlierDateEnd <= DateTime.UtcNow || (userBoosts.boosts[i].endTime > DateTime.UtcNow && userBoosts.boosts[i].endTime < earlierDateEnd))
                         {
                             earlierDateEnd = userBoosts.boosts[i].endTime;
                         }
@@ -67,11 +67,12 @@ namespace NordeRen
                 double timeSec = (earlierDateEnd - DateTime.UtcNow).TotalSeconds;
                 if (timeSec > 0)
                 {
+                    timerLabel.enabled = true;
                     StartCoroutine(TimerCoroutine(timeSec));
                 }
                 else
                 {
-                    // The label is hidden, not shown again by a later refresh.
+                    // The label is hidden until a later refresh finds an active boost.
                     timerLabel.enabled = false;
                 }
             }
