@@ -47,9 +47,9 @@ namespace NordeRen
 
         private void OnEnable()
         {
-            // The same guards as Start, but NordeRen.Instance.User is read without an existence
-            // check here.
-            if (TutorialManager.Exist || !NordeRen.Instance.User.Profile.TutorialIsDone ||
+            // The same guards as Start, including the existence checks for NordeRen and its User.
+            if (TutorialManager.Exist || !NordeRen.Exist ||
+                NordeRen.Instance.User == null || !NordeRen.Instance.User.Profile.TutorialIsDone ||
                 NordeRen.Instance.User.Profile.clanUID <= 0)
             {
                 return;
