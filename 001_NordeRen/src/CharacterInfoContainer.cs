@@ -89,6 +89,7 @@ namespace NordeRen
 							experienceSlider.value = 1;
 						}
 					}
+					levelLabel.enabled = true;
 					charNameLabel.text = character.Name;
 				}
 				// Runs for missing characters too; EnableNotification returns early when it gets
