@@ -561,9 +561,10 @@ namespace NordeRen
 
         private void OnActiveHandChanged(int newActiveHandID)
         {
-            // After a hand switch the list is rebuilt from the user's active character, not from
-            // this panel's character.
-            InitElementsListForSM(NordeRen.Instance.User.ActiveCharacter.ActiveSpecials, specialMovesContainer, charItemsIconPrefab, OnSpecialMoveButtonClick, MIN_NUM_SLOTS_MOVES, MIN_NUM_SLOTS_MOVES);
+            // After a hand switch the list is rebuilt from this panel's character, fetched again
+            // from the user.
+            var character = NordeRen.Instance.User.Characters.Get(_charInfo.uid);
+            InitElementsListForSM(character != null ? character.ActiveSpecials : null, specialMovesContainer, charItemsIconPrefab, OnSpecialMoveButtonClick, MIN_NUM_SLOTS_MOVES, MIN_NUM_SLOTS_MOVES);
 
             specialMovesContainer.gameObject.SetActive(true);
             handLoader.gameObject.SetActive(false);
