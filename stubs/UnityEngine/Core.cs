@@ -188,7 +188,7 @@ namespace UnityEngine
 
     public class TouchScreenKeyboard
     {
-        public enum Status { Visible, Done, Canceled }
+        public enum Status { Visible, Done, Canceled, LostFocus }
 
         public static bool isSupported { get { return false; } }
         public string text { get; set; }
