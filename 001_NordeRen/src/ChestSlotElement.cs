@@ -76,6 +76,7 @@ namespace NordeRen
 
 		public void UpdateChestSlot(ChestSlot chestSlot, int openingPaidChestNum)
 		{
+			ChestSlot previousSlot = _chestSlot;
 			_chestSlot = chestSlot;
 			chestImage.sprite = VAssets.Instance.GetIconForChest(chestSlot.cType);
 			if (chestSlot.free)
@@ -108,10 +109,14 @@ namespace NordeRen
 				{
 					// The end time is fixed only on entering IS_OPENING. Repeated refreshes then
 					// keep the first local deadline instead of pushing it back by network delay.
-					if (State != ChestSlotState.IS_OPENING)
+					if (State != ChestSlotState.IS_OPENING || previousSlot == null || previousSlot.startTime != chestSlot.startTime)
 					{
 						_chestSlot.endTime = DateTime.Now.AddSeconds(chestSlot.remainedTime);
 						State = ChestSlotState.IS_OPENING;
+					}
+					else
+					{
+						_chestSlot.endTime = previousSlot.endTime;
 					}
 
 					if (gameObject.activeSelf)
