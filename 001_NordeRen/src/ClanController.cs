@@ -1081,11 +1081,10 @@ namespace NordeRen
                         }
                         else
                         {
-                            if (_clanUserInfoCollection != null)
+                            if (_clanUserInfoCollection != null && _clanUserInfoCollection.collection != null && _clanUserInfoCollection.collection.ContainsKey(member.userID) && _clanUserInfoCollection.collection[member.userID] != null)
                             {
-                                // Only a role change reaches here, so the member is assumed to
-                                // already have an entry in the user info collection. An absent key
-                                // throws KeyNotFoundException.
+                                // Only a role change reaches here. A member without an entry in
+                                // the user info collection is skipped.
                                 _clanUserInfoCollection.collection[member.userID].clanMemberInfo = member;
                             }
                         }
