@@ -104,7 +104,7 @@ namespace NordeRen
 
 			chestExpLabel.text          = currentCount + "/" + maxCount;
 
-			clanMembersLabel.text       = NordeRen.Instance.Clan.GetNumClanMembers(clanData) + "/" + VConfigs.Instance.GetClanInfo(clanData.baseData.level).maxMembers;
+			clanMembersLabel.text       = NordeRen.Instance.Clan.GetNumClanMembers(clanData) + "/" + (VConfigs.Instance.GetClanInfo(clanData.baseData.level)?.maxMembers ?? 0);
 		}
 
 		void InitWithMembersData(TypeDefs.Clans.ClanData.ClanUserInfoCollection clanUserInfoCollection)

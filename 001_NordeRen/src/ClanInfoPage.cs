@@ -198,7 +198,7 @@ namespace NordeRen
 			}
 
 			clanDescriptionLabel.text = clanData.baseData.description;
-			clanMembersLabel.text = AMonoSingleton<NordeRen>.Instance.Clan.GetNumClanMembers(clanData) + "/" + AMonoSingleton<VConfigs>.Instance.GetClanInfo(clanData.baseData.level).maxMembers;
+			clanMembersLabel.text = AMonoSingleton<NordeRen>.Instance.Clan.GetNumClanMembers(clanData) + "/" + (AMonoSingleton<VConfigs>.Instance.GetClanInfo(clanData.baseData.level)?.maxMembers ?? 0);
 
 			SetJoinLeavePart(clanData);
 			_isClanDataInit = true;

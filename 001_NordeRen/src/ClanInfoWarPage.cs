@@ -134,7 +134,7 @@ namespace NordeRen
 				prevResultLabel.text += AMonoSingleton<VLocale>.Instance.Text("SID_DRAW");
 
 			// Throws if the level has no config, unlike the null check in InitClanUsers.
-			clanMembersLabel.text = AMonoSingleton<NordeRen>.Instance.Clan.GetNumClanMembers(clanData) + "/" + AMonoSingleton<VConfigs>.Instance.GetClanInfo(clanData.baseData.level).maxMembers;
+			clanMembersLabel.text = AMonoSingleton<NordeRen>.Instance.Clan.GetNumClanMembers(clanData) + "/" + (AMonoSingleton<VConfigs>.Instance.GetClanInfo(clanData.baseData.level)?.maxMembers ?? 0);
 
 			_isClanDataInit = true;
 			CheckInitProgress();

@@ -59,7 +59,7 @@ namespace NordeRen
             clanNameLabel.text = name;
             // The capacity shown depends on clan level, e.g. 12 members at a level allowing 50
             // shows "12/50".
-            clanMembersLabel.text = memberAmount + "/" + AMonoSingleton<VConfigs>.Instance.GetClanInfo(level).maxMembers;
+            clanMembersLabel.text = memberAmount + "/" + (AMonoSingleton<VConfigs>.Instance.GetClanInfo(level)?.maxMembers ?? 0);
             clanXpView.Init(clanXP, false, true, false);
 
             // Key is built from the enum name, e.g. "SID_CLANTYPE_OPEN"; a type not in the switch
