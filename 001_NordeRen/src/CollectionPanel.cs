@@ -157,6 +157,7 @@ namespace NordeRen
             if (IsHiding)
             {
                 StopHiding();
+                IsHiding = false;
             }
 
             gameObject.SetActive(true);
@@ -182,7 +183,7 @@ namespace NordeRen
         {
             _closeCallback = closeCallback;
             _allCharInfo = allCharactersInfo;
-            _activeCharacterUID = NordeRen.Instance.User.ActiveCharacter.UID;
+            _activeCharacterUID = NordeRen.Instance.User.ActiveCharacter?.UID ?? "MOVIEFUN";
             // The preview starts on the player's active character.
             _figurineShownUID = _activeCharacterUID;
 
@@ -379,6 +380,8 @@ namespace NordeRen
             // decides the button instead.
             if (character == null || string.IsNullOrEmpty(character.Name))
             {
+                charNameLabel.text = string.Empty;
+                levelLabel.enabled = false;
                 SetCharUnavailableConatainer();
             }
             else
@@ -688,7 +691,7 @@ namespace NordeRen
                 _figurineShownUID = _activeCharacterUID;
                 ShowFigurine(true);
             }
-            else if (_skinShownUID != NordeRen.Instance.User.ActiveCharacter.ActiveSkinID)
+            else if (NordeRen.Instance.User.ActiveCharacter != null && _skinShownUID != NordeRen.Instance.User.ActiveCharacter.ActiveSkinID)
             {
                 ChangeSkin(NordeRen.Instance.User.ActiveCharacter.ActiveSkinID,
                     _characterParentTransform.GetChild(1).gameObject);

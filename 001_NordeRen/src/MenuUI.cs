@@ -35,9 +35,8 @@ namespace NordeRen
 
 		void OnEnable()
 		{
-			// Throws if there is no active character; the fight handlers check this, but this one
-			// does not.
-			charInfoContainer.InitCharInfo(NordeRen.Instance.User.ActiveCharacter.UID);
+			// With no active character the container shows its default character.
+			charInfoContainer.InitCharInfo(NordeRen.Instance.User.ActiveCharacter?.UID);
 			// Turns the character tap back on after OnFightClick or a tap on the character turned
 			// it off.
 			GetComponent<MenuCharacterClick>().enabled = true;
