@@ -436,11 +436,11 @@ namespace NordeRen
             // and win triggers do not cut into a running attack.
             while (!_readyToPlay) { yield return null; }
 
-            // The indexer throws when the local player has no model; the null test after it only
-            // covers a stored null.
-            if (_models != null && _models[_playerID] != null)
+            // The bottom panel is updated only when the local player has a non-null model.
+            CombatCharacterModel playerModel;
+            if (_models != null && _models.TryGetValue(_playerID, out playerModel) && playerModel != null)
             {
-                CombatUI.Instance.UpdateBottomPanel(_models[_playerID].combatCharacter, false);
+                CombatUI.Instance.UpdateBottomPanel(playerModel.combatCharacter, false);
             }
             CombatUI.Instance.UpdateEndTurnButton(false, CombatCharacter.Phase.SELECT, -1);
             StartCoroutine(PlayCombatEndCoroutine(combatResult, enemyID));
