@@ -98,8 +98,10 @@ namespace NordeRen
         {
             if (error)
             {
-                // On error the chain stops and loadingInProgress stays true, so later LoadFiles
-                // calls do nothing.
+                // On error the chain stops and loadingInProgress is cleared, so a later LoadFiles
+                // call can start loading the remaining files.
+                GameLogger.Log("Config file request failed!", GameLogger.LogLevel.WARNING);
+                loadingInProgress = false;
                 return;
             }
 

@@ -392,6 +392,7 @@ namespace NordeRen
             // If there is nothing to download, the callback runs directly on the same call stack.
             if (!configLoader.Empty)
             {
+                configLoader.onConfigFilesLoaded -= OnCofigFilesLoaded;
                 configLoader.onConfigFilesLoaded += OnCofigFilesLoaded;
                 configLoader.LoadFiles();
             }
