@@ -377,7 +377,7 @@ namespace NordeRen
                 // StopWheel once the previous one settles.
                 StartCoroutine(StopFirstReel());
 
-                for (int i = 0; i < SLOTS_AMOUNT; i++)
+                for (int i = 0; i < _openedSlotsAmount; i++)
                 {
                     StartCoroutine(StartRotatingReels(i));
                 }
