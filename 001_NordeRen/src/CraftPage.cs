@@ -49,11 +49,15 @@ namespace NordeRen {
         /// <summary>
         /// Runs on every enable. Gear listing resumes here because a coroutine stops when the
         /// object is disabled, and only the first enable builds the page; later enables only
-        /// refresh the canvas group and scroll step.
+        /// re-add the page click listener and refresh the canvas group and scroll step.
         /// </summary>
         private void OnEnable() {
             if (_isGearsInitInProgress) {
                 StartCoroutine(SetMyGearContainerCoroutine());   
+            }
+
+            if (_myGear != null) {
+                craftPageButton.onClick.AddListener(OnCraftPageClick);
             }
 
             if (_myGear == null) {
@@ -96,8 +100,8 @@ namespace NordeRen {
         }
         
         private void OnDisable() {
-            // Init adds no listener for this button; OnEnable adds it only on the first build, so
-            // after a re-enable this removal finds none.
+            // Init adds no listener for this button; OnEnable adds it on the first build and again
+            // on each later enable of a built page.
             craftPageButton.onClick.RemoveListener(OnCraftPageClick);
         }
 
@@ -188,13 +192,13 @@ namespace NordeRen {
             }
 
             craftMachine.OnGearRepairResponse(gearRepaired, durabilityLost);
-            // Uses the selected gear's guid, so the selection must not change while a repair
-            // request is pending.
-            _myGear[_selectedGear.guid].SetDurability(gearRepaired.durability);
+            // Uses the repaired gear's guid, so a selection change while the request is pending
+            // does not matter.
+            _myGear[gearRepaired.guid].SetDurability(gearRepaired.durability);
             _sellingIsInProgress = false;
             
 
-            VAnalytics.Instance.GearRepair(_selectedGear.rarity.ToString());
+            VAnalytics.Instance.GearRepair(gearRepaired.rarity.ToString());
             VUI.Instance.ShowRepairSuccessWindow(gearRepaired, durabilityLost);
         }
 
