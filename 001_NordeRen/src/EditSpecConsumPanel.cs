@@ -112,6 +112,7 @@ namespace NordeRen
             // Kills the fade-out tween, so its completion (disable or destroy) never runs when
             // Show interrupts a hide.
             canvasGroup.DOKill();
+            IsHiding = false;
         }
 
         private void OpenTabPage(int tabIndexOpen)
