@@ -131,13 +131,15 @@ namespace NordeRen
             
             if (_isForUserName)
             {
-                // Each tap subscribes again, and only success unsubscribes, so after a failure and
-                // a retry the handler is attached twice.
+                // Any earlier subscription is removed first, so after a failure and a retry the
+                // handler is attached only once.
+                NordeRen.Instance.User.onChangeUserNameEvent -= OnChangeUserNameResponse;
                 NordeRen.Instance.User.onChangeUserNameEvent += OnChangeUserNameResponse;
                 NordeRen.Instance.User.ChangeUserName(_name);
             }
             else
             {
+                NordeRen.Instance.User.onChangeCharacterNameEvent -= OnChangeCharacterNameResponse;
                 NordeRen.Instance.User.onChangeCharacterNameEvent += OnChangeCharacterNameResponse;
                 NordeRen.Instance.User.ChangeCharacterName(_charID, _name);
             }
