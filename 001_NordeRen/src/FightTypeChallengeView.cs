@@ -69,6 +69,7 @@ namespace NordeRen
 
 			if (CheckChallengeDate(_challengeInfo))
 			{
+				SetLoading(false);
 				InitWithData(_challengeInfo);
 			}
 			else
