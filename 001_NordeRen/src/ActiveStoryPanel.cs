@@ -122,6 +122,7 @@ namespace NordeRen
 			StoryInfo storyInfo = VConfigs.Instance.ActiveStoryInfo;
 			if (IsStoryOk(storyInfo))
 			{
+				SetLoading(false);
 				SetupStory(storyInfo);
 			}
 			else

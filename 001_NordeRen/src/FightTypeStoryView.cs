@@ -78,7 +78,10 @@ namespace NordeRen
 			Stories.StoryInfo storyInfo = VConfigs.Instance.ActiveStoryInfo;
 
 			if (IsStoryOk(storyInfo))
+			{
+				SetLoading(false);
 				InitWithData(storyInfo);
+			}
 			else
 			{
 				SetLoading(true);
