@@ -35,6 +35,14 @@ namespace NordeRen
             }
         }
 
+        private void OnDestroy()
+        {
+            if (_isInit && AMonoSingleton<VBankClerk>.Exist)
+            {
+                AMonoSingleton<VBankClerk>.Instance.productBoughtSuccessEvent -= OnProductBoughtSuccess;
+            }
+        }
+
         public void Init(UnityAction closeCallback)
         {
             // Init subscribes and adds listeners without removing them, so it must run only once
