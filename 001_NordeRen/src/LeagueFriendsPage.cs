@@ -71,6 +71,7 @@ namespace NordeRen
         {
             if (error)
             {
+                _isLoading = false;
                 return;
             }
 
