@@ -70,9 +70,9 @@ namespace NordeRen
 
         private void OnGetLeagueTopResponse(OperationResponse response, bool error)
         {
-            // On error _isLoading stays true, so later Init calls return early and never resend
-            // the request.
+            // On error _isLoading is cleared, so a later Init call sends the request again.
             if(error) {
+                _isLoading = false;
                 return;
             }
 
