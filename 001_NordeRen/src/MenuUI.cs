@@ -193,15 +193,12 @@ namespace NordeRen
 
 		void OnPVPClick()
 		{
-			// While a tutorial exists, no party is created; tutorial arena properties are set only
-			// if it is in progress.
-			if(TutorialManager.Exist)
+			// While a tutorial is in progress, no party is created; tutorial arena properties are
+			// set instead.
+			if(TutorialManager.Exist && TutorialManager.Instance.TutorialIsInProgress)
 			{
-				if(TutorialManager.Instance.TutorialIsInProgress)
-				{
-					TutorialManager.Instance.SendAnalytics(25);
-					NordeRen.Instance.MM.SetTutorialArenaProps();
-				}
+				TutorialManager.Instance.SendAnalytics(25);
+				NordeRen.Instance.MM.SetTutorialArenaProps();
 			}
 			else
 			{
