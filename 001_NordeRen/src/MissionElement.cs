@@ -235,10 +235,13 @@ namespace NordeRen
 			missionProgressText.text = userAchieve.progress.count.ToString() + "/" + achieveInfo.progress.maxCount.ToString();
 			
 			if (pickUpBtn != null)
+			{
+				pickUpBtn.onClick.RemoveAllListeners();
 				pickUpBtn.onClick.AddListener(delegate
 				{
 					OnPickUpClick(userAchieve.type);
 				});
+			}
 		}
 		
 		private void SetUpMaxAchieveLevel(Achievement achievement)
