@@ -166,8 +166,8 @@ namespace NordeRen
 		
 		private void OnChestCollectClick()
 		{
-			// Stops double clicks while the request is pending; it is switched back on only when
-			// UpdateChestPart shows the button again.
+			// Stops double clicks while the request is pending; it is switched back on when the
+			// request fails or when UpdateChestPart shows the button again.
 			chestCollectButton.interactable = false;
 			VServer.Instance.OPS.GetMissionReward("MISSION_CHEST", OnChestCollectResponse);
 		}
@@ -176,6 +176,7 @@ namespace NordeRen
         {
             if (error)
             {
+                chestCollectButton.interactable = true;
                 return;
             }
 

@@ -95,7 +95,7 @@ namespace NordeRen.Tests
 
             Assert.Single(server.RequestsOf(OperationCode.GetMissionReward));
             Assert.False(chestEvent);
-            Assert.False(panel.chestCollectButton.interactable);
+            Assert.True(panel.chestCollectButton.interactable);
             Assert.Equal(0, user.Profile.Stats.missionsChestCounter);
             Assert.Equal(gold, Res(ResType.GOLD));
         }
