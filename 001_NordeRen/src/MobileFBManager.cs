@@ -171,7 +171,7 @@ namespace NordeRen
                 {
                     // The response is keyed by id, so its values are the per-user objects. The
                     // list order is not necessarily the order of uids.
-                    List<SocUserInfo> list = ParseFBUserInfos(result.ResultDictionary.Values);
+                    List<SocUserInfo> list = ParseFBUserInfos(result.ResultDictionary != null ? result.ResultDictionary.Values : null);
 
                     callback.Invoke(list);
                 }
@@ -214,7 +214,7 @@ namespace NordeRen
             {
                 // Entries under "data" are parsed into SocUserInfo first, and only their uid
                 // values are passed on.
-                List<SocUserInfo> list = ParseFBUserInfos(result.ResultDictionary["data"] as ICollection<object>);
+                List<SocUserInfo> list = ParseFBUserInfos(GetDataCollection(result.ResultDictionary));
                 string[] ids = GetIdsFromUserInfoList(list);
 
                 callback.Invoke(ids);
@@ -234,7 +234,7 @@ namespace NordeRen
             FB.API(query, HttpMethod.GET, (result) =>
             {
                 // Unlike GetAppUsers, this returns the full profiles with id, name and picture.
-                callback.Invoke(ParseFBUserInfos(result.ResultDictionary["data"] as ICollection<object>));
+                callback.Invoke(ParseFBUserInfos(GetDataCollection(result.ResultDictionary)));
             });
         }
 
@@ -319,7 +319,10 @@ namespace NordeRen
                 return;
             }
 
-            FB.ShareLink(new Uri(linkURL), title, description, new Uri(pictureURL), (result) =>
+            Uri pictureUri;
+            Uri.TryCreate(pictureURL, UriKind.Absolute, out pictureUri);
+
+            FB.ShareLink(new Uri(linkURL), title, description, pictureUri, (result) =>
             {
                 if (callback != null)
                 {
@@ -508,6 +511,11 @@ namespace NordeRen
         {
             List<SocUserInfo> result = new List<SocUserInfo>();
 
+            if (values == null)
+            {
+                return result;
+            }
+
             foreach (object obj in values)
             {
                 // Entries that are not dictionaries are passed to SocUserInfo as null.
@@ -515,6 +523,16 @@ namespace NordeRen
             }
 
             return result;
+        }
+
+        private ICollection<object> GetDataCollection(IDictionary<string, object> dict)
+        {
+            object data = null;
+            if (dict != null)
+            {
+                dict.TryGetValue("data", out data);
+            }
+            return data as ICollection<object>;
         }
 
         private string[] GetIdsFromUserInfoList(List<SocUserInfo> userInfoList)
