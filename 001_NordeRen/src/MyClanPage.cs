@@ -877,6 +877,10 @@ namespace NordeRen
                     _isKeyboardOpen = false;
                     OnTextEntered(_keyboardString);
                 }
+                else if (_keyboard.status == TouchScreenKeyboard.Status.Canceled || _keyboard.status == TouchScreenKeyboard.Status.LostFocus)
+                {
+                    _isKeyboardOpen = false;
+                }
             }
         }
         #endregion
