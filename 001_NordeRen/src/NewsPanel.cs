@@ -49,6 +49,8 @@ namespace NordeRen {
 				_isGiftsInitDone = false;
 				_numNewsViewsInitFinish = 0;
 				_numGiftsViewsInitFinish = 0;
+				scrollViewCanvasGroup.gameObject.SetActive(true);
+				noNewsLabel.SetActive(false);
 
 				// clean up container for refreshing
 				foreach (Transform child in contentContainer) {
@@ -114,6 +116,10 @@ namespace NordeRen {
 		}
 
 		private void OnGetAllUserGiftsResponse(UserGiftCollection userGiftCollection) {
+			if (this == null) {
+				return;
+			}
+
 			List<UserGift> userGiftsList = userGiftCollection.collection;
 
 			_giftsViewsList = new List<NewsEntryView>();
