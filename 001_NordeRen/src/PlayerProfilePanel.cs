@@ -186,7 +186,7 @@ namespace NordeRen
             }
 
             // Subscribed only when the viewed user has a clan; OnDestroy removes it.
-            if (_clanUID > 0)
+            if (_clanUID > 0 && NordeRen.Instance.Clan != null)
                 NordeRen.Instance.Clan.onEditClanEvent += OnEditClan;
         }
 
