@@ -52,10 +52,15 @@ namespace NordeRen
                 _aimCutoutValue = (fadeIn) ? 0 : 1;
                 _currentCutoutValue = _startCutoutValue;
                
-                // The flag is never set to true here, so each call starts a new coroutine;
-                // overlapping calls share the cutout fields.
+                // A running fade is stopped first, so only one coroutine drives the cutout fields.
+                if (_coutineIsRunning)
+                {
+                    StopAllCoroutines();
+                    _coutineIsRunning = false;
+                }
                 if (!_coutineIsRunning)
                 {
+                    _coutineIsRunning = true;
                     StartCoroutine(FadingCoroutine(fadeIn, callback));
                 }
             }
