@@ -25,12 +25,13 @@ namespace NordeRen
         {
             // Step is fixed from the first frame's delta time, e.g. going 0 to 1 over 0.5 s at
             // 0.02 s frames gives 0.04 per frame.
-            float step = (newValue - slider.value) / deltaTime * Time.deltaTime;
-            // This only stops within 0.01 of the target; a step larger than 0.02, or a clamped
-            // slider, can skip past it and never stop.
-            while (!slider.value.AlmostEquals(newValue, .01f))
+            float step = Mathf.Abs(newValue - slider.value) / deltaTime * Time.deltaTime;
+            // The value moves towards the target and lands on it exactly, without passing it.
+            float value = slider.value;
+            while (value != newValue)
             {
-                slider.value += step;
+                value = Mathf.MoveTowards(value, newValue, step);
+                slider.value = value;
                 yield return null;
             }
         }
