@@ -170,7 +170,7 @@ namespace NordeRen
                     if (callback != null)
                         callback.Invoke(success);
                     if (socNetworkChangedEvent != null)
-                        socNetworkChangedEvent.Invoke(CurrentSocNetworkType, true);
+                        socNetworkChangedEvent.Invoke(CurrentSocNetworkType, IsLoggedIn);
                     if (AMonoSingleton<VAnalytics>.Exist)
                         AMonoSingleton<VAnalytics>.Instance.FBAction(true);
                 });
@@ -210,7 +210,7 @@ namespace NordeRen
 
             // Same network already initialised: restart only when logged out. When logged in, the
             // callback is never invoked.
-            if (GetSocNetworkComponentType() == newSocNetworkType && _socialNetwork.IsInitialised)
+            if (IsSocialNetworkNotNull() && GetSocNetworkComponentType() == newSocNetworkType && _socialNetwork.IsInitialised)
             {
                 if (!_socialNetwork.IsLoggedIn)
                 {
