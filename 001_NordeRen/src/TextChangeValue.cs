@@ -17,6 +17,17 @@ namespace NordeRen
         private float _currentValue;
         private float _deltaTime = 1;
 
+        private void OnEnable()
+        {
+            if (!_coroutineIsRunning && _values != null && _values.Count > 0) StartCoroutine(UpdateValueCoroutine());
+        }
+
+        private void OnDisable()
+        {
+            // Unity stops coroutines when the object is disabled, so the running flag is cleared here.
+            _coroutineIsRunning = false;
+        }
+
         private void OnDestroy()
         {
             if(_values != null)
