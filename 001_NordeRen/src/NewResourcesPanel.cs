@@ -42,7 +42,7 @@ namespace NordeRen
 
             rewardsView.Init(reward);
 
-            List<string> newCharsID = reward.characters;
+            List<string> newCharsID = reward.characters ?? new List<string>();
             // Registering happens in Init, so every opening of this panel grants and reports the
             // characters again.
             if (newCharsID.Count > 0)

@@ -321,8 +321,8 @@ namespace NordeRen
 						Resource repairCost = AMonoSingleton<VConfigs>.Instance.GetRepairCostByGearRarity(gear);
 						// The repair price from config is scaled by the craft boost. For example,
 						// a cost of 40 with a coefficient of 0.5 becomes 20. With no craft boost
-						// the coefficient is 1 and the price is unchanged. The config object
-						// returned by GetRepairCostByGearRarity is changed in place.
+						// the coefficient is 1 and the price is unchanged. GetRepairCostByGearRarity
+						// returns a copy, so the config price is not changed.
 						repairCost.count = (int)(repairCost.count * this.GetCraftBoostCoeff());
 						PayRes(repairCost);
 						VAnalytics.Instance.HardCurrency(-repairCost.count, "repair_gear");
@@ -959,8 +959,9 @@ namespace NordeRen
 
 			List<string> boostedCharactersList = reward.characters;
 
-			// Each character in this list gets a level-up popup. The list is iterated before its
-			// null check below, so a reward is expected to always carry a non-null list.
+			// Each character in this list gets a level-up popup. A reward without a list shows
+			// no popup.
+			if (boostedCharactersList != null)
 			foreach (string charUID in boostedCharactersList)
 			{
 				AMonoSingleton<VUI>.Instance.ShowCharacterLevelUp(_myCharacters.Get(charUID));
