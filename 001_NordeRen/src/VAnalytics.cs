@@ -491,8 +491,8 @@ namespace NordeRen
         }
 
         /// <summary>
-        /// Reports every active mission as started, but only when the last online time is at least
-        /// a day before today. This avoids repeating the report within the same day.
+        /// Reports every active mission as started, but only when the last online time is before
+        /// the start of today. This avoids repeating the report within the same day.
         /// </summary>
         public void MissionStart()
         {
@@ -502,7 +502,7 @@ namespace NordeRen
                 if (user != null
                     && user.Profile != null
                     && user.Profile.ActiveMissions != null
-                    && (DateTime.Today - user.Profile.LastOnline) >= TimeSpan.FromDays(1))
+                    && user.Profile.LastOnline < DateTime.Today)
                 {
                     for (int i = 0; i < user.Profile.ActiveMissions.Count; i++)
                     {
