@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace NordeRen {
@@ -15,12 +16,12 @@ namespace NordeRen {
 
         public void TrackPurchase(string contentID, string contentType, string currency, float revenue) {
             // All AppsFlyer rich-event values are strings, so revenue is formatted with the
-            // current culture, e.g. "4,99" under a comma-decimal locale.
+            // invariant culture, e.g. "4.99" under any locale.
             AppsFlyer.trackRichEvent("af_revenue", new Dictionary<string, string>(){
                 {AF_PARAM_CONTENT_ID, contentID},
                 {AF_PARAM_CONTENT_TYPE, contentType},
                 {AF_PARAM_CURRENCY, currency},
-                {AF_PARAM_REVENUE, revenue.ToString()}
+                {AF_PARAM_REVENUE, revenue.ToString(CultureInfo.InvariantCulture)}
             });
         }
 
