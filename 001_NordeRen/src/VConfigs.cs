@@ -788,6 +788,11 @@ namespace NordeRen
                 newLevel = smb.lvl;
             }
 
+            if (null == newLevel)
+            {
+                return new List<int>();
+            }
+
             List<int> valsToInsert = new List<int>(2);
             for (int i = 0; i < strCodes.Count; ++i)
             {
@@ -1181,11 +1186,12 @@ namespace NordeRen
         {
             get
             {
-                // The date is stored with DateTime.ToString and parsed with the current culture,
-                // so a change of device culture can make Parse throw. An unset value gives
+                // The date is stored with DateTime.ToString and parsed with the current culture. An
+                // unset value, or one that no longer parses after a change of device culture, gives
                 // DateTime.MinValue.
                 string defaultS = PlayerPrefs.GetString("SALES_LAST_TIME_SHOWN", null);
-                return string.IsNullOrEmpty(defaultS) ? new DateTime() : DateTime.Parse(defaultS);
+                DateTime parsed;
+                return string.IsNullOrEmpty(defaultS) || !DateTime.TryParse(defaultS, out parsed) ? new DateTime() : parsed;
             }
             set { PlayerPrefs.SetString("SALES_LAST_TIME_SHOWN", value.ToString()); }
         }
@@ -1207,7 +1213,8 @@ namespace NordeRen
             get
             {
                 string defaultS = PlayerPrefs.GetString("SUBS_LAST_TIME_SHOWN", null);
-                return string.IsNullOrEmpty(defaultS) ? new DateTime() : DateTime.Parse(defaultS);
+                DateTime parsed;
+                return string.IsNullOrEmpty(defaultS) || !DateTime.TryParse(defaultS, out parsed) ? new DateTime() : parsed;
             }
             set { PlayerPrefs.SetString("SUBS_LAST_TIME_SHOWN", value.ToString()); }
         }
