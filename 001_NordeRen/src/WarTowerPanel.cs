@@ -342,7 +342,7 @@ namespace NordeRen
         /// <summary>
         /// The cooldown runs donateTimeout hours from the last trap donation. While it runs the
         /// countdown is shown and the button is enabled only if donations remain under maxSmDonate.
-        /// Once it has run out the timer is hidden and the button state is not changed here.
+        /// Once it has run out the timer is hidden and the button is enabled.
         /// </summary>
         private void SetUpUpgradeTrapsButton()
         {
@@ -381,6 +381,7 @@ namespace NordeRen
             else
             {
                 upgradeTimerContainer.SetActive(false);
+                SetEnableUpgradeTrapsButton(true);
             }
         }
 
