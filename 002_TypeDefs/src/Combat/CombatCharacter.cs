@@ -492,7 +492,7 @@ namespace TypeDefs.Combat
 		}
 
 		/// <summary>
-		/// Unlike RemoveEffect, this skips OnRemove and does not recalculate damage and armor.
+		/// Like RemoveEffect, this runs OnRemove and recalculates damage and armor for each removed effect.
 		/// </summary>
 		public void RemoveAllEffects()
 		{
@@ -508,7 +508,9 @@ namespace TypeDefs.Combat
             
             foreach(Effect effect in removableEffects)
             {
+                effect.OnRemove();
                 Effects.Remove(effect);
+                CalculateDmgAndArmor();
                 if (onRemoveEffect != null)
                 {
                     onRemoveEffect(this, effect);
