@@ -63,11 +63,12 @@ namespace TypeDefs.Combat
 
 			float r = (float)_rnd.NextDouble();
 
-			// After a window of length turns has passed, success and try counts reset on every
-			// later call, because _turn is never reset.
+			// After a window of length turns has passed, success and try counts reset and a
+			// new window starts.
 			if (_turn > _length)
 			{
 				_goods = _tries = 0;
+				_turn = 1;
 			}
 
 			//k^(最大值 - 当前值)
