@@ -67,7 +67,7 @@ namespace TypeDefs.Utils
         }
     }
     [Serializable]
-    public class StringINTPair : Serializable<StringIntIntPair>
+    public class StringINTPair : Serializable<StringINTPair>
     {
         public string uid { get; set; }
         public int weight { get; set; }
