@@ -69,6 +69,25 @@ namespace NordeRen.Tests
         }
 
         [Fact]
+        public void AFailedConfigRequestStillReachesMainAfterARestart()
+        {
+            StandInServer server = Boot.Prepare();
+            var getConfig = server.Handlers[OperationCode.GetConfig];
+            server.Handlers[OperationCode.GetConfig] = request => { server.Handlers[OperationCode.GetConfig] = getConfig; return StandInServer.Error("busy"); };
+            Boot.Launch();
+            Boot.Steps(50);
+            int before = server.Requests.Count;
+
+            NordeRen.Instance.Restart();
+            Assert.True(Boot.Until(() => SceneManager.GetActiveScene().name == "Main" && NordeRen.Instance.User != null), "Main scene not reached");
+            Boot.Steps(20);
+            foreach (OperationCode followUp in new[] { OperationCode.GetActiveStory, OperationCode.GetAvailableSales, OperationCode.GetInventory })
+            {
+                Assert.Single(server.Requests.Skip(before), r => r.Code == followUp);
+            }
+        }
+
+        [Fact]
         public void ADisconnectRestartsThroughTheReloadingScene()
         {
             StandInServer server = Boot.ToMain();

@@ -101,6 +101,15 @@ namespace NordeRen.Tests
             Assert.False(open.lockPart.activeSelf);
             Assert.True(open.button.enabled);
             Assert.False(string.IsNullOrEmpty(open.timerLabel.text));
+
+            // A tile hidden while its request is pending and shown again once the story is cached drops its loader.
+            VConfigs.Instance.ResetStoryChallengeInfo();
+            FightTypeStoryView hidden = Panel<FightTypeStoryView>(StoryPrefab);
+            hidden.gameObject.SetActive(false);
+            Assert.True(Boot.Until(() => VConfigs.Instance.ActiveStoryInfo != null));
+            hidden.gameObject.SetActive(true);
+            Assert.False(hidden.loaderPart.activeSelf);
+            Assert.True(hidden.button.enabled);
         }
 
         [Fact]
@@ -240,6 +249,25 @@ namespace NordeRen.Tests
             Assert.Equal(1, top.myRatingPart.childCount);
             Assert.True(friends.innerPart.activeSelf);
             Assert.Equal(2, friends.ratingsContainer.childCount);   // the player and the one friend
+
+            // After an error reply, opening the pages again asks again and shows the tops.
+            var leagueTop = server.Handlers[OperationCode.GetLeagueTop];
+            var friendsTop = server.Handlers[OperationCode.GetFriendsTop];
+            server.Handlers[OperationCode.GetLeagueTop] = server.Handlers[OperationCode.GetFriendsTop] = request => StandInServer.Error("busy");
+            LeagueTopPage top2 = Panel<LeagueTopPage>();
+            LeagueFriendsPage friends2 = Panel<LeagueFriendsPage>();
+            top2.Open(); friends2.Open();
+            Boot.Steps(3);
+            server.Handlers[OperationCode.GetLeagueTop] = leagueTop;
+            server.Handlers[OperationCode.GetFriendsTop] = friendsTop;
+            top2.Open(); friends2.Open();
+            Boot.Steps(3);
+
+            Assert.Equal(3, server.RequestsOf(OperationCode.GetLeagueTop).Count);
+            Assert.Equal(3, server.RequestsOf(OperationCode.GetFriendsTop).Count);
+            Assert.True(top2.innerPart.activeSelf);
+            Assert.True(friends2.innerPart.activeSelf);
+            Assert.Equal(2, friends2.ratingsContainer.childCount);
         }
 
         [Fact]
