@@ -250,12 +250,30 @@ namespace NordeRen.Tests
             Assert.Empty(server.RequestsOf(OperationCode.SetSpecials));
             Assert.Empty(server.RequestsOf(OperationCode.SetActiveHandID));
 
+            Func<Dictionary<byte, object>, Dictionary<byte, object>> setHand = server.Handlers[OperationCode.SetActiveHandID];
             server.Handlers[OperationCode.SetActiveHandID] = request => new Dictionary<byte, object>();
             bool? hand = null;
             Player.SetActiveHandID("GUARD", 2, ok => hand = ok);
             Assert.True(Boot.Until(() => hand != null));
             Assert.False(hand);
             Assert.Equal(0, Player.GetMyCharacter("GUARD").ActiveHandID);
+
+            // The hand buttons: after a reply without SUCCESS they take clicks again and the caller's loader is hidden.
+            T Part<T>() where T : Component { return new GameObject(typeof(T).Name).AddComponent<T>(); }
+            ActiveHandController hands = new GameObject("Hands").AddComponent<ActiveHandController>();
+            hands.hand0Button = Part<Button>(); hands.hand1Button = Part<Button>(); hands.hand2Button = Part<Button>();
+            hands.button0Image = Part<Image>(); hands.button1Image = Part<Image>(); hands.button2Image = Part<Image>();
+            hands.num0Label = Part<Text>(); hands.num1Label = Part<Text>(); hands.num2Label = Part<Text>();
+            bool restored = false;
+            hands.Init(null, i => restored = true);
+            hands.hand1Button.onClick.Invoke();
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.SetActiveHandID).Count == 2));
+            Boot.Steps(5);
+            server.Handlers[OperationCode.SetActiveHandID] = setHand;
+            hands.hand2Button.onClick.Invoke();
+            Boot.Steps(5);
+            Assert.Equal(3, server.RequestsOf(OperationCode.SetActiveHandID).Count);
+            Assert.True(restored);
         }
 
         [Fact]

@@ -300,6 +300,19 @@ namespace NordeRen.Tests
         }
 
         [Fact]
+        public void ARewardWithoutACharacterListStillGivesItsConsumables()
+        {
+            StandInServer server = Boot.ToMain();
+            int heals = User.Inventory.GetConsumable(Seed.CONSUMABLE).amount;
+            Reward reward = new Reward { characters = null };
+            reward.consums.Add(new StringINTPair(Seed.CONSUMABLE, 2));
+            server.Handlers[OperationCode.ClaimUserGift] = request => new Dictionary<byte, object> { { (byte)ParameterCode.REWARD, reward.ToByteArray() } };
+
+            User.ClaimUserGift(1);
+            Assert.True(Boot.Until(() => User.Inventory.GetConsumable(Seed.CONSUMABLE).amount == heals + 2));
+        }
+
+        [Fact]
         public void BoostsAndVipStatusAreReadUntilTheBoostIsCalledOff()
         {
             StandInServer server = Boot.Prepare();

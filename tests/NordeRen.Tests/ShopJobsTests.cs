@@ -167,6 +167,16 @@ namespace NordeRen.Tests
             VConfigs.Instance.SalesLastTimeShown = DateTime.Now.AddHours(-25);
             Assert.True(VBankClerk.Instance.CheckSalesWereShownDaily());
             Assert.False(VBankClerk.Instance.CheckSalesWereShownDaily());
+            // A date kept under another device culture (day 25 reads as no month in en-US) counts as never shown.
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                VConfigs.Instance.SalesLastTimeShown = new DateTime(DateTime.Now.Year - 1, 12, 25, 14, 30, 0);
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                Assert.True(VBankClerk.Instance.CheckSalesWereShownDaily());
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 
             // The VIP offer (before EPIC or LEGENDARY chests): its panel needs prefabs absent here, so opening it throws after the time is kept.
             Assert.Equal(default(DateTime), VConfigs.Instance.SubsLastTimeShown);

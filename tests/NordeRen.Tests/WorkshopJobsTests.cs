@@ -115,6 +115,8 @@ namespace NordeRen.Tests
 
             machine.craftButton.onClick.Invoke();
             Assert.True(Boot.Until(() => GearsBut(before).Count == 1 && !machine.IsSlotsPanelMoving && machine.craftButton.enabled));
+            page.gameObject.SetActive(false);   // the page click still works after the page is hidden and shown again
+            page.gameObject.SetActive(true);
             page.craftPageButton.onClick.Invoke();   // from the crafted gear back to the machine
             Assert.True(Boot.Until(() => machine.craftButton.gameObject.activeSelf));
             machine.craftButton.onClick.Invoke();
