@@ -14,7 +14,7 @@ using Xunit;
 
 namespace NordeRen.Tests
 {
-    /// <summary>Missions and their chest, achievements, news and gifts, profile migration (jobs 15, 16, 30, 27).</summary>
+    /// <summary>Missions and their chest, achievements, news and gifts, profile migration.</summary>
     public class MissionJobsTests
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace NordeRen.Tests
 {
-    /// <summary>Stories and quests, challenges and their ratings, leagues (jobs B.17-B.19).</summary>
+    /// <summary>Stories and quests, challenges and their ratings, leagues.</summary>
     public class StoryJobsTests
     {
         /// <summary>
