@@ -55,13 +55,13 @@ namespace NordeRen
 			this._panel.showCompleteEvent += this.OnShowComplete;
 			panel.SetupButton(AMonoSingleton<VLocale>.Instance.Text("SID_OK"), new UnityAction(this.OnOkClick), false);
 			// Fronts come from the config list, while backs are the fixed colour names below.
-			List<string> list = AMonoSingleton<VConfigs>.Instance.AvailableClanIcons();
-			foreach (string name in list)
+			List<string> frontIcons = AMonoSingleton<VConfigs>.Instance.AvailableClanIcons();
+			foreach (string frontName in frontIcons)
 			{
-				ClanBadgeView clanBadgeView = UnityEngine.Object.Instantiate<ClanBadgeView>(this.clanBadgeViewPrefab, this.frontContainer, false);
-				clanBadgeView.Init(name, false, new UnityAction<ClanBadgeView>(this.OnBadgeClick));
+				ClanBadgeView frontView = UnityEngine.Object.Instantiate<ClanBadgeView>(this.clanBadgeViewPrefab, this.frontContainer, false);
+				frontView.Init(frontName, false, new UnityAction<ClanBadgeView>(this.OnBadgeClick));
 			}
-			List<string> list2 = new List<string>
+			List<string> backColors = new List<string>
 			{
 				"black",
 				"blue",
@@ -69,10 +69,10 @@ namespace NordeRen
 				"purple",
 				"red"
 			};
-			foreach (string name2 in list2)
+			foreach (string backName in backColors)
 			{
-				ClanBadgeView clanBadgeView2 = UnityEngine.Object.Instantiate<ClanBadgeView>(this.clanBadgeViewPrefab, this.backContainer, false);
-				clanBadgeView2.Init(name2, true, new UnityAction<ClanBadgeView>(this.OnBadgeClick));
+				ClanBadgeView backView = UnityEngine.Object.Instantiate<ClanBadgeView>(this.clanBadgeViewPrefab, this.backContainer, false);
+				backView.Init(backName, true, new UnityAction<ClanBadgeView>(this.OnBadgeClick));
 			}
 		}
 

@@ -68,15 +68,15 @@ namespace NordeRen
 				return 0;
 			});
 			this._smViewsList = new Dictionary<string, CharItemsIcon>();
-			foreach (SMInfo smInfo2 in list)
+			foreach (SMInfo cardInfo in list)
 			{
 				// Only cards whose donate limit is above zero get an icon, so _smViewsList holds
 				// only requestable cards.
-				if (AMonoSingleton<VConfigs>.Instance.GetSMDonateMax(smInfo2.uid) > 0)
+				if (AMonoSingleton<VConfigs>.Instance.GetSMDonateMax(cardInfo.uid) > 0)
 				{
 					CharItemsIcon charItemsIcon = UnityEngine.Object.Instantiate<CharItemsIcon>(this.charItemsIconPrefab, this.container, false);
-					charItemsIcon.InitSM(AMonoSingleton<VConfigs>.Instance.GetSMBase(smInfo2.uid), new UnityAction<SMBase>(this.OnSmClick), true, true, true);
-					this._smViewsList.Add(smInfo2.uid, charItemsIcon);
+					charItemsIcon.InitSM(AMonoSingleton<VConfigs>.Instance.GetSMBase(cardInfo.uid), new UnityAction<SMBase>(this.OnSmClick), true, true, true);
+					this._smViewsList.Add(cardInfo.uid, charItemsIcon);
 				}
 			}
 			panel.SetupButton(AMonoSingleton<VLocale>.Instance.Text("SID_OK"), new UnityAction(this.OnOkClick), false);

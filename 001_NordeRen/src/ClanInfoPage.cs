@@ -385,8 +385,8 @@ namespace NordeRen
 
 			if (_clanData.baseData.type == ClansGeneralInfo.ClanType.BY_REQUEST)
 			{
-				string text2 = AMonoSingleton<VLocale>.Instance.Text("SID_JOIN_REQ_SENT") + " " + _clanData.baseData.name;
-				AMonoSingleton<VUI>.Instance.ShowInfoPanel(AMonoSingleton<VLocale>.Instance.Text("SID_CONGRATS"), text2, 31);
+				string requestSentText = AMonoSingleton<VLocale>.Instance.Text("SID_JOIN_REQ_SENT") + " " + _clanData.baseData.name;
+				AMonoSingleton<VUI>.Instance.ShowInfoPanel(AMonoSingleton<VLocale>.Instance.Text("SID_CONGRATS"), requestSentText, 31);
 			}
 		}
 

@@ -147,21 +147,21 @@ namespace NordeRen
                 // below still fills the hidden parent.
                 gearsParent.parent.gameObject.SetActive(false);
             }
-            int num2 = minNumSlots - (gears != null ? gears.Count : 0);
-            if (num2 <= 0)
+            int missingSlots = minNumSlots - (gears != null ? gears.Count : 0);
+            if (missingSlots <= 0)
             {
                 return;
             }
-            for (int i = 0; i < num2; i++)
+            for (int i = 0; i < missingSlots; i++)
             {
-                GameObject gameObject2 = Object.Instantiate(gearsPrefab, gearsParent, false);
-                if (gameObject2 != null)
+                GameObject slotObject = Object.Instantiate(gearsPrefab, gearsParent, false);
+                if (slotObject != null)
                 {
-                    CharItemsIcon component2 = gameObject2.GetComponent<CharItemsIcon>();
-                    if (component2 != null)
+                    CharItemsIcon slotIcon = slotObject.GetComponent<CharItemsIcon>();
+                    if (slotIcon != null)
                     {
-                        component2.InitGear(null, null, num < numAvailableSlots, num, false);
-                        component2.MakeUnavailable();
+                        slotIcon.InitGear(null, null, num < numAvailableSlots, num, false);
+                        slotIcon.MakeUnavailable();
                     }
                 }
                 num++;
@@ -318,8 +318,8 @@ namespace NordeRen
                 }
             }
             // remained of 50 or more is displayed as unlimited rather than a count.
-            string text2 = ((effect.remained >= 50) ? AMonoSingleton<VLocale>.Instance.Text("SID_UNLIMITED") : (AMonoSingleton<VLocale>.Instance.Text("SID_EFFECT_REMAINED") + ": " + effect.remained));
-            return text + ", " + text2;
+            string remainedText = ((effect.remained >= 50) ? AMonoSingleton<VLocale>.Instance.Text("SID_UNLIMITED") : (AMonoSingleton<VLocale>.Instance.Text("SID_EFFECT_REMAINED") + ": " + effect.remained));
+            return text + ", " + remainedText;
         }
 
         /// <summary>

@@ -208,7 +208,7 @@ namespace NordeRen
             // plus 2 battle slots give 6..7, and it ends at 7.
             _lastSlotIndex += _mySlotsList.Count;
 
-            List<DragIcon> list2 = new List<DragIcon>();
+            List<DragIcon> battleIcons = new List<DragIcon>();
             if (activeConsumableIDsList != null)
             {
                 for (int i = 0; i < activeConsumableIDsList.Count; i++)
@@ -221,11 +221,11 @@ namespace NordeRen
                     icon.InitConsumable(consumString, type, targetSlot.slotIndex, targetSlot, true, elementReleaseCallback);
                     (targetSlot as ConsumMyDropSlot).SetHasItem();
 
-                    list2.Add(icon);
+                    battleIcons.Add(icon);
                 }
             }
 
-            return list2;
+            return battleIcons;
         }
 
         private List<DropSlot> InitSlots(int numSlots, GameObject slotPrefab, Transform parent, UnityAction<DragIcon, bool, DropSlot> dropHappenedCallback, int startIndexSlotFrom, int numAvailable, bool isMy)

@@ -75,8 +75,8 @@ namespace NordeRen
 			// click handlers.
 			if (character.TowerSpecific.inTower && showDonatedAndWasted) {
 				charAlreadyFoughtGO.SetActive (true);
-				Text messageText3 = charAlreadyFoughtGO.GetComponentInChildren<Text> ();
-				messageText3.text = AMonoSingleton<VLocale>.Instance.Text ("SID_CHAR_IN_TOWER");
+				Text overlayText = charAlreadyFoughtGO.GetComponentInChildren<Text> ();
+				overlayText.text = AMonoSingleton<VLocale>.Instance.Text ("SID_CHAR_IN_TOWER");
 				return;
 			}
 
