@@ -17,12 +17,12 @@ namespace NordeRen
         /// <summary>
         /// The order is aim health, then offender health.
         /// </summary>
-        public AnimationUnit(TurnResult tRes, int pHP, int eHP, bool imp)
+        public AnimationUnit(TurnResult tRes, int aimHP, int offenderHP, bool isMyPlayer)
         {
             turnResult = tRes;
-            aimHP = pHP;
-            offenderHP = eHP;
-            isMyPlayer = imp;
+            this.aimHP = aimHP;
+            this.offenderHP = offenderHP;
+            this.isMyPlayer = isMyPlayer;
         }
     }
 }

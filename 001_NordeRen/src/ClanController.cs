@@ -1008,10 +1008,10 @@ namespace NordeRen
 
         private void ProcessNewSmDonateServerEvent(Dictionary<byte, object> parameters)
         {
-            byte op = (byte)ParameterCode.USER_SMSCOLLECTION;
-            if (parameters.ContainsKey(op))
+            byte collectionKey = (byte)ParameterCode.USER_SMSCOLLECTION;
+            if (parameters.ContainsKey(collectionKey))
             {
-                UserSMSCollection coll = Serializable<UserSMSCollection>.FromByteArray((byte[])parameters[op]);
+                UserSMSCollection coll = Serializable<UserSMSCollection>.FromByteArray((byte[])parameters[collectionKey]);
                 if (coll != null)
                 {
                     NordeRen.Instance.User.Inventory.SetCollectedSMS(coll);

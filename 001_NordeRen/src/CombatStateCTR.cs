@@ -493,11 +493,11 @@ namespace NordeRen
                 if (myCharacter.Deck != null)
                 {
                     List<string> sortedDeckUIDs = new List<string>();
-                    Dictionary<string, int> sortets = new Dictionary<string, int>();
+                    Dictionary<string, int> levelsByUid = new Dictionary<string, int>();
                     foreach (TypeDefs.Character.SMBase smBase in myCharacter.Deck)
                     {
                         sortedDeckUIDs.Add(smBase.uid);
-                        sortets.Add(smBase.uid, smBase.lvl.lvl);
+                        levelsByUid.Add(smBase.uid, smBase.lvl.lvl);
                     }
 
                     // The deck uids are sorted so the uid and level strings line up in a stable
@@ -506,7 +506,7 @@ namespace NordeRen
                     sortedDeckUIDs.Sort();
                     for (int i = 0; i < sortedDeckUIDs.Count; i++)
                     {
-                        decksLvls = decksLvls + sortets[sortedDeckUIDs[i]] + "/";
+                        decksLvls = decksLvls + levelsByUid[sortedDeckUIDs[i]] + "/";
                     }
 
                     decksUIDs = string.Join("/", sortedDeckUIDs.ToArray());

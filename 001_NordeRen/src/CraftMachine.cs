@@ -361,12 +361,12 @@ namespace NordeRen
                 // shifted down by 3. Any value outside 0 to 3 shows row 4.
                 for (int i = 0; i < modifierList.collection.Count; i++)
                 {
-                    int temp = (int)modifierList.collection[i].type;
+                    int reelRow = (int)modifierList.collection[i].type;
                     if (i == 3)
-                        temp -= 3;
-                    if (temp > 3 || temp < 0)
-                        temp = 4;
-                    _winningSlotsList.Add(temp);
+                        reelRow -= 3;
+                    if (reelRow > 3 || reelRow < 0)
+                        reelRow = 4;
+                    _winningSlotsList.Add(reelRow);
                 }
 
                 _additionalEffect = GetAdditionalEffect();

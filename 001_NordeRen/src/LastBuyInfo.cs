@@ -13,11 +13,11 @@ namespace NordeRen
 		public Dictionary<byte, object> parametrs;
 		public PhotonOperations.OnOpResponse callback;
 
-		public LastBuyInfo(TypeDefs.Codes.OperationCode o, Dictionary<byte, object> p, PhotonOperations.OnOpResponse c)
+		public LastBuyInfo(TypeDefs.Codes.OperationCode opCode, Dictionary<byte, object> parameters, PhotonOperations.OnOpResponse callback)
 		{
-			opCode = o;
-			parametrs = p;
-			callback = c;
+			this.opCode = opCode;
+			parametrs = parameters;
+			this.callback = callback;
 		}
 	}
 }

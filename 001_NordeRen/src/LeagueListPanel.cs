@@ -21,8 +21,8 @@ namespace NordeRen
             for (int i = 0; i < tabsList.Length; i++)
             {
                 // The index is copied per iteration so each tab reports its own index.
-                int clo = i;
-                tabsList[i].Init(clo, OnTabButtonClick);
+                int tabIndex = i;
+                tabsList[i].Init(tabIndex, OnTabButtonClick);
             }
 
             // The tab at index 2 opens first, so there must be at least 3 tabs.

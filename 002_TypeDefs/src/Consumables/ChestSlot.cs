@@ -22,9 +22,9 @@ namespace TypeDefs.Consumables
 		//End - to be on server tiem gettng chest
 		public DateTime endTime;
 
-		public ChestSlot(int slotuUm, ChestInfo.ChestType type = ChestInfo.ChestType.NONE)
+		public ChestSlot(int slotNum, ChestInfo.ChestType type = ChestInfo.ChestType.NONE)
 		{
-			num = slotuUm;
+			num = slotNum;
 			free = (type == ChestInfo.ChestType.NONE);
 			cType = type;
 		}
