@@ -340,13 +340,13 @@ namespace NordeRen
 			}
 
 			// The Photon parameter codes here must match the server's operation response keys.
-			const byte successParamCode = 11;
+			const byte successParamCode = (byte)TypeDefs.Codes.ResponseParameterCode.BoolData;
 			if (response.Parameters.ContainsKey(successParamCode))
 			{
 				bool success = (bool) response.Parameters[successParamCode];
 				if (success)
 				{
-					const byte contentCode = 15;
+					const byte contentCode = (byte)TypeDefs.Codes.ResponseParameterCode.ChestContent;
 
 					// Rewards and the slot refresh apply only when the content parameter is
 					// present. A success response with no content changes nothing locally.
@@ -385,7 +385,7 @@ namespace NordeRen
 				return;
 			}
 
-			const byte contentCode = 15;
+			const byte contentCode = (byte)TypeDefs.Codes.ResponseParameterCode.ChestContent;
 			if (response.Parameters.ContainsKey(contentCode))
 			{
 				ChestContent chestContent =
@@ -401,7 +401,7 @@ namespace NordeRen
 				}
 
 				int timeCost = 0;
-				const byte timeCostParameter = 13;
+				const byte timeCostParameter = (byte)TypeDefs.Codes.ResponseParameterCode.IntData;
 				if (response.Parameters.ContainsKey(timeCostParameter))
 				{
 					timeCost = (int) response.Parameters[timeCostParameter];
@@ -420,7 +420,7 @@ namespace NordeRen
 				}
 			}
 
-			const byte resListKey = 24;
+			const byte resListKey = (byte)TypeDefs.Codes.ResponseParameterCode.ResourceList;
 			if (response.Parameters.ContainsKey(resListKey))
 			{
 				ResourceList resourceList =

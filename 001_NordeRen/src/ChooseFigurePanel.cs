@@ -263,7 +263,7 @@ namespace NordeRen{
 				return;
 			}
 
-			byte charactersKey = 21;
+			byte charactersKey = (byte)TypeDefs.Codes.ResponseParameterCode.CharactersCollection;
 
 			if (response.Parameters.ContainsKey (charactersKey)) {
 				NordeRen.Instance.User.Profile.ActiveCharID = this._activeFigureUID;

@@ -115,14 +115,14 @@ namespace NordeRen
 
             // Parameter 9 holds the file name and 10 its bytes; a response missing either saves
             // nothing, but the chain still continues.
-            const byte NAM_CODE = 9;
+            const byte NAM_CODE = (byte)TypeDefs.Codes.ResponseParameterCode.ConfigName;
             if (response.Parameters.ContainsKey(NAM_CODE)) 
             {
                 string configName = (response.Parameters[NAM_CODE] as object).ToString();
                 GameLogger.Log("OnConfiFileResponse! " + configName, GameLogger.LogLevel.WARNING);
                 if (!string.IsNullOrEmpty(configName))
                 {
-                    const byte DAT_CODE = 10;
+                    const byte DAT_CODE = (byte)TypeDefs.Codes.ResponseParameterCode.ConfigObject;
                     if (response.Parameters.ContainsKey(DAT_CODE))
                     {
                         byte[] decryptedFileData = (byte[])response.Parameters[DAT_CODE];

@@ -349,8 +349,8 @@ namespace NordeRen
             }
 
             VUI.Instance.modalPanelClosedEvent -= OnModalPanelClosedEvent;
-            const byte GEAR_KEY = 14;
-            const byte MODIFIERS_KEY = 31;
+            const byte GEAR_KEY = (byte)TypeDefs.Codes.ResponseParameterCode.Gear;
+            const byte MODIFIERS_KEY = (byte)TypeDefs.Codes.ResponseParameterCode.ModifierList;
 
             if (response.Parameters.ContainsKey(GEAR_KEY) && response.Parameters.ContainsKey(MODIFIERS_KEY))
             {
@@ -385,7 +385,7 @@ namespace NordeRen
                 VAnalytics.Instance.GearCraft(_gearCrafted.name);
             }
 
-            const byte RESOURCE_KEY = 24;
+            const byte RESOURCE_KEY = (byte)TypeDefs.Codes.ResponseParameterCode.ResourceList;
 
             if (response.Parameters.ContainsKey(RESOURCE_KEY))
             {

@@ -75,7 +75,7 @@ namespace NordeRen
                 return;
             }
 
-            byte parameterCode = 30;
+            byte parameterCode = (byte)TypeDefs.Codes.ResponseParameterCode.FriendsTop;
 
             UserInfoCollection userInfoCollection = null;
             if (response.Parameters.ContainsKey(parameterCode))

@@ -76,7 +76,7 @@ namespace NordeRen
                 return;
             }
 
-            const byte LEAGUE_TOP_GR_KEY = 29;
+            const byte LEAGUE_TOP_GR_KEY = (byte)TypeDefs.Codes.ResponseParameterCode.LeagueTop;
 
             LeagueTop leagueTop = null;
             if(response.Parameters.ContainsKey(LEAGUE_TOP_GR_KEY)) {

@@ -140,7 +140,7 @@ namespace NordeRen
 		{
 			//было ли открытие
 			bool openSpeedUp = false;
-			byte key = 11;
+			byte key = (byte)TypeDefs.Codes.ResponseParameterCode.BoolData;
 			// Response keys: 11 tells whether the chests were opened, 24 holds the new resource
 			// list, 13 holds the premium amount spent for analytics.
 			if (response.Parameters.ContainsKey(key))
@@ -148,7 +148,7 @@ namespace NordeRen
 				openSpeedUp = (bool)response.Parameters[key];
 			}
 
-			byte ressKey = 24;
+			byte ressKey = (byte)TypeDefs.Codes.ResponseParameterCode.ResourceList;
 			if(response.Parameters.ContainsKey(ressKey))
             {
 				TypeDefs.Resources.ResourceList clientRess = TypeDefs.Utils.Serializable<TypeDefs.Resources.ResourceList>.FromByteArray((byte[])response.Parameters[ressKey]);
@@ -167,7 +167,7 @@ namespace NordeRen
 
 				//подсчет для аналитики
 				int hcCostEvent = 0;
-				byte key1 = 13;
+				byte key1 = (byte)TypeDefs.Codes.ResponseParameterCode.IntData;
 				if(response.Parameters.ContainsKey(key1))
                 {
 					hcCostEvent = (int)response.Parameters[key1];

@@ -254,9 +254,9 @@ namespace NordeRen
             // StartTutorial later passes to the choose panel.
             if (_step == 0)
             {
-                if (response.Parameters.ContainsKey(12))
+                if (response.Parameters.ContainsKey((byte)TypeDefs.Codes.ResponseParameterCode.StringData))
                 {
-                    string chars = response.Parameters[12].ToString();
+                    string chars = response.Parameters[(byte)TypeDefs.Codes.ResponseParameterCode.StringData].ToString();
 
                     if (chars != null && chars.Length > 0)
                         SetAvailableCharacters(chars);
@@ -268,11 +268,11 @@ namespace NordeRen
             }
             else if (_step == 4)
             {
-                if (response.Parameters.ContainsKey(11))
+                if (response.Parameters.ContainsKey((byte)TypeDefs.Codes.ResponseParameterCode.BoolData))
                 {
                     // This cast throws if parameter 11 is not a boolean, and then _step is not
                     // incremented.
-                    bool isSuccess = (bool)response.Parameters[11];
+                    bool isSuccess = (bool)response.Parameters[(byte)TypeDefs.Codes.ResponseParameterCode.BoolData];
 
                     if (isSuccess)
                     {
@@ -284,7 +284,7 @@ namespace NordeRen
                         else
                             GameLogger.Log("No collection in server response", GameLogger.LogLevel.ERROR);
 
-                        byte profileByteCode = 17;
+                        byte profileByteCode = (byte)TypeDefs.Codes.ResponseParameterCode.UserProfile;
                         if (response.Parameters.ContainsKey(profileByteCode))
                         {
                             var profile = TypeDefs.Utils.Serializable<TypeDefs.General.UserProfile>.FromByteArray((byte[])response.Parameters[profileByteCode]);

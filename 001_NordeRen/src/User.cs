@@ -1774,7 +1774,7 @@ namespace NordeRen
 
 								Reward reward = null;
 
-								byte rewardKeyInEvent = 8;
+								byte rewardKeyInEvent = (byte)EventParameterCode.Reward;
 
 								if (battleEvent.parameters.ContainsKey(rewardKeyInEvent))
 								{
@@ -1783,7 +1783,7 @@ namespace NordeRen
 
 								ChestContentCollection chestsList = null;
 
-								byte chestListKeyInEvent = 13;
+								byte chestListKeyInEvent = (byte)EventParameterCode.ChestContent;
 
 								if (battleEvent.parameters.ContainsKey(chestListKeyInEvent))
 								{
@@ -1840,7 +1840,7 @@ namespace NordeRen
 						{
 							// Completed tasks are collected here and shown together in one popup
 							// after the loop.
-							byte missionParamIndex = 14;
+							byte missionParamIndex = (byte)EventParameterCode.Task;
 
 							if (battleEvent.parameters.ContainsKey(missionParamIndex))
 							{
