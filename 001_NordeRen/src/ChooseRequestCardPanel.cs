@@ -111,7 +111,7 @@ namespace NordeRen
 			{
 				foreach (KeyValuePair<string, CharItemsIcon> keyValuePair in this._smViewsList)
 				{
-					keyValuePair.Value.GetComponent<CanvasGroup>().alpha = 0.3f;
+					keyValuePair.Value.GetComponent<CanvasGroup>().alpha = NOT_SELECT_ALPHA;
 				}
 			}
 			else
@@ -142,7 +142,7 @@ namespace NordeRen
 		{
 			// This throws if smID has no icon, which cannot happen for ids that come from the
 			// icons' own clicks.
-			this._smViewsList[smID].GetComponent<CanvasGroup>().alpha = (isSelected ? 1f : 0.3f);
+			this._smViewsList[smID].GetComponent<CanvasGroup>().alpha = (isSelected ? SELECT_ALPHA : NOT_SELECT_ALPHA);
 		}
 
 		/// <summary>

@@ -120,8 +120,7 @@ namespace NordeRen
 		public void ShowWithAnimation(float delayBeforeSec)
 		{
 			transform.localScale = Vector3.zero;
-			// Uses a literal 0.5 that matches SCALEIN_TIME_SEC; change both together.
-			transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).SetDelay(delayBeforeSec);
+			transform.DOScale(Vector3.one, SCALEIN_TIME_SEC).SetEase(Ease.OutBack).SetDelay(delayBeforeSec);
 		}
 
 		public void SetPreferredSize(float width, float height)

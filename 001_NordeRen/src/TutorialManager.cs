@@ -545,7 +545,7 @@ namespace NordeRen
             {
                 // A negative X scale mirrors the pointer. The flipped value matches POINTER_SCALE
                 // in magnitude.
-                _pointer.transform.localScale = new Vector3(flipX ? -1.25f : POINTER_SCALE, POINTER_SCALE);
+                _pointer.transform.localScale = new Vector3(flipX ? -POINTER_SCALE : POINTER_SCALE, POINTER_SCALE);
                 if (flipY)
                 {
                     // Tweens with zero duration move the pointer to a fixed offset almost at once,
