@@ -118,7 +118,7 @@ namespace NordeRen
             const byte NAM_CODE = (byte)TypeDefs.Codes.ResponseParameterCode.ConfigName;
             if (response.Parameters.ContainsKey(NAM_CODE)) 
             {
-                string configName = (response.Parameters[NAM_CODE] as object).ToString();
+                string configName = response.Parameters[NAM_CODE].ToString();
                 GameLogger.Log("OnConfiFileResponse! " + configName, GameLogger.LogLevel.WARNING);
                 if (!string.IsNullOrEmpty(configName))
                 {
