@@ -11,7 +11,6 @@ namespace NordeRen
 	/// <summary>
 	/// Panel that allow user to choose a clan badge (front and back).
 	/// </summary>
-	// Token: 0x0200076F RID: 1903
 	public class ChooseClanBadgePanel : MonoBehaviour
 	{
 		public ClanBadgeView clanBadgeViewPrefab;
@@ -39,7 +38,6 @@ namespace NordeRen
 		/// </summary>
 		/// <param name="currentBadge"></param>
 		/// <param name="choosedCallback"></param>
-		// Token: 0x06003563 RID: 13667 RVA: 0x0015E7A8 File Offset: 0x0015CBA8
 		public void Init(StringPair currentBadge, UnityAction<StringPair> choosedCallback, ModalPanel panel)
 		{
 			// The preview starts from the current badge, with the first value as the back and the
@@ -76,7 +74,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x06003564 RID: 13668 RVA: 0x0015E953 File Offset: 0x0015CD53
 		private void OnDestroy()
 		{
 			// The handler is detached here as well, in case the panel is destroyed before its show
@@ -90,7 +87,6 @@ namespace NordeRen
 		/// <summary>
 		/// Ok button clicked; invokes the choosed callback with the chosen back and front.
 		/// </summary>
-		// Token: 0x06003565 RID: 13669 RVA: 0x0015E979 File Offset: 0x0015CD79
 		private void OnOkClick()
 		{
 			if (this._choosedCallback != null)
@@ -105,7 +101,6 @@ namespace NordeRen
 		/// A badge pressed; determinate badge type and set as current choosed.
 		/// </summary>
 		/// <param name="clanBadgeView"></param>
-		// Token: 0x06003566 RID: 13670 RVA: 0x0015E99D File Offset: 0x0015CD9D
 		private void OnBadgeClick(ClanBadgeView clanBadgeView)
 		{
 			if (clanBadgeView.IsBack)
@@ -120,7 +115,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x06003567 RID: 13671 RVA: 0x0015E9DC File Offset: 0x0015CDDC
 		private void OnShowComplete()
 		{
 			// This runs only once: the handler detaches itself before enabling the scroll views.
@@ -133,7 +127,6 @@ namespace NordeRen
 		/// Get this panel prefab.
 		/// </summary>
 		/// <returns></returns>
-		// Token: 0x06003569 RID: 13673 RVA: 0x0015EA14 File Offset: 0x0015CE14
 		public static GameObject GetPrefab()
 		{
 			return AMonoSingleton<VAssets>.Instance.GetMainScenePrefab("ChooseClanBadgePanel");

@@ -12,7 +12,6 @@ namespace NordeRen
 	/// <summary>
 	/// Panel with choose character panel, that allow to choose SMBase object for request.
 	/// </summary>
-	// Token: 0x0200076D RID: 1901
 	public class ChooseRequestCardPanel : MonoBehaviour
 	{
 		public CharItemsIcon charItemsIconPrefab;
@@ -33,7 +32,6 @@ namespace NordeRen
 
 		private const float NOT_SELECT_ALPHA = 0.3f;
 
-		// Token: 0x06003549 RID: 13641 RVA: 0x0015E2F0 File Offset: 0x0015C6F0
 		public void Init(UnityAction<SMBase> choosedCallback, ModalPanel panel)
 		{
 			this._panel = panel;
@@ -82,7 +80,6 @@ namespace NordeRen
 			panel.SetupButton(AMonoSingleton<VLocale>.Instance.Text("SID_OK"), new UnityAction(this.OnOkClick), false);
 		}
 
-		// Token: 0x0600354A RID: 13642 RVA: 0x0015E514 File Offset: 0x0015C914
 		private void OnDestroy()
 		{
 			if (this._panel != null)
@@ -91,7 +88,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x0600354B RID: 13643 RVA: 0x0015E53A File Offset: 0x0015C93A
 		private void OnShowComplete()
 		{
 			this._panel.showCompleteEvent -= this.OnShowComplete;
@@ -102,7 +98,6 @@ namespace NordeRen
 		/// Handle click on smBase icon.
 		/// </summary>
 		/// <param name="smBase"></param>
-		// Token: 0x0600354C RID: 13644 RVA: 0x0015E560 File Offset: 0x0015C960
 		private void OnSmClick(SMBase smBase)
 		{
 			// On the first pick every icon is dimmed to 0.3; after that only the previous pick is
@@ -125,7 +120,6 @@ namespace NordeRen
 		/// <summary>
 		/// Handle click on 'Ok' button.
 		/// </summary>
-		// Token: 0x0600354D RID: 13645 RVA: 0x0015E60C File Offset: 0x0015CA0C
 		private void OnOkClick()
 		{
 			if (this._choosedCallback != null)
@@ -137,7 +131,6 @@ namespace NordeRen
 			AMonoSingleton<VUI>.Instance.ClosePanel(this._panel);
 		}
 
-		// Token: 0x0600354E RID: 13646 RVA: 0x0015E634 File Offset: 0x0015CA34
 		private void SetSelected(string smID, bool isSelected)
 		{
 			// This throws if smID has no icon, which cannot happen for ids that come from the
@@ -149,7 +142,6 @@ namespace NordeRen
 		/// Get this panel prefab.
 		/// </summary>
 		/// <returns></returns>
-		// Token: 0x0600354F RID: 13647 RVA: 0x0015E65C File Offset: 0x0015CA5C
 		public static GameObject GetPrefab()
 		{
 			return AMonoSingleton<VAssets>.Instance.GetMainScenePrefab("ChooseRequestCardPanel");

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace NordeRen
 {
-	// Token: 0x0200076A RID: 1898
 	public class ClanAllInfoPanel : MonoBehaviour
 	{
 		public TabsContainer tabsContainer;
@@ -15,7 +14,6 @@ namespace NordeRen
 
 		private ModalPanel _panel;
 
-		// Token: 0x0600352C RID: 13612 RVA: 0x0015DF58 File Offset: 0x0015C358
 		private void OnDestroy()
 		{
 			// The guard keeps teardown from reaching a singleton or clan that has already been
@@ -26,7 +24,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x0600352D RID: 13613 RVA: 0x0015DF90 File Offset: 0x0015C390
 		public void Init(int tabTopOpen, long clanUID, ModalPanel panel)
 		{
 			this._panel = panel;
@@ -47,7 +44,6 @@ namespace NordeRen
 			this.tabsContainer.OpenTabPage(tabTopOpen);
 		}
 
-		// Token: 0x0600352E RID: 13614 RVA: 0x0015E024 File Offset: 0x0015C424
 		private void OnGetClanData(ClanDataResponse clanDataResponse)
 		{
 			// The handler detaches on the first reply, so each Init fills the pages only once.
@@ -59,7 +55,6 @@ namespace NordeRen
 			this.clanInfoWarPage.SetData(clanData, clanUserInfoCollection);
 		}
 
-		// Token: 0x0600352F RID: 13615 RVA: 0x0015E080 File Offset: 0x0015C480
 		private void OnShowComplete()
 		{
 			this._panel.showCompleteEvent -= this.OnShowComplete;
@@ -68,7 +63,6 @@ namespace NordeRen
 			this.clanInfoWarPage.SetScrollViewEnable(true);
 		}
 
-		// Token: 0x06003531 RID: 13617 RVA: 0x0015E0E0 File Offset: 0x0015C4E0
 		public static GameObject GetPrefab()
 		{
 			return AMonoSingleton<VAssets>.Instance.GetMainScenePrefab("ClanAllInfoPanel");

@@ -9,7 +9,6 @@ using UnityEngine.UI;
 
 namespace NordeRen
 {
-	// Token: 0x0200076B RID: 1899
 	public class ClanInfoChestPage : BasePage
 	{
 		public GameObject innerPart;
@@ -38,7 +37,6 @@ namespace NordeRen
 
 		private ClanUserInfoCollection _clanUserInfoCollection;
 
-		// Token: 0x06003534 RID: 13620 RVA: 0x0015E181 File Offset: 0x0015C581
 		private void Awake()
 		{
 			// The subscription is made in Awake and removed in OnDestroy, so it lasts as long as
@@ -46,7 +44,6 @@ namespace NordeRen
 			AMonoSingleton<NordeRen>.Instance.Clan.onMemberRelatedActionEvent += this.OnMemberRelatedAction;
 		}
 
-		// Token: 0x06003535 RID: 13621 RVA: 0x0015E19E File Offset: 0x0015C59E
 		private void OnDestroy()
 		{
 			if (AMonoSingleton<NordeRen>.Exist && AMonoSingleton<NordeRen>.Instance.Clan != null)
@@ -55,7 +52,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x06003536 RID: 13622 RVA: 0x0015E1D6 File Offset: 0x0015C5D6
 		public override void Open()
 		{
 			base.Open();
@@ -71,13 +67,11 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x06003537 RID: 13623 RVA: 0x0001CBD1 File Offset: 0x0001AFD1
 		public void Init(long clanUID)
 		{
 			this.SetScrollViewEnable(false);
 		}
 
-		// Token: 0x06003538 RID: 13624 RVA: 0x0015E204 File Offset: 0x0015C604
 		public void SetScrollViewEnable(bool isEnable)
 		{
 			this.scrollRect.enabled = isEnable;
@@ -92,7 +86,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x06003539 RID: 13625 RVA: 0x0015E26C File Offset: 0x0015C66C
 		public void SetData(ClanData clanData, ClanUserInfoCollection clanUserInfoCollection)
 		{
 			this._clanData = clanData;
@@ -105,7 +98,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x0600353A RID: 13626 RVA: 0x0015E288 File Offset: 0x0015C688
 		private void InitWhenDataLoaded()
 		{
 			if (!this.CheckInitProgress())
@@ -133,7 +125,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x0600353B RID: 13627 RVA: 0x0015E340 File Offset: 0x0015C740
 		private void InitClanData(ClanData clanData)
 		{
 			if (clanData == null)
@@ -149,7 +140,6 @@ namespace NordeRen
 			this.CheckInitProgress();
 		}
 
-		// Token: 0x0600353C RID: 13628 RVA: 0x0015E3D0 File Offset: 0x0015C7D0
 		private void InitClanUsers(ClanUserInfoCollection clanUserInfoCollection)
 		{
 			if (clanUserInfoCollection == null)
@@ -224,7 +214,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x0600353D RID: 13629 RVA: 0x0015E660 File Offset: 0x0015CA60
 		private void OnMemberRelatedAction(bool isNewOne, ClanMember clanMember)
 		{
 			if (this._viewsList != null && this._viewsList.Count > 0 && !isNewOne && clanMember != null)
@@ -257,7 +246,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x0600353E RID: 13630 RVA: 0x0015E734 File Offset: 0x0015CB34
 		private void OnGetUsersInfoResponse(List<SocUserInfo> socUserInfoList)
 		{
 			foreach (RatingEntryView ratingEntryView in this._viewsList)
@@ -272,7 +260,6 @@ namespace NordeRen
 			this.CheckInitProgress();
 		}
 
-		// Token: 0x0600353F RID: 13631 RVA: 0x0015E7B0 File Offset: 0x0015CBB0
 		private bool CheckInitProgress()
 		{
 			// The loader is hidden only once both clan data and the member list are set up.
@@ -285,7 +272,6 @@ namespace NordeRen
 			return false;
 		}
 
-		// Token: 0x06003540 RID: 13632 RVA: 0x0015E7D4 File Offset: 0x0015CBD4
 		private SocUserInfo GetSocUserWithFBid(string fbid, List<SocUserInfo> socUserList)
 		{
 			foreach (SocUserInfo socUserInfo in socUserList)
@@ -302,7 +288,6 @@ namespace NordeRen
 		/// Set Loader active, or activate data part.
 		/// </summary>
 		/// <param name="isLoading"></param>
-		// Token: 0x06003541 RID: 13633 RVA: 0x0015E838 File Offset: 0x0015CC38
 		private void SetLoading(bool isLoading)
 		{
 			this.innerPart.SetActive(!isLoading);

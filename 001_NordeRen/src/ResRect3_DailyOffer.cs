@@ -9,82 +9,56 @@ using UnityEngine.UI;
 
 namespace NordeRen
 {
-	// Token: 0x0200075C RID: 1884
 	public class ResRect3_DailyOffer : MonoBehaviour
 	{
-		// Token: 0x04002DE0 RID: 11744
 		public const float SCALEIN_TIME_SEC = 0.25f;
 
-		// Token: 0x04002DE1 RID: 11745
 		public Sprite[] bcgrSpritesArray;
 
-		// Token: 0x04002DE2 RID: 11746
 		public Sprite[] borderSpritesArray;
 
-		// Token: 0x04002DE3 RID: 11747
 		public Sprite goldSprite;
 
-		// Token: 0x04002DE4 RID: 11748
 		public Sprite gemsSprite;
 
-		// Token: 0x04002DE5 RID: 11749
 		public Image bcgrImage;
 
-		// Token: 0x04002DE6 RID: 11750
 		public Image borderImage;
 
-		// Token: 0x04002DE7 RID: 11751
 		public Image resImage;
 
-		// Token: 0x04002DE8 RID: 11752
 		public Text numLabel;
 
-		// Token: 0x04002DE9 RID: 11753
 		public Image bgScrollEffect;
 
-		// Token: 0x04002DEA RID: 11754
 		public GameObject consumableContainer;
 
-		// Token: 0x04002DEB RID: 11755
 		public Image consumableImage;
 
-		// Token: 0x04002DEC RID: 11756
 		public GameObject gearContainer;
 
-		// Token: 0x04002DED RID: 11757
 		public Image gearModifierImage;
 
-		// Token: 0x04002DEE RID: 11758
 		public Text gearModifierLabel;
 
-		// Token: 0x04002DEF RID: 11759
 		public CharItemsIcon gearViewPrefab;
 
-		// Token: 0x04002DF0 RID: 11760
 		private CharItemsIcon _gearView;
 
-		// Token: 0x04002DF1 RID: 11761
 		public CharItemsIcon smContainer;
 
-		// Token: 0x04002DF2 RID: 11762
 		public Text smNumLabel;
 
-		// Token: 0x04002DF3 RID: 11763
 		public GameObject newMark;
 
-		// Token: 0x04002DF4 RID: 11764
 		public Image costResImage;
 
-		// Token: 0x04002DF5 RID: 11765
 		public Text costLabel;
 
-		// Token: 0x04002DF6 RID: 11766
 		public Button btn;
 
-		// Token: 0x04002DF7 RID: 11767
 		public Material grayScaleMat;
 
-		// Token: 0x0600349F RID: 13471 RVA: 0x00159348 File Offset: 0x00157748
 		public void InitRes(Resource res, bool hideBackground = false)
 		{
 			// Any type other than GOLD falls through to the gems sprite, so a new currency type
@@ -108,7 +82,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x060034A0 RID: 13472 RVA: 0x001593D0 File Offset: 0x001577D0
 		public void InitConsum(string consumUID, int count)
 		{
 			// The consumable layout replaces the resource icon; the count label stays visible and
@@ -119,7 +92,6 @@ namespace NordeRen
 			this.consumableImage.sprite = AMonoSingleton<VAssets>.Instance.GetIconForConsumable(consumUID);
 		}
 
-		// Token: 0x060034A1 RID: 13473 RVA: 0x00159428 File Offset: 0x00157828
 		public void InitGear(Gear gear)
 		{
 			this.resImage.gameObject.SetActive(false);
@@ -149,7 +121,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x060034A2 RID: 13474 RVA: 0x00159520 File Offset: 0x00157920
 		public void InitSM(string uid, int count, bool isBoughtOrGot)
 		{
 			this.resImage.gameObject.SetActive(false);
@@ -186,7 +157,6 @@ namespace NordeRen
 			}
 		}
 
-		// Token: 0x060034A3 RID: 13475 RVA: 0x0015962E File Offset: 0x00157A2E
 		public void ShowWithAnimation(float delayBeforeSec)
 		{
 			// Scale starts at zero so the tile pops in from nothing; the sound plays in OnStart,
@@ -203,7 +173,6 @@ namespace NordeRen
 			});
 		}
 
-		// Token: 0x060034A4 RID: 13476 RVA: 0x00159668 File Offset: 0x00157A68
 		public void SetInactive()
 		{
 			// Without a grayscale material nothing changes, and that includes the cost label and
