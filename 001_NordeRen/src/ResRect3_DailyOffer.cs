@@ -162,7 +162,7 @@ namespace NordeRen
 			// Scale starts at zero so the tile pops in from nothing; the sound plays in OnStart,
 			// so it waits until the delay has passed.
 			base.transform.localScale = Vector3.zero;
-			ShortcutExtensions.DOScale(base.transform, Vector3.one, SCALEIN_TIME_SEC).SetEase(Ease.OutBack).SetDelay(delayBeforeSec).OnStart(delegate
+			base.transform.DOScale(Vector3.one, SCALEIN_TIME_SEC).SetEase(Ease.OutBack).SetDelay(delayBeforeSec).OnStart(delegate
 			{
 				// The existence check keeps the callback from creating or touching a sound
 				// singleton that is not there.
