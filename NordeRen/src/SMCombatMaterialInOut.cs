@@ -56,13 +56,9 @@ namespace NordeRen
                 if (_coutineIsRunning)
                 {
                     StopAllCoroutines();
-                    _coutineIsRunning = false;
                 }
-                if (!_coutineIsRunning)
-                {
-                    _coutineIsRunning = true;
-                    StartCoroutine(FadingCoroutine(fadeIn, callback));
-                }
+                _coutineIsRunning = true;
+                StartCoroutine(FadingCoroutine(fadeIn, callback));
             }
             else
             {
