@@ -134,8 +134,7 @@ namespace NordeRen
 			this.prevResultLabel.text = AMonoSingleton<VLocale>.Instance.Text("SID_PREV_EVENT_RESULT") + ": " + AMonoSingleton<VLocale>.Instance.Text("SID_CHEST_Y_NAME") + " " + clanData.stats.lastChestLevel;
 			// This label is overwritten later by InitClanUsers with the count of views actually
 			// built.
-			ClanInfo clanInfo = AMonoSingleton<VConfigs>.Instance.GetClanInfo(clanData.baseData.level);
-			this.clanMembersLabel.text = AMonoSingleton<NordeRen>.Instance.Clan.GetNumClanMembers(clanData) + "/" + (clanInfo != null ? clanInfo.maxMembers.ToString() : "0");
+			this.clanMembersLabel.text = AMonoSingleton<NordeRen>.Instance.Clan.GetNumClanMembers(clanData) + "/" + (AMonoSingleton<VConfigs>.Instance.GetClanInfo(clanData.baseData.level)?.maxMembers ?? 0);
 			this._isClanDataInit = true;
 			this.CheckInitProgress();
 		}
