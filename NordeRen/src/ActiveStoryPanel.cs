@@ -550,7 +550,7 @@ namespace NordeRen
 		{
 			if (!isSuccess)
 			{
-				SetButton(collectRewardButton, true);
+				SetButton(collectRewardButton, false);
 			}
 			else
 			{
@@ -592,7 +592,7 @@ namespace NordeRen
 		private void OnCollectRewardClick()
 		{
 			// Blocks the button until the reply; a failed claim unblocks it again.
-			SetButton(collectRewardButton, false);
+			SetButton(collectRewardButton, true);
 			NordeRen.Instance.User.ClaimQuestReward(OnClaimQuestRewardResponse);
 		}
 

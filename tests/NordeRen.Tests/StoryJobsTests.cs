@@ -153,6 +153,15 @@ namespace NordeRen.Tests
             Assert.False(results[1]);
             Assert.Equal(gold + 50, User.Inventory.GetResCount(ResType.GOLD));
             Assert.True(User.Profile.StoryProgress.unclaimedQuestReward);
+
+            // The story panel's collect button is blocked while its claim waits, and usable again after a failed one.
+            ActiveStoryPanel panel = Panel<ActiveStoryPanel>(p => p.collectRewardButton.gameObject.AddComponent<CanvasGroup>());
+            CanvasGroup collect = panel.collectRewardButton.GetComponent<CanvasGroup>();
+            typeof(ActiveStoryPanel).GetMethod("OnCollectRewardClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, null);
+            Assert.False(collect.blocksRaycasts);
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.ClaimQuestReward).Count == 3));
+            Boot.Steps(3);
+            Assert.True(collect.blocksRaycasts);
         }
 
         [Fact]
