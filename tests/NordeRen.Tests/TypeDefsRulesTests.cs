@@ -115,6 +115,13 @@ namespace NordeRen.Tests
             Assert.Equal(2, removed);
             Assert.False(inv.HasConsumable("POTION"));
             Assert.Equal(0, inv.ConsumableAmount);
+
+            // A loadout asking for more than is held takes nothing, not the units before the shortfall.
+            var profile = new UserProfile("imei-1");
+            profile.Inventory.AddConsumable(Potion(1));
+            Assert.False(profile.SetActiveConsumables(new[] { "POTION", "POTION" }));
+            Assert.Equal(1, profile.Inventory.GetConsumable("POTION").amount);
+            Assert.Empty(profile.ActiveConsumables);
         }
 
         [Fact]

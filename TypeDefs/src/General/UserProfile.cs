@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TypeDefs.Activities;
+using TypeDefs.Consumables;
 using TypeDefs.DailyBonus;
 using TypeDefs.General.User;
 using TypeDefs.Resources;
@@ -235,15 +236,21 @@ namespace TypeDefs.General
         //if one of uids is not present returns false
         public bool SetActiveConsumables(string[] uids)
         {
-            // The old active list is cleared before the checks, so a failed call leaves it holding
-            // only the uids taken before the failure.
+            // The old active list is cleared before the checks (callers give it back to the
+            // inventory first), so a failed call leaves it empty.
             ActiveConsumables.Clear();
             if (uids == null)
                 return true;
+            // Every uid is checked before any is taken, so a failed call takes nothing.
             for (int i = 0; i < uids.Length; i++)
             {
-                // Each activation uses up one unit from the inventory; a failure part-way does not
-                // give back units already taken.
+                Consumable consumable = Inventory.GetConsumable(uids[i]);
+                if (consumable == null || consumable.amount < Array.FindAll(uids, uid => uid == uids[i]).Length)
+                    return false;
+            }
+            for (int i = 0; i < uids.Length; i++)
+            {
+                // Each activation uses up one unit from the inventory.
                 if (Inventory.RemoveConsumable(uids[i]))
                 {
                     ActiveConsumables.Add(uids[i]);
