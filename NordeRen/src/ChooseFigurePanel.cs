@@ -255,11 +255,14 @@ namespace NordeRen{
 
 		/// <summary>
 		/// Only a response carrying the collection parameter commits the active character and moves
-		/// the tutorial on; an error ends without any feedback.
+		/// the tutorial on; an error hides the loader and shows the error panel, whose button
+		/// restarts into the choice again, as the choice UI has already left.
 		/// </summary>
 		private void OnChooseCharacterCallback(OperationResponse response, bool error)
 		{
 			if (error) {
+				loaderLogo.Hide ();
+				VUI.Instance.ShowErrorPanel (VLocale.Instance.Text (TypeDefs.Utils.Battle.LocaleConst.SID_DISCONNECTED_ERROR), VLocale.Instance.Text (TypeDefs.Utils.Battle.LocaleConst.SID_RECONNECT), NordeRen.Instance.Restart);
 				return;
 			}
 

@@ -86,6 +86,22 @@ namespace NordeRen.Tests
         }
 
         [Fact]
+        public void ARefusedChoiceFromTheChooseButtonRestartsBackIntoTheChoice()
+        {
+            StandInServer server = StartAsNewPlayer();
+            server.Handlers[OperationCode.ChooseCharacter] = request => StandInServer.Error("refused");
+            int logins = server.RequestsOf(OperationCode.Login).Count;
+            ChooseFigurePanel panel = new GameObject("ChooseFigurePanel").AddComponent<ChooseFigurePanel>();
+            StoryJobsTests.Wire(panel, 2);
+            panel.characterCircle.gameObject.AddComponent<CollectionCharRotation>();
+            panel.characterCircle.gameObject.AddComponent<MenuCharRotation>();
+            panel.OnChooseButtonClick();
+            Assert.True(Boot.Until(() => server.RequestsOf(OperationCode.Login).Count > logins && TutorialManager.Exist && Tutor.TutorialIsInProgress));
+            Assert.Equal(TutorialManager.TutorialStep.CHOOSING_CHARACTER, Tutor.CurrentStep);
+            Assert.Equal("Reloading", Scene);
+        }
+
+        [Fact]
         public void TheSecondScriptedFightAndStepFourGiveTheCollectionProfileAndPrize()
         {
             StandInServer server = StartAsNewPlayer();
