@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -47,7 +48,8 @@ namespace NordeRen
 
         public BattlePerfomance battlePerfomance = null;
 
-        private Queue<CombatEvent> _unprocesedEvents = null;
+        // Filled on the main thread and emptied by the decoding worker thread.
+        private ConcurrentQueue<CombatEvent> _unprocesedEvents = null;
 
         private int _queueMaxSize = 10;
 
@@ -565,16 +567,15 @@ namespace NordeRen
         {
             if (_unprocesedEvents == null)
             {
-                _unprocesedEvents = new Queue<CombatEvent>();
+                _unprocesedEvents = new ConcurrentQueue<CombatEvent>();
             }
 
             EnqueueEvents(eCode, parameters);
 
-            // The && binds tighter than ||, so START_BATTLE always starts a coroutine, even when
-            // one is already running; any other event starts one only if none is running and the
-            // battle models are ready.
-            if (!_processCombatEventCoroutineIsRunning && CombatVisuals != null && CombatVisuals.ModelsInitialized ||
-                eCode == EventCode.StartCombat)
+            // A coroutine starts only if none is running, and then for START_BATTLE or once the
+            // battle models are ready; a running one drains whatever is queued meanwhile.
+            if (!_processCombatEventCoroutineIsRunning && (CombatVisuals != null && CombatVisuals.ModelsInitialized ||
+                eCode == EventCode.StartCombat))
             {
                 StartCoroutine(ProcessCombatEventCoroutine());
             }
@@ -590,7 +591,7 @@ namespace NordeRen
             {
                 if (CombatVisuals == null || !CombatVisuals.ModelsInitialized)
                 {
-                    _unprocesedEvents.Dequeue();
+                    _unprocesedEvents.TryDequeue(out _);
                 }
             }
         }
@@ -616,7 +617,8 @@ namespace NordeRen
 
                 Thread t = new Thread(() =>
                 {
-                    newEvent = ProcessEventObject(_unprocesedEvents.Dequeue());
+                    _unprocesedEvents.TryDequeue(out CombatEvent queuedEvent);
+                    newEvent = ProcessEventObject(queuedEvent);
                     threadFinished = true;
                 }) {IsBackground = false};
                 t.Start();
@@ -1009,9 +1011,9 @@ namespace NordeRen
                 Debug.Log("Arena is null");
             }
 
-            // For non-WORLD combats the opponent buttons are cleared on every new turn; in WORLD
-            // combats they stay.
-            if (AMonoSingleton<NordeRen>.Instance.MM.ArenaProps.combatType != ArenaProperties.CombatType.WORLD)
+            // For non-WORLD combats, and without arena properties, the opponent buttons are
+            // cleared on every new turn; in WORLD combats they stay.
+            if (AMonoSingleton<NordeRen>.Instance.MM.ArenaProps?.combatType != ArenaProperties.CombatType.WORLD)
             {
                 CombatVisuals.DisableSelectOpponentButtons();
             }
@@ -1055,8 +1057,12 @@ namespace NordeRen
             {
                 int senderID = (int)parameters[senderIDParam];
                 // The sticker id is parsed from its string form, ignoring case. A value not in
-                // StickerType throws here.
-                StickerType stickerID = (StickerType)Enum.Parse(typeof(StickerType), parameters[stickerIDParam].ToString(), true);
+                // StickerType is not shown.
+                StickerType stickerID;
+                if (!Enum.TryParse(parameters[stickerIDParam].ToString(), true, out stickerID))
+                {
+                    return;
+                }
 
                 // A SUPPLY sticker is shown as coming from a consumable use when the controller is
                 // idle, or when it is using and it is not the local player's turn.

@@ -278,6 +278,23 @@ namespace NordeRen.Tests
         }
 
         [Fact]
+        public void AnUnknownStickerAndANextTurnWithoutArenaPropertiesAreHandled()
+        {
+            // Neither event throws out of the handler: the unknown sticker is not shown, and the turn goes on.
+            StandInServer server = ToBattle();
+            Replay(EventCode.SendSticker, new Dictionary<byte, object> { { (byte)EventParameterCode.CombatCharID, 1 }, { (byte)EventParameterCode.StickerType, "NO_SUCH_STICKER" } });
+            StoryJobsTests.Wire(CombatUI.Instance, 3);   // the Combat scene's UI (the scene is not written)
+            foreach (Button consumable in new[] { CombatUI.Instance.battleBottomPanel.consumableButton1, CombatUI.Instance.battleBottomPanel.consumableButton2 })
+            {
+                StoryJobsTests.Wire(consumable.gameObject.AddComponent<BattleConsumElement>(), 1);
+            }
+            CombatUI.Instance.turnText.colors = new Color[3];
+            typeof(Matchmaking).GetProperty("ArenaProps").SetValue(MM, null);
+            Replay(EventCode.OnNextTurn, new Dictionary<byte, object> { { (byte)EventParameterCode.CombatState, server.World.Combat.ToByteArray() } });
+            Assert.Equal(CombatStateCTR.AnimationState.THINKING, typeof(CombatStateCTR).GetField("_animationState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UnityEngine.Object.FindObjectOfType<CombatStateCTR>()));
+        }
+
+        [Fact]
         public void ACombatEndWithoutResultGoesBackToMain()
         {
             ToBattle();
